@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class PruWalkingState : State<PlayerPru>
+{
+  public override void EnterState()
+  {
+    InputControl.current.Main.AButton.started += owner.FlyAction;
+  }
+
+  public override void ExitState(State<PlayerPru> nextState = null)
+  {
+    InputControl.current.Main.AButton.started -= owner.FlyAction;
+  }
+
+  public override void UpdateState()
+  {
+    if (owner.GetMoveVector().sqrMagnitude < 1e-5f)
+    {
+      owner.ChangeState(owner.idleState);
+      return;
+    }
+
+    if (!owner.sc.isGrounded)
+    {
+      owner.ChangeState(owner.flyingState);
+      return;
+    }
+  }
+
+  public override void FixedUpdateState()
+  {
+    owner.Move();
+  }
+}
