@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine's LayerMask: a 32-bit layer mask, convertible to and from int.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct LayerMask
+    {
+        int m_Mask;
+
+        public int value { get { return m_Mask; } set { m_Mask = value; } }
+
+        public static implicit operator int(LayerMask mask) => mask.m_Mask;
+
+        public static implicit operator LayerMask(int intVal)
+        {
+            LayerMask mask;
+            mask.m_Mask = intVal;
+            return mask;
+        }
+    }
+}
