@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine.Debug: log lines go to standard output; drawing lines and rays shows nothing.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void Log(object message) { Console.WriteLine(message); }
+
+        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+
+        public static void LogError(object message) { Console.WriteLine("Error: " + message); }
+
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+    }
+}

@@ -1,0 +1,110 @@
+// Stand-in for UnityEngine's legacy Input and KeyCode: answers what the host's part pressed (Press/Release/PressButton/ReleaseButton/SetAxis).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        Comma = 44,
+        Period = 46,
+        Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
+        Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
+        A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107, L = 108, M = 109,
+        N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
+        F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287, F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293
+    }
+
+    public static class Input
+    {
+        // For each key or button: the frame it went down and the frame it came up (the frame after the host's call).
+        class State
+        {
+            public int downFrame = -1;
+            public int upFrame = -1;
+        }
+
+        static readonly Dictionary<KeyCode, State> keys = new Dictionary<KeyCode, State>();
+        static readonly Dictionary<string, State> buttons = new Dictionary<string, State>();
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        static int resetFrame = -1;
+
+        // ---- the host's part ----
+
+        public static void Press(KeyCode key) { Down(Get(keys, key)); }
+
+        public static void Release(KeyCode key) { Up(Get(keys, key)); }
+
+        public static void PressButton(string buttonName) { Down(Get(buttons, buttonName)); }
+
+        public static void ReleaseButton(string buttonName) { Up(Get(buttons, buttonName)); }
+
+        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
+
+        // ---- what the game reads ----
+
+        public static bool GetKey(KeyCode key) { return Held(Find(keys, key)); }
+
+        public static bool GetKeyDown(KeyCode key) { return WentDown(Find(keys, key)); }
+
+        public static bool GetKeyUp(KeyCode key) { return WentUp(Find(keys, key)); }
+
+        public static bool GetButton(string buttonName) { return Held(Find(buttons, buttonName)); }
+
+        public static bool GetButtonDown(string buttonName) { return WentDown(Find(buttons, buttonName)); }
+
+        public static bool GetButtonUp(string buttonName) { return WentUp(Find(buttons, buttonName)); }
+
+        public static float GetAxis(string axisName)
+        {
+            if (resetFrame == Time.frameCount) return 0f;
+            return axes.TryGetValue(axisName, out float v) ? v : 0f;
+        }
+
+        public static void ResetInputAxes()
+        {
+            axes.Clear();
+            resetFrame = Time.frameCount;
+        }
+
+        internal static void Reset()
+        {
+            keys.Clear();
+            buttons.Clear();
+            axes.Clear();
+            resetFrame = -1;
+        }
+
+        static State Get<K>(Dictionary<K, State> states, K id)
+        {
+            if (!states.TryGetValue(id, out State s)) states[id] = s = new State();
+            return s;
+        }
+
+        static State Find<K>(Dictionary<K, State> states, K id)
+        {
+            states.TryGetValue(id, out State s);
+            return s;
+        }
+
+        static bool IsDown(State s, int frame) { return s.downFrame >= 0 && s.downFrame <= frame && (s.upFrame < s.downFrame || frame < s.upFrame); }
+
+        static void Down(State s)
+        {
+            if (IsDown(s, Time.frameCount + 1)) return;
+            s.downFrame = Time.frameCount + 1;
+        }
+
+        static void Up(State s)
+        {
+            if (!IsDown(s, Time.frameCount + 1)) return;
+            s.upFrame = Time.frameCount + 1;
+        }
+
+        static bool Held(State s) { return s != null && resetFrame != Time.frameCount && IsDown(s, Time.frameCount); }
+
+        static bool WentDown(State s) { return s != null && resetFrame != Time.frameCount && s.downFrame == Time.frameCount; }
+
+        static bool WentUp(State s) { return s != null && resetFrame != Time.frameCount && s.upFrame == Time.frameCount; }
+    }
+}
