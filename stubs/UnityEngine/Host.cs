@@ -12,6 +12,8 @@ namespace UnityEngine
         internal static Action<float> physicsStep = null;
         // Other stand-in pieces clear their statics here when Reset runs.
         internal static event Action onReset;
+        // True while Step runs a frame.
+        internal static bool inFrame;
 
         class InvokeEntry
         {
@@ -52,6 +54,7 @@ namespace UnityEngine
                 if (physics != null) System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(physics.TypeHandle);
             }
 
+            inFrame = true;
             Time.m_unscaledDeltaTime = deltaTime;
             Time.m_deltaTime = deltaTime * Time.timeScale;
             Time.m_unscaledTime += deltaTime;
@@ -84,6 +87,7 @@ namespace UnityEngine
                 destroys.Remove(d);
                 DestroyNow(d.target);
             }
+            inFrame = false;
         }
 
         // Destroys every object (DontDestroyOnLoad ones too) and clears the stand-in's state: a fresh start for a test.
@@ -299,7 +303,6 @@ namespace UnityEngine
 
         internal static void ScheduleDestroy(Object obj, float delay)
         {
-            obj.destroyPending = true;
             destroys.Add(new PendingDestroy { target = obj, due = Time.m_time + delay });
         }
 

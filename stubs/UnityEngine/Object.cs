@@ -9,7 +9,6 @@ namespace UnityEngine
         static int nextInstanceID = 1;
 
         [NonSerialized] internal bool destroyed;
-        [NonSerialized] internal bool destroyPending;
         [NonSerialized] string objectName = "";
         [NonSerialized] readonly int instanceID = nextInstanceID++;
 
@@ -64,7 +63,12 @@ namespace UnityEngine
             GameObject go = target as GameObject;
             if (target is Component c) go = c.gameObject;
             if (go == null) return;
-            go.transform.root.gameObject.dontDestroyOnLoad = true;
+            if (go.transform.parent != null)
+            {
+                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+                return;
+            }
+            go.dontDestroyOnLoad = true;
         }
 
         public static T Instantiate<T>(T original) where T : Object
