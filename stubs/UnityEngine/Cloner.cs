@@ -120,7 +120,8 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializableType(t.GetElementType());
             if (IsList(t)) return IsSerializableType(t.GetGenericArguments()[0]);
             if (IsFramework(t) || t.IsAbstract || t.IsInterface || typeof(Delegate).IsAssignableFrom(t)) return false;
-            return t.Assembly == standIns || t.IsDefined(typeof(SerializableAttribute), false);
+            if (t.IsValueType && t.Assembly == standIns) return true;
+            return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         static void CopyFields(object from, object to, Dictionary<object, object> map, int depth)
