@@ -99,6 +99,7 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             destroys.Clear();
+            errors.Clear();
             Time.Reset();
             PlayerPrefs.DeleteAll();
             Input.Reset();
@@ -188,9 +189,13 @@ namespace UnityEngine
             return received;
         }
 
+        // Exceptions thrown by scripts since the last Reset, for the host's part to read.
+        public static readonly List<Exception> errors = new List<Exception>();
+
         // An exception in a script is written out and the frame goes on, as in Unity.
         internal static void Report(Exception e)
         {
+            errors.Add(e);
             Console.WriteLine(e.ToString());
         }
 
