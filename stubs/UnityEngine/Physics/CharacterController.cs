@@ -1,0 +1,148 @@
+// Stand-in for UnityEngine's CharacterController: an upright capsule collider that Move sweeps against the solid
+// colliders of the scene, stopping at the first one and sliding along it (up to 3 times), as Unity's does.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class CharacterController : Collider
+    {
+        public Vector3 center { get; set; } = Vector3.zero;
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public float slopeLimit { get; set; } = 45f;
+        public float stepOffset { get; set; } = 0.3f;
+        public float skinWidth { get; set; } = 0.08f;
+        public bool detectCollisions { get; set; } = true;
+
+        [field: NonSerialized] public bool isGrounded { get; private set; }
+        [field: NonSerialized] public CollisionFlags collisionFlags { get; private set; }
+        [field: NonSerialized] public Vector3 velocity { get; private set; }
+
+        internal override PhysicsShape WorldShape()
+        {
+            return CapsuleCollider.CapsuleShape(transform, center, radius, height, 1);
+        }
+
+        internal override bool DetectsCollisions => detectCollisions;
+
+        public CollisionFlags Move(Vector3 motion)
+        {
+            if (!enabled || !gameObject.activeInHierarchy) return CollisionFlags.None;
+            var start = transform.position;
+            var solids = Solids(motion.magnitude + stepOffset);
+            var flags = CollisionFlags.None;
+            var rem = motion;
+            float maxSlopeY = (float)Math.Cos(slopeLimit * Mathf.Deg2Rad);
+            for (int i = 0; i < 3; i++)
+            {
+                float len = rem.magnitude;
+                if (len < 1e-6f) break;
+                var dir = rem / len;
+                bool hit = SweepSolids(solids, dir, len, out float dist, out var point, out var normal);
+                transform.position = transform.position + dir * dist;
+                if (!hit) break;
+                var f = Classify(point, normal);
+                rem = dir * (len - dist);
+                if (f == CollisionFlags.Sides && TryStep(solids, ref rem, point))
+                {
+                    flags |= CollisionFlags.Below;
+                    continue;
+                }
+                flags |= f;
+                float into = Vector3.Dot(rem, normal);
+                if (into < 0f) rem -= normal * into;
+                // Too steep to walk up.
+                if (normal.y > 0f && normal.y < maxSlopeY && rem.y > 0f) rem.y = 0f;
+            }
+            float dt = Time.deltaTime;
+            velocity = dt > 0f ? (transform.position - start) / dt : Vector3.zero;
+            collisionFlags = flags;
+            isGrounded = (flags & CollisionFlags.Below) != 0;
+            return flags;
+        }
+
+        // Solid colliders near the capsule that it can bump into (not its own object's or its children's).
+        private List<Collider> Solids(float reach)
+        {
+            var shape = WorldShape().Bounds();
+            var own = new Bounds(shape.center, shape.size + Vector3.one * (2f * (reach + skinWidth) + 0.1f));
+            var list = new List<Collider>();
+            foreach (var c in Object.FindObjectsOfType<Collider>())
+            {
+                if (!c.Counts || c.isTrigger || !c.DetectsCollisions) continue;
+                if (IsSelfOrChild(c.transform)) continue;
+                if (!c.WorldShape().Bounds().Intersects(own)) continue;
+                list.Add(c);
+            }
+            return list;
+        }
+
+        private bool IsSelfOrChild(Transform t)
+        {
+            for (; t != null; t = t.parent)
+                if (t == transform) return true;
+            return false;
+        }
+
+        // First solid the capsule reaches moving along dir, kept skinWidth away. Contacts it only grazes or moves
+        // away from don't stop it.
+        private bool SweepSolids(List<Collider> solids, Vector3 dir, float maxDistance, out float distance, out Vector3 point, out Vector3 normal)
+        {
+            var own = WorldShape();
+            distance = maxDistance;
+            point = normal = Vector3.zero;
+            bool any = false;
+            foreach (var c in solids)
+            {
+                var shape = c.WorldShape();
+                if (!shape.Sweep(own.a, own.b, own.radius + skinWidth, dir, maxDistance, out float d, out var p, out var n, out _))
+                    continue;
+                if (Vector3.Dot(dir, n) > -0.01f) continue;
+                if (d < distance || !any)
+                {
+                    distance = d;
+                    point = p;
+                    normal = n;
+                    any = true;
+                }
+            }
+            return any;
+        }
+
+        // Below: the contact is under the capsule's lower sphere (or the surface is floor-like); Above likewise.
+        private CollisionFlags Classify(Vector3 point, Vector3 normal)
+        {
+            var own = WorldShape();
+            float low = Math.Min(own.a.y, own.b.y), high = Math.Max(own.a.y, own.b.y);
+            if (normal.y > 0.7f || (normal.y > 0.05f && point.y < low - 1e-4f)) return CollisionFlags.Below;
+            if (normal.y < -0.7f || (normal.y < -0.05f && point.y > high + 1e-4f)) return CollisionFlags.Above;
+            return CollisionFlags.Sides;
+        }
+
+        // Climbs a ledge no higher than stepOffset above the capsule's bottom: up, along, back down onto it.
+        private bool TryStep(List<Collider> solids, ref Vector3 rem, Vector3 point)
+        {
+            var own = WorldShape();
+            float bottom = Math.Min(own.a.y, own.b.y) - own.radius - skinWidth;
+            var flat = new Vector3(rem.x, 0f, rem.z);
+            if (stepOffset <= 0f || point.y - bottom > stepOffset || flat.sqrMagnitude < 1e-10f) return false;
+            var before = transform.position;
+            SweepSolids(solids, Vector3.up, stepOffset, out float up, out _, out _);
+            transform.position = transform.position + Vector3.up * up;
+            float flen = flat.magnitude;
+            SweepSolids(solids, flat / flen, flen, out float along, out _, out _);
+            transform.position = transform.position + flat / flen * along;
+            bool landed = SweepSolids(solids, Vector3.down, up + skinWidth, out float down, out var p, out var n)
+                && Classify(p, n) == CollisionFlags.Below;
+            if (!landed || along < 1e-5f)
+            {
+                transform.position = before;
+                return false;
+            }
+            transform.position = transform.position + Vector3.down * down;
+            rem = flat / flen * (flen - along);
+            return true;
+        }
+    }
+}
