@@ -44,7 +44,7 @@ namespace UnityEngine
                 if (!hit) break;
                 var f = Classify(point, normal);
                 rem = dir * (len - dist);
-                if (f == CollisionFlags.Sides && TryStep(solids, ref rem, point))
+                if (f != CollisionFlags.Above && normal.y < maxSlopeY && TryStep(solids, ref rem, point))
                 {
                     flags |= CollisionFlags.Below;
                     continue;

@@ -6,6 +6,8 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
 
+        internal override bool IsEnabled() { return enabled; }
+
         // The Rigidbody on this object or the nearest parent that has one.
         public Rigidbody attachedRigidbody
         {

@@ -189,10 +189,14 @@ namespace UnityEngine
         // Trigger pairs that overlapped at the last step.
         [NonSerialized] private static HashSet<(Collider, Collider)> s_TriggerPairs = new HashSet<(Collider, Collider)>(new PairComparer());
 
-        [ModuleInitializer]
-        internal static void Hook()
+        static Physics()
         {
             Host.physicsStep = Simulate;
+            Host.onReset += () =>
+            {
+                s_TriggerPairs.Clear();
+                gravity = new Vector3(0f, -9.81f, 0f);
+            };
         }
 
         internal static void Simulate(float dt)
