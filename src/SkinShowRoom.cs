@@ -24,7 +24,7 @@ public class SkinShowRoom : ButtonInteractable
 
         //Check if player has to spawn in this point
         var gm = GameMaster.main;
-        if(gm != null && (gm.LocalGameData.gamebools_01 & (uint)BoolSwitche_1.spawnPoint_skinChangerReturn) > 0 )
+        if(gm != null && (gm.LocalGameData.gamebools_01 & (uint)GameBools01.spawnPoint_skinChangerReturn) > 0 )
         {
             var player = GameObject.FindGameObjectWithTag("Player").transform;
             player.SetParent(null);
@@ -33,7 +33,7 @@ public class SkinShowRoom : ButtonInteractable
 
             CameraView.main.HardReset();
 
-            gm.LocalGameData.gamebools_01 ^= (uint) BoolSwitche_1.spawnPoint_skinChangerReturn;
+            gm.LocalGameData.gamebools_01 ^= (uint) GameBools01.spawnPoint_skinChangerReturn;
             gm.SaveGameData();
         }
 
@@ -72,9 +72,9 @@ public class SkinShowRoom : ButtonInteractable
         uint flags = GameMaster.main.LocalGameData.gamebools_01;
         if (returnToLevel00)
         {
-            flags |= (uint) BoolSwitche_1.spawnPoint_skinChangerReturn;
+            flags |= (uint) GameBools01.spawnPoint_skinChangerReturn;
         }else{
-            flags &= ~(uint)BoolSwitche_1.spawnPoint_skinChangerReturn;
+            flags &= ~(uint)GameBools01.spawnPoint_skinChangerReturn;
         }
 
         //Save Current Coins and Flags

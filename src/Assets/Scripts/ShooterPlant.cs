@@ -106,7 +106,7 @@ public class ShooterPlant : MonoBehaviour, IKillable
 
         _predVariation = predictionFactor + (Mathf.PerlinNoise(Time.time, rdmValue) - 0.5f) * 2 * predictionVariation;
 
-        if (Singleton<GameMaster>.main.state != _GameState.idle && Singleton<GameMaster>.main.state != _GameState.secPlayer)
+        if (Singleton<GameMaster>.main.state != _GameState.play && Singleton<GameMaster>.main.state != _GameState.secPlayer)
             return;
 
         if (targets.Count <= 0)

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 using System.Collections.Generic;
 using System;
 using FMODUnity;

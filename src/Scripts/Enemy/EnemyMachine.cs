@@ -217,7 +217,7 @@ public class EnemyMachine : StateMachine<EnemyMachine>, IKillable, IPressable, I
     private void Update ()
     {
 		// Outside of the running states the enemy stands still
-        if (Singleton<GameMaster>.main.state != _GameState.Running && Singleton<GameMaster>.main.state != _GameState.secPlayer)
+        if (Singleton<GameMaster>.main.state != _GameState.play && Singleton<GameMaster>.main.state != _GameState.secPlayer)
 		{
 			agent.SetDestination(transform.position);
 			anim.SetFloat("speed", 0);
@@ -256,7 +256,7 @@ public class EnemyMachine : StateMachine<EnemyMachine>, IKillable, IPressable, I
     protected virtual void FixedUpdate ()
     {
 		// Outside of the running states the enemy stands still
-        if (Singleton<GameMaster>.main.state != _GameState.Running && Singleton<GameMaster>.main.state != _GameState.secPlayer) return;
+        if (Singleton<GameMaster>.main.state != _GameState.play && Singleton<GameMaster>.main.state != _GameState.secPlayer) return;
 		// Current state callback
 		currentState.FixedUpdateState();
     }

@@ -5,7 +5,6 @@ using FMODUnity;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;
-using UnityEngine.Serialization;
 
 [RequireComponent(typeof(ShowContextButton))]
 public class GrabbableObject : MonoBehaviour, IGrabbable, IPressable, IKillable, IRestorable, IResidual

@@ -160,7 +160,7 @@ public class LevelSelectManager : Singleton<LevelSelectManager> {
         foreach (KeyValuePair<int, LevelData> lv in localGameData.levels)
         {
             // Condición para los nuevos niveles que se metan en el futuro
-            if(lv.Key > levels.Count)
+            if(lv.Key >= levels.Count)
             {
                 GameFinished(localGameData.newLv);
                 break;

@@ -357,7 +357,7 @@ public class SkinChanger : MonoBehaviour
 
         yield return new WaitForSeconds(1.2f);
 
-        if ((GameMaster.main.LocalGameData.gamebools_01 & (uint)GameBools_01.LeftMemory_00) > 0)
+        if ((GameMaster.main.LocalGameData.gamebools_01 & (uint)GameBools01.spawnPoint_skinChangerReturn) > 0)
         {
             Utils.CallScene(level00SceneName);
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using UnityEngine.Events;
-using Framework;
 
 using FMODUnity;
 

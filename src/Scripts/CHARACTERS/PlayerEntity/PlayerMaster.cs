@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening;
 using FMODUnity;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
-using UnityEngine.InputSystem.DualShock;
 using FMOD.Studio;
 
 
@@ -374,7 +372,7 @@ public class PlayerMaster : StateMachine<PlayerMaster>, IKillable
 
 	internal void JumpAction( InputAction.CallbackContext callback )
 	{
-		if( Singleton<GameMaster>.main.state != _GameState.gameplay || Singleton<GameMaster>.main.JumpButtonOverridden )
+		if( Singleton<GameMaster>.main.state != _GameState.play || Singleton<GameMaster>.main.JumpButtonOverridden )
 			return;
 
 		ChangeState(jumpingState);
@@ -876,7 +874,7 @@ public class PlayerMaster : StateMachine<PlayerMaster>, IKillable
 		if( Time.time < nextDamage )
 			return;
 
-		if (Singleton<GameMaster>.main.state != _GameState.gameplay && Singleton<GameMaster>.main.state != _GameState.secPlayer)
+		if (Singleton<GameMaster>.main.state != _GameState.play && Singleton<GameMaster>.main.state != _GameState.secPlayer)
 			return;
 
 		// if this kind of object CAN'T damage the player

@@ -311,7 +311,7 @@ public class RaccooCloneMaster : StateMachine<RaccooCloneMaster>, IKillable {
     // Update is called once per frame
     void Update() {
         if(GameMaster.main.isPaused) return;
-        if(!inTransition && GameMaster.main.state == _GameState.player) currentState.UpdateState();
+        if(!inTransition && GameMaster.main.state == _GameState.play) currentState.UpdateState();
         
         GroundChecker();
         WaterLevelChecker();
@@ -324,13 +324,13 @@ public class RaccooCloneMaster : StateMachine<RaccooCloneMaster>, IKillable {
     }
 
     void LateUpdate() {
-        if(GameMaster.main.isPaused || GameMaster.main.state != _GameState.player) return;
+        if(GameMaster.main.isPaused || GameMaster.main.state != _GameState.play) return;
         if(!inTransition) currentState.LateUpdateState();
     }
 
     void FixedUpdate() {
         if(GameMaster.main.isPaused) return;
-        if(!inTransition && GameMaster.main.state == _GameState.player) currentState.FixedUpdateState();
+        if(!inTransition && GameMaster.main.state == _GameState.play) currentState.FixedUpdateState();
         sc.SC_Update();
     }
 
@@ -563,7 +563,7 @@ public class RaccooCloneMaster : StateMachine<RaccooCloneMaster>, IKillable {
     }
 
     internal void JumpClone(UnityEngine.InputSystem.InputAction.CallbackContext callback){ 
-        if(GameMaster.main.state != _GameState.player || GameMaster.main.JumpButtonOverridden) return;
+        if(GameMaster.main.state != _GameState.play || GameMaster.main.JumpButtonOverridden) return;
         ChangeState(jumpingState);
     }
 
@@ -693,7 +693,7 @@ public class RaccooCloneMaster : StateMachine<RaccooCloneMaster>, IKillable {
 
     public void ApplyDamage(int damage, Vector3 damageDir, ObjectKind kind){
         if(Time.time < nextDamage ) return;
-        if(GameMaster.main.state != _GameState.secPlayer && GameMaster.main.state != _GameState.player) return;
+        if(GameMaster.main.state != _GameState.secPlayer && GameMaster.main.state != _GameState.play) return;
 		if((receiveDamageFrom & kind) <= 0) return;
 
         ChangeState(deadState);

@@ -317,7 +317,7 @@ public class PlayerPru : StateMachine<PlayerPru>, IKillable, IRestorable
 
   internal void SwapAction(InputAction.CallbackContext callback)
   {
-    if (Singleton<GameMaster>.main.state != _GameState.gameplay && Singleton<GameMaster>.main.state != _GameState.secPlayer)
+    if (Singleton<GameMaster>.main.state != _GameState.play && Singleton<GameMaster>.main.state != _GameState.secPlayer)
       return;
     if (currentState == deadState) return;
 

@@ -44,7 +44,7 @@ public class UISacisBook : ButtonInteractable
         yield return null;
 
         gd = GameMaster.main.LocalGameData;
-        canShowPictures = (gd.gamebools_01 & (uint)GameBools_01.BookSaciPictures) != 0;
+        canShowPictures = (gd.gamebools_01 & (uint)GameBools01.BookSaciPictures) != 0;
 
         frames.Sort();
 

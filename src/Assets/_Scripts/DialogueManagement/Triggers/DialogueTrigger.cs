@@ -28,7 +28,7 @@ public class DialogueTrigger : MonoBehaviour
 
         triggered = true;
         onTriggerDialogueEvent.Invoke();
-        if (actionTag != ActionTag.None)
+        if (actionTag != ActionTag.none)
             ContextControl.main.Remove(actionTag, inButton.AButton);
 
         if (dialogueRoot == null)
@@ -63,8 +63,8 @@ public class DialogueTrigger : MonoBehaviour
         }
         else
         {
-            if (actionTag != ActionTag.None)
-                ContextControl.main.Add(actionTag, Priority.Highest, inButton.AButton);
+            if (actionTag != ActionTag.none)
+                ContextControl.main.Add(actionTag, ContextPriority.Highest, inButton.AButton);
             InputControl.current.Main.AButton.started += AButtonAction;
         }
     }
@@ -79,7 +79,7 @@ public class DialogueTrigger : MonoBehaviour
 
         isActive = false;
         InputControl.current.Main.AButton.started -= AButtonAction;
-        if (actionTag != ActionTag.None)
+        if (actionTag != ActionTag.none)
             ContextControl.main.Remove(actionTag, inButton.AButton);
     }
     private void AButtonAction(InputAction.CallbackContext callback)

@@ -9,7 +9,7 @@ public class TriggerTest : MonoBehaviour
         if (!other.CompareTag("Player"))
             return;
 
-        ContextControl.main.Add(ActionTag.toTalk, Priority.Highest, inButton.AButton);
+        ContextControl.main.Add(ActionTag.toTalk, ContextPriority.Highest, inButton.AButton);
         StartCoroutine(WaitInput());
     }
     private void OnTriggerExit(Collider other)

@@ -27,7 +27,7 @@ public class EnemyPatrolState : State<EnemyMachine>
         float dSqr = owner.GetTargetSqrDistance();
         bool canSee = owner.CanSeeTarget(owner.patrolMinSight);
 
-        if (dSqr < 3 && Singleton<GameMaster>.main.state == _GameState.Running)
+        if (dSqr < 3 && Singleton<GameMaster>.main.state == _GameState.play)
         {
             owner.ChangeState(owner.chaseState);
             return;
@@ -35,7 +35,7 @@ public class EnemyPatrolState : State<EnemyMachine>
 
         if (dSqr < owner.patrolMinDistance * owner.patrolMinDistance && canSee)
         {
-            if (Singleton<GameMaster>.main.state == _GameState.Running || Singleton<GameMaster>.main.state == _GameState.secPlayer)
+            if (Singleton<GameMaster>.main.state == _GameState.play || Singleton<GameMaster>.main.state == _GameState.secPlayer)
             {
                 if (owner.mainWalkableArea != null && owner.walkableAreaList.Count > 0)
                 {

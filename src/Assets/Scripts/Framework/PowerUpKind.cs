@@ -1,0 +1,7 @@
+public enum PowerUpKind
+{
+    vision,
+    invincibility,
+    doubleJump,
+    iceShoes
+}

@@ -1,0 +1,1 @@
+public enum InputType { keyboard, gamepad }

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class SfxClip
+{
+    public AudioClip clip;
+    public float volume = 1f;
+}

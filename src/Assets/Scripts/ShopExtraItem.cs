@@ -1,0 +1,37 @@
+// One bit per extra item bought in the shop, saved in GameData.shopItem
+[System.Flags]
+public enum ShopExtraItem : uint
+{
+    item_01 = 1u << 0,
+    item_02 = 1u << 1,
+    item_03 = 1u << 2,
+    item_04 = 1u << 3,
+    item_05 = 1u << 4,
+    item_06 = 1u << 5,
+    item_07 = 1u << 6,
+    item_08 = 1u << 7,
+    item_09 = 1u << 8,
+    item_10 = 1u << 9,
+    item_11 = 1u << 10,
+    item_12 = 1u << 11,
+    item_13 = 1u << 12,
+    item_14 = 1u << 13,
+    item_15 = 1u << 14,
+    item_16 = 1u << 15,
+    item_17 = 1u << 16,
+    item_18 = 1u << 17,
+    item_19 = 1u << 18,
+    item_20 = 1u << 19,
+    item_21 = 1u << 20,
+    item_22 = 1u << 21,
+    item_23 = 1u << 22,
+    item_24 = 1u << 23,
+    item_25 = 1u << 24,
+    item_26 = 1u << 25,
+    item_27 = 1u << 26,
+    item_28 = 1u << 27,
+    item_29 = 1u << 28,
+    item_30 = 1u << 29,
+    item_31 = 1u << 30,
+    item_32 = 1u << 31
+}

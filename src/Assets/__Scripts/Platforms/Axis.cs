@@ -1,0 +1,1 @@
+public enum Axis { x, y, z }

@@ -1,0 +1,37 @@
+// One bit per diary page, saved in GameData.drPag
+[System.Flags]
+public enum DiaryPageID : uint
+{
+    page_01 = 1u << 0,
+    page_02 = 1u << 1,
+    page_03 = 1u << 2,
+    page_04 = 1u << 3,
+    page_05 = 1u << 4,
+    page_06 = 1u << 5,
+    page_07 = 1u << 6,
+    page_08 = 1u << 7,
+    page_09 = 1u << 8,
+    page_10 = 1u << 9,
+    page_11 = 1u << 10,
+    page_12 = 1u << 11,
+    page_13 = 1u << 12,
+    page_14 = 1u << 13,
+    page_15 = 1u << 14,
+    page_16 = 1u << 15,
+    page_17 = 1u << 16,
+    page_18 = 1u << 17,
+    page_19 = 1u << 18,
+    page_20 = 1u << 19,
+    page_21 = 1u << 20,
+    page_22 = 1u << 21,
+    page_23 = 1u << 22,
+    page_24 = 1u << 23,
+    page_25 = 1u << 24,
+    page_26 = 1u << 25,
+    page_27 = 1u << 26,
+    page_28 = 1u << 27,
+    page_29 = 1u << 28,
+    page_30 = 1u << 29,
+    page_31 = 1u << 30,
+    page_32 = 1u << 31
+}

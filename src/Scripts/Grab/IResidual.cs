@@ -1,0 +1,5 @@
+// The object an enemy leaves behind when it dies
+public interface IResidual
+{
+    void ConfigureResidual();
+}

@@ -1,0 +1,37 @@
+// One bit per skin, saved in GameData.skins, activeSkin and skinsUsed; 0 is the default skin
+[System.Flags]
+public enum SkinID : uint
+{
+    skin_00 = 1u << 0,
+    skin_01 = 1u << 1,
+    skin_02 = 1u << 2,
+    cangaco = 1u << 3,
+    skin_04 = 1u << 4,
+    skin_05 = 1u << 5,
+    skull = 1u << 6,
+    pirate = 1u << 7,
+    skin_08 = 1u << 8,
+    skin_09 = 1u << 9,
+    skin_10 = 1u << 10,
+    skin_11 = 1u << 11,
+    zombie = 1u << 12,
+    skin_13 = 1u << 13,
+    miranda = 1u << 14,
+    skin_15 = 1u << 15,
+    skin_16 = 1u << 16,
+    skin_17 = 1u << 17,
+    skin_18 = 1u << 18,
+    skin_19 = 1u << 19,
+    skin_20 = 1u << 20,
+    skin_21 = 1u << 21,
+    skin_22 = 1u << 22,
+    skin_23 = 1u << 23,
+    skin_24 = 1u << 24,
+    skin_25 = 1u << 25,
+    skin_26 = 1u << 26,
+    skin_27 = 1u << 27,
+    skin_28 = 1u << 28,
+    skin_29 = 1u << 29,
+    skin_30 = 1u << 30,
+    skin_31 = 1u << 31
+}

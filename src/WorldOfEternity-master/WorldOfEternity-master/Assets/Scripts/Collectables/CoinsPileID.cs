@@ -1,0 +1,37 @@
+// One bit per coins pile, saved in GameData.piles
+[System.Flags]
+public enum CoinsPileID : uint
+{
+    pile_01 = 1u << 0,
+    pile_02 = 1u << 1,
+    pile_03 = 1u << 2,
+    pile_04 = 1u << 3,
+    pile_05 = 1u << 4,
+    pile_06 = 1u << 5,
+    pile_07 = 1u << 6,
+    pile_08 = 1u << 7,
+    pile_09 = 1u << 8,
+    pile_10 = 1u << 9,
+    pile_11 = 1u << 10,
+    pile_12 = 1u << 11,
+    pile_13 = 1u << 12,
+    pile_14 = 1u << 13,
+    pile_15 = 1u << 14,
+    pile_16 = 1u << 15,
+    pile_17 = 1u << 16,
+    pile_18 = 1u << 17,
+    pile_19 = 1u << 18,
+    pile_20 = 1u << 19,
+    pile_21 = 1u << 20,
+    pile_22 = 1u << 21,
+    pile_23 = 1u << 22,
+    pile_24 = 1u << 23,
+    pile_25 = 1u << 24,
+    pile_26 = 1u << 25,
+    pile_27 = 1u << 26,
+    pile_28 = 1u << 27,
+    pile_29 = 1u << 28,
+    pile_30 = 1u << 29,
+    pile_31 = 1u << 30,
+    pile_32 = 1u << 31
+}

@@ -1,0 +1,37 @@
+// One bit per chessboard tile of one colour, saved in GameData.tiles_w / tiles_b
+[System.Flags]
+public enum Tiles : uint
+{
+    tA1 = 1u << 0,
+    tA2 = 1u << 1,
+    tA3 = 1u << 2,
+    tA4 = 1u << 3,
+    tB1 = 1u << 4,
+    tB2 = 1u << 5,
+    tB3 = 1u << 6,
+    tB4 = 1u << 7,
+    tC1 = 1u << 8,
+    tC2 = 1u << 9,
+    tC3 = 1u << 10,
+    tC4 = 1u << 11,
+    tD1 = 1u << 12,
+    tD2 = 1u << 13,
+    tD3 = 1u << 14,
+    tD4 = 1u << 15,
+    tE1 = 1u << 16,
+    tE2 = 1u << 17,
+    tE3 = 1u << 18,
+    tE4 = 1u << 19,
+    tF1 = 1u << 20,
+    tF2 = 1u << 21,
+    tF3 = 1u << 22,
+    tF4 = 1u << 23,
+    tG1 = 1u << 24,
+    tG2 = 1u << 25,
+    tG3 = 1u << 26,
+    tG4 = 1u << 27,
+    tH1 = 1u << 28,
+    tH2 = 1u << 29,
+    tH3 = 1u << 30,
+    tH4 = 1u << 31
+}

@@ -1,0 +1,37 @@
+// One bit per world map crossing (WorldMapObstacle), saved in GameData.crossings
+[System.Flags]
+public enum Crossings : uint
+{
+    crossing_01 = 1u << 0,
+    crossing_02 = 1u << 1,
+    crossing_03 = 1u << 2,
+    crossing_04 = 1u << 3,
+    crossing_05 = 1u << 4,
+    crossing_06 = 1u << 5,
+    crossing_07 = 1u << 6,
+    crossing_08 = 1u << 7,
+    crossing_09 = 1u << 8,
+    crossing_10 = 1u << 9,
+    crossing_11 = 1u << 10,
+    crossing_12 = 1u << 11,
+    crossing_13 = 1u << 12,
+    crossing_14 = 1u << 13,
+    crossing_15 = 1u << 14,
+    crossing_16 = 1u << 15,
+    crossing_17 = 1u << 16,
+    crossing_18 = 1u << 17,
+    crossing_19 = 1u << 18,
+    crossing_20 = 1u << 19,
+    crossing_21 = 1u << 20,
+    crossing_22 = 1u << 21,
+    crossing_23 = 1u << 22,
+    crossing_24 = 1u << 23,
+    crossing_25 = 1u << 24,
+    crossing_26 = 1u << 25,
+    crossing_27 = 1u << 26,
+    crossing_28 = 1u << 27,
+    crossing_29 = 1u << 28,
+    crossing_30 = 1u << 29,
+    crossing_31 = 1u << 30,
+    crossing_32 = 1u << 31
+}
