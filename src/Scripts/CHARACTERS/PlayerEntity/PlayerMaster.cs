@@ -617,7 +617,7 @@ public class PlayerMaster : StateMachine<PlayerMaster>, IKillable
 		{
 			// update any acheievement
 			if( grabbedObj.GetKind() == ObjectKind.mushroom && Singleton<SteamAchievementsManager>.main != null )
-				Singleton<SteamAchievementsManager>.main.IncrementStatValue(SteamStats_APIname.stat_thrownMushrooms);
+				Singleton<SteamAchievementsManager>.main.IncrementStatValue(SteamStats_APIname.stat_thrownMushrooms, 1);
 
 			// drop, and receive the correct direction
 			grabbedObj.Drop(transform.forward + Vector3.up * .15f , throwPower);
