@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SurfaceFriction : MonoBehaviour
+{
+    public float friction = 1f;
+}
