@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class ChessTilesManager : UIAnimated {
     // one icon per TileLocalID bit: top, left, bottom, right
-    [Header("Tiles"), SerializeField] GameObject[] tileIcons = new GameObject[4];
+    [Header("Tiles"), SerializeField] GameObject[] tileIcons;
 
     [Header("Pieces"), SerializeField] Image pawnIcon;
     [SerializeField] Image majorPieceIcon;
