@@ -1,0 +1,11 @@
+// Stand-in for UnityEngine's CanvasGroup: keeps alpha and the interaction switches of a UI group.
+namespace UnityEngine
+{
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha = 1f;
+        public bool interactable = true;
+        public bool blocksRaycasts = true;
+        public bool ignoreParentGroups;
+    }
+}
