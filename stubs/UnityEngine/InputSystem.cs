@@ -30,6 +30,23 @@ namespace UnityEngine.InputSystem
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
+        // Host.Reset: every control released, every action as newly made (disabled, no callbacks).
+        static InputAction()
+        {
+            Host.onReset += () =>
+            {
+                controlValues.Clear();
+                foreach (var reference in actions)
+                {
+                    if (!reference.TryGetTarget(out InputAction action))
+                        continue;
+                    action.m_Phase = InputActionPhase.Disabled;
+                    action.performedFrame = -1;
+                    action.started = action.performed = action.canceled = null;
+                }
+            };
+        }
+
         public InputAction(string name = null, string binding = null)
         {
             this.name = name;
@@ -178,7 +195,10 @@ namespace UnityEngine.InputSystem
 
     public class Keyboard : InputDevice
     {
-        Keyboard() : base("Keyboard") { }
+        Keyboard() : base("Keyboard")
+        {
+            Host.onReset += () => onTextInput = null;
+        }
 
         public static Keyboard current { get; } = new Keyboard();
 
@@ -197,6 +217,16 @@ namespace UnityEngine.InputSystem
         static readonly List<Gamepad> gamepads = new List<Gamepad>();
 
         Gamepad(string layout) : base(layout) { }
+
+        // Host.Reset: no gamepad plugged in.
+        static Gamepad()
+        {
+            Host.onReset += () =>
+            {
+                gamepads.Clear();
+                current = null;
+            };
+        }
 
         public static Gamepad current { get; private set; }
         public static IReadOnlyList<Gamepad> all => gamepads;
@@ -259,6 +289,11 @@ namespace UnityEngine.InputSystem.Users
     public struct InputUser
     {
         public static event Action<InputUser, InputUserChange, InputDevice> onChange;
+
+        static InputUser()
+        {
+            Host.onReset += () => onChange = null;
+        }
 
         // Stand-in only: the host's part reports a change of the player's devices (e.g. a gamepad paired).
         public static void NotifyChange(InputUserChange change, InputDevice device)

@@ -32,6 +32,18 @@ namespace UnityEngine.SceneManagement
         static int lastHandle;
         static Scene activeScene = new Scene("", -1, ++lastHandle);
 
+        // Host.Reset: back to the first scene, no listeners, no build list.
+        static SceneManager()
+        {
+            Host.onReset += () =>
+            {
+                activeScene = new Scene("", -1, ++lastHandle);
+                scenesInBuild.Clear();
+                sceneLoaded = null;
+                sceneUnloaded = null;
+            };
+        }
+
         // Stand-in only: the scene names of the build settings, in build index order (the host's part fills it).
         public static List<string> scenesInBuild { get; } = new List<string>();
 
@@ -60,6 +72,7 @@ namespace UnityEngine.SceneManagement
             }
             sceneUnloaded?.Invoke(oldScene);
             activeScene = new Scene(sceneName, buildIndex, ++lastHandle);
+            Time.ResetLevelLoadTime();
             sceneLoaded?.Invoke(activeScene, LoadSceneMode.Single);
         }
     }
