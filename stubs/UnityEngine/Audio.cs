@@ -35,12 +35,3 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale) { oneShots.Add((clip, volumeScale)); }
     }
 }
-
-// Stand-in for Unity's audio mixer assets (UnityEngine.Audio): a snapshot is an asset the game holds references to;
-// no sound is mixed.
-namespace UnityEngine.Audio
-{
-    public class AudioMixerSnapshot : Object
-    {
-    }
-}
