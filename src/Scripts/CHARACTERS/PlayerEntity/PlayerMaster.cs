@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening;
 using FMODUnity;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
-using UnityEngine.InputSystem.DualShock;
 using FMOD.Studio;
 
 
@@ -374,7 +372,7 @@ public class PlayerMaster : StateMachine<PlayerMaster>, IKillable
 
 	internal void JumpAction( InputAction.CallbackContext callback )
 	{
-		if( Singleton<GameMaster>.main.state != _GameState.gameplay || Singleton<GameMaster>.main.JumpButtonOverridden )
+		if( Singleton<GameMaster>.main.state != _GameState.play || Singleton<GameMaster>.main.JumpButtonOverridden )
 			return;
 
 		ChangeState(jumpingState);
@@ -617,7 +615,7 @@ public class PlayerMaster : StateMachine<PlayerMaster>, IKillable
 		{
 			// update any acheievement
 			if( grabbedObj.GetKind() == ObjectKind.mushroom && Singleton<SteamAchievementsManager>.main != null )
-				Singleton<SteamAchievementsManager>.main.IncrementStatValue(SteamStats_APIname.stat_thrownMushrooms);
+				Singleton<SteamAchievementsManager>.main.IncrementStatValue(SteamStats_APIname.stat_thrownMushrooms, 1);
 
 			// drop, and receive the correct direction
 			grabbedObj.Drop(transform.forward + Vector3.up * .15f , throwPower);
@@ -876,7 +874,7 @@ public class PlayerMaster : StateMachine<PlayerMaster>, IKillable
 		if( Time.time < nextDamage )
 			return;
 
-		if (Singleton<GameMaster>.main.state != _GameState.gameplay && Singleton<GameMaster>.main.state != _GameState.secPlayer)
+		if (Singleton<GameMaster>.main.state != _GameState.play && Singleton<GameMaster>.main.state != _GameState.secPlayer)
 			return;
 
 		// if this kind of object CAN'T damage the player
