@@ -1,0 +1,48 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class W10RotatorsTests : GameTest
+    {
+        [Fact]
+        public void W10_Rotators()
+        {
+            var rotate = Make<Rotate>();
+            rotate.gameObject.AddComponent<MeshRenderer>();
+            rotate.speed = 90f;
+            var cogs = Make<RotatingCogs>();
+            var cog = new GameObject("cog").transform;
+            cogs.cogs.Add(new RotatingCogs.Cog { cogTransform = cog, minAngle = 0, maxAngle = 90, axis = RotatingCogs.A.z });
+            cogs.moveTime = 1f;
+            var sine = Make<SineMoveWithCurve>("sine", new Vector3(0, 2, 0));
+
+            Host.Run(.5f);
+            Assert.InRange(rotate.transform.eulerAngles.y, 40f, 50f);
+            Assert.InRange(cog.localEulerAngles.z, 1f, 89f);
+            float y = sine.transform.position.y;
+            Assert.NotEqual(2f, y);
+            Assert.InRange(y, 1.75f, 2.25f);
+
+            Host.Run(1f);
+            Assert.InRange(rotate.transform.eulerAngles.y, 130f, 140f);
+        }
+
+        [Fact]
+        public void HiddenRotatorsWait()
+        {
+            var rotate = Make<Rotate>();
+            var rend = rotate.gameObject.AddComponent<MeshRenderer>();
+            rend.enabled = false;
+            var cogs = Make<RotatingCogs>();
+            var cog = new GameObject("cog").transform;
+            cogs.cogs.Add(new RotatingCogs.Cog { cogTransform = cog, maxAngle = 90 });
+            cogs.rendRef = rend;
+            cogs.disableWhenNotVisible = true;
+
+            Host.Run(.5f);
+            Assert.Equal(Quaternion.identity, rotate.transform.rotation);
+            Assert.Equal(Quaternion.identity, cog.localRotation);
+        }
+    }
+}
