@@ -144,7 +144,7 @@ public class HudTests : IDisposable
         Assert.Equal(1f, units[0].fillAmount);
         Assert.InRange(units[1].fillAmount, .4f, .6f);
         Assert.Equal(0f, units[2].fillAmount);
-        Assert.Equal(1, RuntimeManager.played.FindAll(e => e.path == "event:/UI/BreathUnit").Count);
+        Assert.Single(RuntimeManager.played.FindAll(e => e.path == "event:/UI/BreathUnit"));
 
         // paused (a cutscene) it keeps its breath
         bar.SetBreathPause(true);
@@ -224,6 +224,7 @@ public class HudTests : IDisposable
         }
         Set(tiles, "tileIcons", icons);
         gm.chessTilesManager = tiles;
+        new GameObject("CheckpointManager").AddComponent<CheckpointManager>();
         GameObject piece = new GameObject("MajorPiece");
         piece.SetActive(false);
         gm.hiddenMajorPiece = piece.AddComponent<ChessMajorPiece>();
