@@ -212,6 +212,8 @@ namespace UnityEngine
             var colliders = new List<Collider>();
             var shapes = new List<PhysicsShape>();
             var boxes = new List<Bounds>();
+            var bodies = new List<Rigidbody>();
+            var moving = new List<bool>();   // has a Rigidbody or is a CharacterController
             foreach (var c in Object.FindObjectsOfType<Collider>())
             {
                 if (!c.Counts || !c.DetectsCollisions) continue;
@@ -219,22 +221,26 @@ namespace UnityEngine
                 var s = c.WorldShape();
                 shapes.Add(s);
                 boxes.Add(s.Bounds());
+                var rb = c.attachedRigidbody;
+                bodies.Add(rb);
+                moving.Add(rb != null || c is CharacterController);
             }
             var now = new HashSet<(Collider, Collider)>(new PairComparer());
             for (int i = 0; i < colliders.Count; i++)
-                for (int j = i + 1; j < colliders.Count; j++)
+            {
+                if (!colliders[i].isTrigger) continue;
+                for (int j = 0; j < colliders.Count; j++)
                 {
+                    if (i == j || (colliders[j].isTrigger && j < i)) continue;
                     Collider a = colliders[i], b = colliders[j];
-                    if (!a.isTrigger && !b.isTrigger) continue;
+                    if (!moving[i] && !moving[j]) continue;
                     if (a.gameObject == b.gameObject) continue;
-                    Rigidbody ra = a.attachedRigidbody, rbB = b.attachedRigidbody;
-                    if (ra == null && rbB == null && !(a is CharacterController) && !(b is CharacterController)) continue;
-                    if (ra != null && ra == rbB) continue;
+                    if (bodies[i] != null && bodies[i] == bodies[j]) continue;
                     if (!boxes[i].Intersects(boxes[j])) continue;
                     if (!shapes[i].Overlaps(shapes[j])) continue;
-                    if (!a.isTrigger) (a, b) = (b, a);
                     now.Add((a, b));
                 }
+            }
             var entered = new List<(Collider, Collider)>();
             foreach (var p in now) if (!s_TriggerPairs.Contains(p)) entered.Add(p);
             var exited = new List<(Collider, Collider)>();

@@ -113,11 +113,35 @@ namespace UnityEngine
                 onSegment = p;
                 return BoxPointDistance(p, out surface, out normal);
             }
-            // The distance to a convex set is convex along the segment.
-            var self = this;
-            float u = MinimizeConvex(t => self.BoxPointDistance(p + (q - p) * t, out _, out _), 0f, 1f, 40);
+            // The distance to a convex set is convex along the segment: golden-section search in the box's frame.
+            var dp = p - center;
+            var lp = new Vector3(Vector3.Dot(dp, axisX), Vector3.Dot(dp, axisY), Vector3.Dot(dp, axisZ));
+            var dq = q - center;
+            var lq = new Vector3(Vector3.Dot(dq, axisX), Vector3.Dot(dq, axisY), Vector3.Dot(dq, axisZ)) - lp;
+            float tolerance = 1e-5f / (q - p).magnitude;
+            const float g = 0.618034f;
+            float lo = 0f, hi = 1f;
+            float x1 = hi - g, x2 = g;
+            float f1 = LocalBoxDistance(lp + lq * x1), f2 = LocalBoxDistance(lp + lq * x2);
+            for (int i = 0; i < 40 && hi - lo > tolerance; i++)
+            {
+                if (f1 <= f2) { hi = x2; x2 = x1; f2 = f1; x1 = hi - g * (hi - lo); f1 = LocalBoxDistance(lp + lq * x1); }
+                else { lo = x1; x1 = x2; f1 = f2; x2 = lo + g * (hi - lo); f2 = LocalBoxDistance(lp + lq * x2); }
+            }
+            float u = (lo + hi) * 0.5f;
+            float fu = LocalBoxDistance(lp + lq * u);
+            if (LocalBoxDistance(lp) < fu) { u = 0f; fu = LocalBoxDistance(lp); }
+            if (LocalBoxDistance(lp + lq) < fu) u = 1f;
             onSegment = p + (q - p) * u;
             return BoxPointDistance(onSegment, out surface, out normal);
+        }
+
+        // Signed distance to the box of a point given in the box's frame.
+        private float LocalBoxDistance(Vector3 l)
+        {
+            float qx = Math.Abs(l.x) - half.x, qy = Math.Abs(l.y) - half.y, qz = Math.Abs(l.z) - half.z;
+            float ox = Math.Max(qx, 0f), oy = Math.Max(qy, 0f), oz = Math.Max(qz, 0f);
+            return (float)Math.Sqrt(ox * ox + oy * oy + oz * oz) + Math.Min(Math.Max(qx, Math.Max(qy, qz)), 0f);
         }
 
         // ---- overlaps ----
@@ -267,7 +291,7 @@ namespace UnityEngine
             if (F(maxDistance) <= 0f) hi = maxDistance;
             else
             {
-                float tm = MinimizeConvex(F, 0f, maxDistance, 60);
+                float tm = MinimizeConvex(F, 0f, maxDistance, 1e-5f);
                 if (F(tm) > 0f)
                 {
                     point = normal = Vector3.zero;
@@ -276,7 +300,7 @@ namespace UnityEngine
                 hi = tm;
             }
             float lo = 0f;
-            for (int i = 0; i < 40; i++)
+            for (int i = 0; i < 60 && hi - lo > 1e-5f; i++)
             {
                 float mid = (lo + hi) * 0.5f;
                 if (F(mid) > 0f) lo = mid; else hi = mid;
@@ -288,12 +312,12 @@ namespace UnityEngine
 
         // ---- helpers ----
 
-        internal static float MinimizeConvex(Func<float, float> f, float lo, float hi, int iterations)
+        internal static float MinimizeConvex(Func<float, float> f, float lo, float hi, float tolerance)
         {
             const float g = 0.618034f;
             float x1 = hi - g * (hi - lo), x2 = lo + g * (hi - lo);
             float f1 = f(x1), f2 = f(x2);
-            for (int i = 0; i < iterations; i++)
+            for (int i = 0; i < 80 && hi - lo > tolerance; i++)
             {
                 if (f1 <= f2) { hi = x2; x2 = x1; f2 = f1; x1 = hi - g * (hi - lo); f1 = f(x1); }
                 else { lo = x1; x1 = x2; f1 = f2; x2 = lo + g * (hi - lo); f2 = f(x2); }
