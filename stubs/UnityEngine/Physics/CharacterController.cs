@@ -31,6 +31,7 @@ namespace UnityEngine
             if (!enabled || !gameObject.activeInHierarchy) return CollisionFlags.None;
             var start = transform.position;
             var solids = Solids(motion.magnitude + stepOffset);
+            Depenetrate(solids);
             var flags = CollisionFlags.None;
             var rem = motion;
             float maxSlopeY = (float)Math.Cos(slopeLimit * Mathf.Deg2Rad);
@@ -83,6 +84,18 @@ namespace UnityEngine
             for (; t != null; t = t.parent)
                 if (t == transform) return true;
             return false;
+        }
+
+        // Pushes the capsule out of solids it sinks into (a platform that moved into it), back to skinWidth off them.
+        private void Depenetrate(List<Collider> solids)
+        {
+            foreach (var c in solids)
+            {
+                var own = WorldShape();
+                float d = c.WorldShape().SegmentDistance(own.a, own.b, out _, out _, out var n);
+                if (d < own.radius)
+                    transform.position = transform.position + n * (own.radius + skinWidth - d);
+            }
         }
 
         // First solid the capsule reaches moving along dir, kept skinWidth away. Contacts it only grazes or moves
