@@ -225,8 +225,8 @@ public class SeventhController : MonoBehaviour
 		RaycastHit hit;
 		bool found = CastDown( groundCastRadius, out hit );
 
-		// the sphere starts groundCastOrigin above the feet: how far the ground is below them
-		float gap = found ? hit.distance - (groundCastOrigin - groundCastRadius) : 0f;
+		// how far the ground is below the feet (the controller keeps its skin width off it)
+		float gap = found ? hit.distance - (groundCastOrigin - groundCastRadius) - cc.skinWidth : 0f;
 		float rising = accel_gravity.y + (useExternalForces ? externalForces.y : 0f);
 
 		isGrounded = found && gap <= groundSnapDistance && rising <= 0;
@@ -275,8 +275,9 @@ public class SeventhController : MonoBehaviour
 	// nearest solid ground below the feet, leaving out its own colliders
 	bool CastDown( float radius, out RaycastHit hit )
 	{
-		Vector3 origin = transform.position + Vector3.up * groundCastOrigin;
-		float distance = groundCastOrigin - radius + groundSnapDistance;
+		Vector3 feet = transform.TransformPoint( cc.center ) + Vector3.down * (cc.height * .5f);
+		Vector3 origin = feet + Vector3.up * groundCastOrigin;
+		float distance = groundCastOrigin - radius + cc.skinWidth + groundSnapDistance;
 		int count = Physics.SphereCastNonAlloc( origin, radius, Vector3.down, hits, distance, groundLayer );
 
 		hit = default;
