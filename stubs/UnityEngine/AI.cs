@@ -49,9 +49,9 @@ namespace UnityEngine.AI
 
     public class NavMeshAgent : Behaviour
     {
-        Vector3 m_Destination;
-        bool m_HasPath;
-        Vector3 m_Velocity;
+        [System.NonSerialized] Vector3 m_Destination;
+        [System.NonSerialized] bool m_HasPath;
+        [System.NonSerialized] Vector3 m_Velocity;
 
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UI event system (UnityEngine.EventSystems): the current EventSystem with its selected object,
 // the handler interfaces and ExecuteEvents that calls them on a GameObject's components. No pointer or navigation
 // input is read: selection changes come from the game's calls (and the host's part).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -50,8 +51,8 @@ namespace UnityEngine.EventSystems
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
 
-        GameObject m_CurrentSelected;
-        bool m_SelectionGuard;
+        [NonSerialized] GameObject m_CurrentSelected;
+        [NonSerialized] bool m_SelectionGuard;
 
         public static EventSystem current => systems.Count > 0 ? systems[0] : null;
 

@@ -107,6 +107,9 @@ namespace UnityEngine.InputSystem
 
         void SetControl(object value)
         {
+            controlValues.TryGetValue(bindingPath, out object old);
+            if (Equals(old, value))
+                return;
             if (value == null)
                 controlValues.Remove(bindingPath);
             else

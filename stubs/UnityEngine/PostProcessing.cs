@@ -7,6 +7,7 @@ namespace UnityEngine.PostProcessing
         public DepthOfFieldModel depthOfField = new DepthOfFieldModel();
     }
 
+    [System.Serializable]
     public class DepthOfFieldModel
     {
         Settings m_Settings = Settings.defaultSettings;

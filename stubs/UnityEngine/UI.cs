@@ -114,6 +114,7 @@ namespace UnityEngine.UI
                 m_OnClick.Invoke();
         }
 
+        [System.Serializable]
         public class ButtonClickedEvent : UnityEvent { }
     }
 

@@ -9,7 +9,7 @@ namespace UnityEngine.Video
     public class VideoPlayer : Behaviour
     {
         VideoClip m_Clip;
-        bool m_IsPlaying;
+        [System.NonSerialized] bool m_IsPlaying;
 
         public VideoClip clip
         {

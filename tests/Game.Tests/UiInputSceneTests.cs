@@ -33,6 +33,7 @@ public class UiInputSceneTests : IDisposable
         a.canceled += c => log.Add("canceled " + c.canceled);
 
         a.Press();
+        a.Release();
         Assert.Empty(log);
 
         InputControl.current.Enable();
