@@ -11,6 +11,11 @@ namespace FMODUnity
         // Stand-in only: one entry per PlayOneShot and per EventInstance.start(), oldest first.
         public static readonly List<PlayedEvent> played = new List<PlayedEvent>();
 
+        static RuntimeManager()
+        {
+            Host.onReset += ClearPlayed;
+        }
+
         public static EventInstance CreateInstance(string path)
         {
             return new EventInstance(new EventState { path = path });
@@ -38,7 +43,7 @@ namespace FMODUnity
             return played.Exists(e => e.path == path);
         }
 
-        // Stand-in only: forgets what was played.
+        // Stand-in only: forgets what was played (Host.Reset does too).
         public static void ClearPlayed()
         {
             played.Clear();

@@ -35,11 +35,9 @@ namespace Steamworks
             pending.Add(callback);
         }
 
-        // Stand-in only (tests): forgets everything: callbacks, queue, stats, achievements.
-        public static void Reset()
+        static SteamAPI()
         {
-            Shutdown();
-            SteamUserStats.Reset();
+            UnityEngine.Host.onReset += Shutdown;
         }
     }
 }

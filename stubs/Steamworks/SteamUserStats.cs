@@ -7,11 +7,16 @@ namespace Steamworks
 {
     public static class SteamUserStats
     {
-        // Stand-in only: what Steam holds; tests set stats with SetStat like the game does.
+        // Stand-in only: what Steam holds (emptied by Host.Reset); tests set stats with SetStat as the game does.
         public static readonly Dictionary<string, int> stats = new Dictionary<string, int>();
         public static readonly Dictionary<string, bool> achievements = new Dictionary<string, bool>();
         // Stand-in only: the last progress shown per achievement (current, max).
         public static readonly Dictionary<string, (uint current, uint max)> progressShown = new Dictionary<string, (uint, uint)>();
+
+        static SteamUserStats()
+        {
+            UnityEngine.Host.onReset += Reset;
+        }
 
         public static bool RequestCurrentStats()
         {
@@ -76,7 +81,8 @@ namespace Steamworks
             return 0;
         }
 
-        internal static void Reset()
+        // Host.Reset forgets what Steam holds.
+        static void Reset()
         {
             stats.Clear();
             achievements.Clear();
