@@ -255,14 +255,6 @@ namespace UnityEngine.InputSystem
             current = gamepad;
             return gamepad;
         }
-
-        // Stand-in only: the host's part unplugs a gamepad.
-        public static void Disconnect(Gamepad gamepad)
-        {
-            gamepads.Remove(gamepad);
-            if (current == gamepad)
-                current = gamepads.Count > 0 ? gamepads[gamepads.Count - 1] : null;
-        }
     }
 
     public enum PlayerNotifications

@@ -14,30 +14,26 @@ namespace UnityEngine.SceneManagement
 
     public struct Scene
     {
-        internal Scene(string name, int buildIndex, int handle)
+        internal Scene(string name, int buildIndex)
         {
             this.name = name;
             this.buildIndex = buildIndex;
-            this.handle = handle;
         }
 
         public string name { get; }
         public int buildIndex { get; }
-        public int handle { get; }
-        public bool IsValid() => handle != 0;
     }
 
     public static class SceneManager
     {
-        static int lastHandle;
-        static Scene activeScene = new Scene("", -1, ++lastHandle);
+        static Scene activeScene = new Scene("", -1);
 
         // Host.Reset: back to the first scene, no listeners, no build list.
         static SceneManager()
         {
             Host.onReset += () =>
             {
-                activeScene = new Scene("", -1, ++lastHandle);
+                activeScene = new Scene("", -1);
                 scenesInBuild.Clear();
                 sceneLoaded = null;
                 sceneUnloaded = null;
@@ -71,7 +67,7 @@ namespace UnityEngine.SceneManagement
                     Object.Destroy(go);
             }
             sceneUnloaded?.Invoke(oldScene);
-            activeScene = new Scene(sceneName, buildIndex, ++lastHandle);
+            activeScene = new Scene(sceneName, buildIndex);
             Time.ResetLevelLoadTime();
             sceneLoaded?.Invoke(activeScene, LoadSceneMode.Single);
         }
