@@ -45,7 +45,9 @@ namespace UnityEngine
                 if (!hit) break;
                 var f = Classify(point, normal);
                 rem = dir * (len - dist);
-                if (f != CollisionFlags.Above && normal.y < maxSlopeY && TryStep(solids, ref rem, point))
+                // Something that blocks the way forward (not the floor under it): maybe a step to climb.
+                if (f != CollisionFlags.Above && normal.y < 0.999f && rem.x * normal.x + rem.z * normal.z < -1e-7f
+                    && TryStep(solids, ref rem, point, maxSlopeY))
                 {
                     flags |= CollisionFlags.Below;
                     continue;
@@ -123,6 +125,21 @@ namespace UnityEngine
             return any;
         }
 
+        // A walkable face right under point (on a ledge's edge the contact normal leans, its top doesn't).
+        private bool FloorUnder(List<Collider> solids, Vector3 point, float maxSlopeY)
+        {
+            var origin = point + Vector3.up * (stepOffset + 0.01f);
+            float best = float.PositiveInfinity;
+            var normal = Vector3.zero;
+            foreach (var c in solids)
+                if (c.WorldShape().Raycast(origin, Vector3.down, stepOffset + 0.1f, out float d, out var n) && d < best)
+                {
+                    best = d;
+                    normal = n;
+                }
+            return normal.y >= maxSlopeY;
+        }
+
         // Below: the contact is under the capsule's lower sphere (or the surface is floor-like); Above likewise.
         private CollisionFlags Classify(Vector3 point, Vector3 normal)
         {
@@ -133,8 +150,9 @@ namespace UnityEngine
             return CollisionFlags.Sides;
         }
 
-        // Climbs a ledge no higher than stepOffset above the capsule's bottom: up, along, back down onto it.
-        private bool TryStep(List<Collider> solids, ref Vector3 rem, Vector3 point)
+        // Climbs a ledge no higher than stepOffset above the capsule's bottom: up, along, back down onto it (a floor
+        // no steeper than slopeLimit).
+        private bool TryStep(List<Collider> solids, ref Vector3 rem, Vector3 point, float maxSlopeY)
         {
             var own = WorldShape();
             float bottom = Math.Min(own.a.y, own.b.y) - own.radius - skinWidth;
@@ -147,8 +165,9 @@ namespace UnityEngine
             SweepSolids(solids, flat / flen, flen, out float along, out _, out _);
             transform.position = transform.position + flat / flen * along;
             bool landed = SweepSolids(solids, Vector3.down, up + skinWidth, out float down, out var p, out var n)
-                && Classify(p, n) == CollisionFlags.Below;
-            if (!landed || along < 1e-5f)
+                && (n.y >= maxSlopeY || FloorUnder(solids, p + flat / flen * 0.01f, maxSlopeY));
+            // It must end up higher than it was (on the ledge), else the obstacle is a wall.
+            if (!landed || up - down < 1e-3f)
             {
                 transform.position = before;
                 return false;

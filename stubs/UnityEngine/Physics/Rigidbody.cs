@@ -127,7 +127,7 @@ namespace UnityEngine
                 transform.position = transform.position + m_Velocity * dt;
             float w = m_AngularVelocity.magnitude;
             if (w > 0f)
-                transform.rotation = Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, m_AngularVelocity / w) * transform.rotation;
+                transform.rotation = (Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, m_AngularVelocity / w) * transform.rotation).normalized;
         }
 
         // Zeroes the components frozen by the constraints (firstFlag: X flag of the position or rotation group).
