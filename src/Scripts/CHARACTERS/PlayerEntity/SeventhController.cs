@@ -62,6 +62,11 @@ public class SeventhController : MonoBehaviour
 	void Awake()
 	{
 		cc = GetComponent<CharacterController>();
+	}
+
+
+	void Start()
+	{
 		defaultHeight = cc.height;
 		defaultRadius = cc.radius;
 		defaultCenter = cc.center;
