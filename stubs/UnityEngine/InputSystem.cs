@@ -107,6 +107,9 @@ namespace UnityEngine.InputSystem
 
         void SetControl(object value)
         {
+            controlValues.TryGetValue(bindingPath, out object old);
+            if (Equals(old, value))
+                return;
             if (value == null)
                 controlValues.Remove(bindingPath);
             else
@@ -251,14 +254,6 @@ namespace UnityEngine.InputSystem
             gamepads.Add(gamepad);
             current = gamepad;
             return gamepad;
-        }
-
-        // Stand-in only: the host's part unplugs a gamepad.
-        public static void Disconnect(Gamepad gamepad)
-        {
-            gamepads.Remove(gamepad);
-            if (current == gamepad)
-                current = gamepads.Count > 0 ? gamepads[gamepads.Count - 1] : null;
         }
     }
 
