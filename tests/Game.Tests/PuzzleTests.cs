@@ -290,5 +290,132 @@ namespace Game.Tests
             Assert.Equal(offs + 1, off[0]);
             Assert.Empty(Host.errors);
         }
+
+        // A body tagged as the scene tags it that trigger volumes notice (a CharacterController, as the player's).
+        static Transform Body(string tag)
+        {
+            GameObject go = new GameObject(tag);
+            go.tag = tag;
+            go.AddComponent<CharacterController>();
+            go.transform.position = new Vector3(0, 0, -20);
+            return go.transform;
+        }
+
+        static void Move(Transform body, Vector3 at, float seconds = .3f)
+        {
+            body.position = at;
+            Host.Run(seconds);
+        }
+
+        [Fact]
+        public void QBertFloorRules()
+        {
+            Make<CheckpointManager>();
+            QBertMaster master = QBert(out QBertFloor a, out QBertFloorTimed b);
+            Set(a, "isPushButton", true);
+            int[] zero = Count(master, "onZeroStateEvent"), middle = Count(master, "onMiddleStateEvent");
+            Transform player = Body("Player"), crate = Body("Untagged");
+            Host.Run(.2f);
+
+            Move(crate, new Vector3(4, 0, 0));
+            Assert.False(a.GetState());
+            Move(player, new Vector3(4, 0, 0));
+            Assert.True(a.GetState());
+            Assert.Equal(1, middle[0]);
+            Move(player, Vector3.zero);
+            Assert.False(a.GetState());
+            Assert.Equal(1, zero[0]);
+
+            Move(player, new Vector3(8, 0, 0), 1f);
+            Move(player, Vector3.zero, 1f);
+            Move(player, new Vector3(8, 0, 0), 1f);
+            Assert.True(b.GetState());
+            Host.Run(4.5f);
+            Assert.False(b.GetState());
+            Assert.Equal(-2, master.actives);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void FruitPadRules()
+        {
+            Level level = Build();
+            ObjectSeqComponent pad = Pad<ObjectSeqComponent>("Pad", new Vector3(10, 0, 10));
+            pad.acceptedObjects = ObjectKind.crystalWhite;
+            pad.gameObject.SetActive(true);
+            GrabbableObject black = Fruit(new Vector3(10, 3, 10), ObjectKind.crystalBlack), white = Fruit(new Vector3(12, 3, 10), ObjectKind.crystalWhite);
+            Host.Run(.2f);
+            black.transform.position = new Vector3(10, 0, 10);
+            Host.Run(1f);
+            Assert.False(pad.activated);
+            pad.ApplyDamage(1, Vector3.zero, ObjectKind.crystalBlack);
+            Host.Run(.5f);
+            Assert.False(pad.activated);
+            white.transform.position = new Vector3(10, 0, 10);
+            Host.Run(.3f);
+            white.transform.position = new Vector3(12, 3, 10);
+            Host.Run(1f);
+            Assert.False(pad.activated);
+            pad.ApplyDamage(1, Vector3.zero, ObjectKind.crystalWhite);
+            Host.Run(.3f);
+            Assert.False(pad.activated);
+
+            MagicCaldron cauldron = Cauldron(level, out Color white_);
+            int[] cooked = Count(cauldron, "onSolveEvent");
+            black.transform.position = new Vector3(0, 0, 20);
+            Host.Run(4f);
+            Assert.Equal(0, cooked[0]);
+            Assert.True(FMODUnity.RuntimeManager.WasPlayed(Get<string>(cauldron, "sfx_Error")));
+            Assert.Equal((uint)ObjectKind.crystalBlack, level.game.LocalGameData.fruitsCooked);
+            Assert.True(Get<GameObject>(cauldron, "circleSmoke").activeSelf);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void RunLapRules()
+        {
+            PlayerPathChecker checker = Make<PlayerPathChecker>("PathChecker");
+            Transform path = new GameObject("Path").transform;
+            Vector3[] points = { new Vector3(5, 0, 0), new Vector3(5, 0, 5), new Vector3(0, 0, 5), new Vector3(-5, 0, 5) };
+            foreach (Vector3 p in points) Pad<PlayerPathPoint>("Point", p, path).gameObject.SetActive(true);
+            checker.gameObject.SetActive(false);
+            Set(checker, "pathGroup", path);
+            checker.gameObject.SetActive(true);
+            int[] done = Count(checker, "onFinishEvent");
+            Transform player = Body("Player");
+            Host.Run(.3f);
+
+            Move(player, points[0]);
+            Move(player, points[2]);
+            Assert.Equal(0, checker.pathDoneLenght);
+            Move(player, points[1]);
+            Move(player, points[0]);
+            Assert.Equal(-2, checker.pathDoneLenght);
+            Host.Run(4f);
+            Assert.Equal(0, checker.pathDoneLenght);
+            foreach (int p in new[] { 0, 3, 2, 1 }) Move(player, points[p]);
+            Assert.Equal(0, done[0]);
+            Move(player, points[0]);
+            Assert.Equal(1, done[0]);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void ChainBreaksWhenALinkLeaves()
+        {
+            Chain start = Node(Vector3.zero, Chain.ChainNode.start);
+            Chain link = Node(new Vector3(1, 0, 0), Chain.ChainNode.node);
+            Chain end = Node(new Vector3(0, 0, 10), Chain.ChainNode.end);
+            int[] off = Count(end, "onDeactivateEvent"), finish = Count(end, "onFinishEvent");
+            Host.Run(.5f);
+            end.transform.position = new Vector3(2, 0, 0);
+            Host.Run(.2f);
+            link.transform.position = new Vector3(1, 0, 10);
+            Host.Run(1f);
+            Assert.NotEqual(0, off[0]);
+            Assert.False(Get<bool>(end, "isActive"));
+            Assert.Equal(0, finish[0]);
+            Assert.Empty(Host.errors);
+        }
     }
 }
