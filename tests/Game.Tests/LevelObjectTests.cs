@@ -262,5 +262,50 @@ namespace Game.Tests
             Assert.NotSame(level.player.staticState, level.player.currentState);
             Assert.Empty(Host.errors);
         }
+
+        [Fact]
+        public void GateAndBreakableRules()
+        {
+            Make<CheckpointManager>();
+            GameData saved = new GameData();
+            saved.gamebools_01 = (uint)GameBools01.bracelet;
+            SaveLoad.Save(saved, Utils.ActiveSaveSlot());
+            ControlPoint[] points = new ControlPoint[2];
+            int[][] yes = new int[2][];
+            for (int i = 0; i < 2; i++)
+            {
+                points[i] = Piece<ControlPoint>("ControlPoint", Vector3.zero);
+                points[i].boolToCheck = i == 0 ? GameBools01.bracelet : GameBools01.table;
+                Set(points[i], "checkWhen", Enum.ToObject(typeof(ControlPoint).GetField("checkWhen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).FieldType, 1));
+                yes[i] = Count(points[i], "onTrueEvent");
+                points[i].gameObject.SetActive(true);
+            }
+            Assert.Equal(1, yes[0][0]);
+            Assert.Equal(0, yes[1][0]);
+
+            GridJail jail = Piece<GridJail>("GridJail", Vector3.zero);
+            Set(jail, "startOpened", true);
+            jail.gameObject.SetActive(true);
+            BreakableGround bare = Piece<BreakableGround>("BreakableGround", Vector3.zero);
+            Set(bare, "artObject", null);
+            bare.gameObject.SetActive(true);
+            DestructibleObject rock = Piece<DestructibleObject>("Rock", Vector3.zero);
+            Set(rock, "receiveIPressable", false);
+            Set(rock, "receiveIKillable", false);
+            rock.gameObject.SetActive(true);
+            int[] gone = Count(rock, "onDestroyEvent");
+            Host.Run(.2f);
+
+            Assert.True(jail.isOpen);
+            Assert.False(Get<GameObject>(jail, "collliderObj").activeSelf);
+            Assert.Equal(-1.5f, jail.artObj.transform.localPosition.y);
+            Assert.False(bare.enabled);
+            rock.Press(null);
+            rock.ApplyDamage(5, Vector3.zero, ObjectKind.mushroom);
+            Assert.Equal(0, gone[0]);
+            rock.ApplyDamage(1);
+            Assert.Equal(1, gone[0]);
+            Assert.Empty(Host.errors);
+        }
     }
 }
