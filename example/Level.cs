@@ -471,7 +471,14 @@ public class Level
     // An Enemy01 (Tatu) standing at position, facing yaw degrees, guarding its place (NavMeshAgent + fixed-position patrol)
     public Enemy01 Enemy(Vector3 position, float yaw = 0f)
     {
-        GameObject go = Root("Enemy01", position, "Enemy", EnemyLayer);
+        return Enemy<Enemy01>(position, yaw);
+    }
+
+    // The same body with another enemy script (Enemy02, Enemy03, EnemyGuard, EnemyArcher, BadMoodilloEnemy...);
+    // setup sets the scene's other fields on it before it awakes
+    public T Enemy<T>(Vector3 position, float yaw = 0f, Action<T> setup = null) where T : EnemyMachine
+    {
+        GameObject go = Root(typeof(T).Name, position, "Enemy", EnemyLayer);
         go.transform.rotation = Quaternion.Euler(0, yaw, 0);
 
         CapsuleCollider body = go.AddComponent<CapsuleCollider>();
@@ -482,7 +489,7 @@ public class Level
         go.AddComponent<NavMeshAgent>();
         go.AddComponent<PatrolPatternFixedPosition>();
 
-        Enemy01 enemy = go.AddComponent<Enemy01>();
+        T enemy = go.AddComponent<T>();
         enemy.debug = false;
         enemy.Health = 1;
         enemy.receiveDamageFrom = ObjectKind.mushroom | ObjectKind.counterAttack;
@@ -499,7 +506,8 @@ public class Level
         enemy.fxDizzy.SetActive(false);
         Set(enemy, "sfx_Vanish", "event:/Enemies/Vanish");
         Set(enemy, "sfx_Attack", "event:/Enemies/Tatu/Attack");
-        enemies.Add(enemy);
+        if (enemy is Enemy01 e01) enemies.Add(e01);
+        setup?.Invoke(enemy);
         Done(go);
         return enemy;
     }
