@@ -146,6 +146,7 @@ public class Level
 
         PlayerDamageFlicker flicker = go.AddComponent<PlayerDamageFlicker>();
         Wire(flicker);
+        Wire(go.AddComponent<PlayerBlink>());
 
         player = go.AddComponent<PlayerMaster>();
         player.debug = false;
