@@ -180,5 +180,48 @@ namespace Game.Tests
             Assert.True(Vector3.Dot(rb.velocity, level.player.transform.position - b.transform.position) > 0);
             Assert.Empty(Host.errors);
         }
+
+        [Fact]
+        public void DamageRulesOfEachEnemyType()
+        {
+            Enemy02 e2 = Foe<Enemy02>(new Vector3(-6, 0, 12), 0, t => t.Health = 2);
+            Enemy03 e3 = Foe<Enemy03>(new Vector3(6, 0, 12), 0);
+            Enemy01 spiky = Tatu(new Vector3(0, 0, 12), 0, t => t.hurtOnTouch = true);
+            Host.Run(.1f);
+
+            e2.ApplyDamage(1, Vector3.zero, ObjectKind.enemy);           // a kind it doesn't take: alert, not dizzy
+            Assert.Same(e2.alertState, e2.currentState);
+            Assert.False(e2.Press(level.player));                         // hits closer than receiveDamageMinInterval don't count
+            Host.Run(.6f);
+            Assert.True(e2.Press(level.player));                          // first hit only opens it up
+            Assert.Same(e2.vulnerableState, e2.currentState);
+            Assert.Equal(2, e2.Health);
+            Host.Run(.6f);
+            Assert.True(e2.Press(level.player));
+            Assert.Equal(1, e2.Health);
+
+            Assert.False(e3.Press(level.player));                         // armoured until vulnerable
+            e3.ApplyDamage(1, Vector3.zero, ObjectKind.enemy);
+            Assert.Same(e3.patrolState, e3.currentState);
+            Host.Run(.6f);
+            e3.ApplyDamage(1, Vector3.zero, ObjectKind.mushroom);
+            Assert.Same(e3.vulnerableState, e3.currentState);
+            Host.Run(.6f);
+            Assert.True(e3.Press(level.player));
+            Assert.True(e3.isDead);
+
+            int hp = level.game.Health;
+            Assert.False(spiky.Press(level.player));                      // hurts the one who stomps it
+            Assert.Equal(1, spiky.Health);
+            Host.Run(.1f);
+            Assert.Equal(hp - 1, level.game.Health);
+
+            level.game.StaticPlayer = true;                              // frozen with the player in cutscenes
+            Assert.True(e2.agent.isStopped);
+            Assert.False(e2.canAttack);
+            level.game.StaticPlayer = false;
+            Assert.True(e2.canAttack);
+            Assert.Empty(Host.errors);
+        }
     }
 }

@@ -232,5 +232,41 @@ namespace Game.Tests
             Assert.Equal(Color.white, colours.GetFruitColor(ObjectKind.enemy));
             Assert.Empty(Host.errors);
         }
+
+        [Fact]
+        public void IntroSkippedRevealerRestoredTriggerKinds()
+        {
+            level.game.LocalGameData.gamebools_01 |= (uint)GameBools01.isIntroDone;
+            GameObject sleeper = new GameObject("SleepingRaccoo");
+            Game_CutsceneIntro cutscene = Piece<Game_CutsceneIntro>("Cutscene", Vector3.zero);
+            Piece<GameIntro>("GameIntro", Vector3.zero, g => { Set(g, "cutsceneIntro", cutscene); Set(g, "sleepingPlayerPrefab", sleeper); });
+
+            int revealed = 0, restored = 0;
+            OnDefeatEnemiesRevealer r = Piece<OnDefeatEnemiesRevealer>("Revealer", Vector3.zero, x => Set(x, "enemiesToDefeat", 2));
+            Get<UnityEvent>(r, "OnDefeatAllEvent").AddListener(() => revealed++);
+            Get<UnityEvent>(r, "OnRestoreEvent").AddListener(() => restored++);
+            CheckpointObject flag = level.Checkpoint(new Vector3(0, 0, -4));
+
+            int hp = level.game.Health;
+            Piece<DamageTrigger>("Spikes", new Vector3(0, 0, 4), d => { Trigger(d.gameObject, 1.5f); d.damageKind = ObjectKind.mushroom; });
+            Host.Run(.1f);
+            Assert.False(sleeper.activeSelf || cutscene.gameObject.activeSelf);
+
+            level.checkpoints.Save(flag);
+            r.RemoveEnemies(2);
+            Assert.Equal(1, revealed);
+            level.game.StaticPlayer = false;
+            level.checkpoints.Load();
+            Assert.Equal(1, restored);
+            r.RemoveEnemy();
+            Assert.Equal(1, revealed);
+            r.RemoveEnemy();
+            Assert.Equal(2, revealed);
+
+            level.player.transform.position = new Vector3(0, 0, 4);         // a kind Raccoo doesn't take
+            Host.Run(.1f);
+            Assert.Equal(hp, level.game.Health);
+            Assert.Empty(Host.errors);
+        }
     }
 }
