@@ -71,7 +71,7 @@ namespace FMODUnity
         public bool oneShot => instance.state == null;
 
         // The instance's playback state now; a one-shot has no length here and reads STOPPED.
-        public PLAYBACK_STATE state => oneShot ? PLAYBACK_STATE.STOPPED : instance.state.state;
+        public PLAYBACK_STATE state => oneShot ? PLAYBACK_STATE.STOPPED : instance.state.playbackState;
 
         public override string ToString()
         {

@@ -28,7 +28,7 @@ namespace FMOD.Studio
         public Transform attachedTo;
         public Vector3 position;
         public Dictionary<string, float> parameters = new Dictionary<string, float>();
-        public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
+        public PLAYBACK_STATE playbackState = PLAYBACK_STATE.STOPPED;
         public bool released;
 
         public Vector3 CurrentPosition()
@@ -49,13 +49,13 @@ namespace FMOD.Studio
             this.state = state;
         }
 
-        bool valid => state != null && !(state.released && state.state == PLAYBACK_STATE.STOPPED);
+        bool valid => state != null && !(state.released && state.playbackState == PLAYBACK_STATE.STOPPED);
 
         public RESULT start()
         {
             if (!valid)
                 return RESULT.ERR_INVALID_HANDLE;
-            state.state = PLAYBACK_STATE.PLAYING;
+            state.playbackState = PLAYBACK_STATE.PLAYING;
             FMODUnity.RuntimeManager.played.Add(new FMODUnity.PlayedEvent(state.path, state.CurrentPosition(), state.parameters, this));
             return RESULT.OK;
         }
@@ -64,7 +64,7 @@ namespace FMOD.Studio
         {
             if (!valid)
                 return RESULT.ERR_INVALID_HANDLE;
-            state.state = PLAYBACK_STATE.STOPPED;
+            state.playbackState = PLAYBACK_STATE.STOPPED;
             return RESULT.OK;
         }
 
@@ -83,7 +83,7 @@ namespace FMOD.Studio
                 playbackState = PLAYBACK_STATE.STOPPED;
                 return RESULT.ERR_INVALID_HANDLE;
             }
-            playbackState = state.state;
+            playbackState = state.playbackState;
             return RESULT.OK;
         }
 
