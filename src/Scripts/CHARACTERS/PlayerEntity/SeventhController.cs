@@ -23,7 +23,7 @@ public class SeventhController : MonoBehaviour
 	public float friction = 1f;
 
 	[Header("•Ground Checker")]
-	[SerializeField] private LayerMask groundLayer = ~0;
+	[SerializeField] private LayerMask groundLayer = Physics.DefaultRaycastLayers;
 	[SerializeField] private float groundCastOrigin = .25f;
 	[SerializeField] private float groundCastRadius = .2f;
 	[SerializeField] private float groundSnapDistance = .1f;
