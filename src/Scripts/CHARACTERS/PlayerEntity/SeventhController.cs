@@ -70,6 +70,9 @@ public class SeventhController : MonoBehaviour
 		defaultHeight = cc.height;
 		defaultRadius = cc.radius;
 		defaultCenter = cc.center;
+
+		// grounded or not from the first frame on
+		CheckGround();
 	}
 
 
