@@ -128,6 +128,10 @@ public static class Program
         Watch("coins", level.game.Coins.ToString(), "coins: " + level.game.Coins);
         Watch("health", level.game.Health.ToString(), "health: " + level.game.Health);
         Watch("pages", level.game.Pages.ToString(), "pages found: " + level.game.Pages + " (drPag = " + level.game.LocalGameData.drPag + ")");
+        string sparks = Level.Get<UnityEngine.UI.Text>(level.coinsCounter, "textLabel").text;
+        Watch("hudCoins", sparks, "HUD coins counter shows " + sparks);
+        string pagesLabel = Level.Get<UnityEngine.UI.Text>(level.pagesCounter, "textLabel").text;
+        Watch("hudPages", pagesLabel, "HUD pages counter shows " + pagesLabel);
         CheckpointObject last = level.checkpoints.lastCheckpoint;
         Watch("checkpoint", last == null ? "" : last.name + P(last.spawnPosition.position), "checkpoint saved: " + (last == null ? "none" : last.name + " at " + P(last.spawnPosition.position)));
         Watch("enemyEnabled", enemy.enabled.ToString(), "enemy " + (enemy.enabled ? "back in the level (the checkpoint restores it)" : "gone from the level"));
