@@ -516,6 +516,19 @@ public class Level
         return box;
     }
 
+    // Water: a trigger tagged Water on the water layer whose object sits at the surface (the player reads the water
+    // level from its position), the volume going size.y down from it
+    public BoxCollider Water(Vector3 surfaceCenter, Vector3 size)
+    {
+        GameObject go = Root("Water", surfaceCenter, "Water", WaterLayer);
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = size;
+        box.center = new Vector3(0, -size.y / 2f, 0);
+        Done(go);
+        return box;
+    }
+
     // ---------- wiring ----------
 
     // Fills every unset serialized reference of an engine type on c with a new child object (of c's object) holding
