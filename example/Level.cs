@@ -654,8 +654,8 @@ public class Level
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
+            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(f.IsStatic ? null : target, value); return; }
         }
         throw new MissingFieldException(target.GetType().Name, field);
     }
@@ -664,8 +664,8 @@ public class Level
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
+            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(f.IsStatic ? null : target);
         }
         throw new MissingFieldException(target.GetType().Name, field);
     }

@@ -53,25 +53,9 @@ namespace Game.Tests
         }
 
         // Fields as the scene sets them, private [SerializeField] ones included.
-        protected static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, Any);
-                if (f != null) { f.SetValue(f.IsStatic ? null : target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
+        protected static void Set(object target, string field, object value) { Level.Set(target, field, value); }
 
-        protected static T Get<T>(object target, string field)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(field, Any);
-                if (f != null) return (T)f.GetValue(f.IsStatic ? null : target);
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
+        protected static T Get<T>(object target, string field) { return Level.Get<T>(target, field); }
 
         // A method the engine or an animation event would call by name.
         protected static object Call(object target, string method, params object[] args)
