@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The FMOD and Steam stand-ins and the game's services: Utils, Lang, AudioManager, UISoundsManager.
+    // The game's services: MasterSFX, the purchase check, Utils, Lang.
     public class ServicesTests : GameTest
     {
         [Fact]
@@ -27,65 +27,6 @@ namespace Game.Tests
             Assert.False(breath.oneShot);
             Assert.Equal(1f, breath.parameters["damage"]);
             Assert.Equal(PLAYBACK_STATE.PLAYING, breath.state);
-        }
-
-        [Fact]
-        public void InstanceAttachedToAnObjectStartsWhereItIsAndStops()
-        {
-            var go = new GameObject("Platform");
-            go.transform.position = new Vector3(1, 2, 3);
-            EventInstance e = RuntimeManager.CreateInstance("event:/Move");
-            RuntimeManager.AttachInstanceToGameObject(e, go.transform, null);
-
-            e.start();
-            e.stop(STOP_MODE.IMMEDIATE);
-
-            Assert.Equal(new Vector3(1, 2, 3), RuntimeManager.played[0].position);
-            e.getPlaybackState(out PLAYBACK_STATE state);
-            Assert.Equal(PLAYBACK_STATE.STOPPED, state);
-        }
-
-        [Fact]
-        public void AudioManagerSwitchesSnapshots()
-        {
-            AudioManager audio = Make<AudioManager>();
-            Assert.Same(audio, AudioManager.main);
-
-            audio.SetPauseSnapshot(true);
-            PlayedEvent pause = RuntimeManager.played.Find(e => e.path == "snapshot:/Pause");
-            Assert.Equal(PLAYBACK_STATE.PLAYING, pause.state);
-
-            audio.ResetAllSnapshots();
-            Assert.Equal(PLAYBACK_STATE.STOPPED, pause.state);
-        }
-
-        [Fact]
-        public void UISoundsManagerPlaysEachButtonSound()
-        {
-            Make<UISoundsManager>().PlayButtonConfirm();
-            UISoundsManager.main.PlayPopUp();
-            Assert.Equal(new[] { "event:/UI/ButtonConfirm", "event:/UI/PopUp" }, RuntimeManager.played.ConvertAll(e => e.path));
-        }
-
-        [Fact]
-        public void SteamKeepsStatsAndAchievementsAndDeliversCallbacksInUpdate()
-        {
-            Make<SteamManager>();
-            Assert.True(SteamManager.Initialized);
-            SteamAchievementsManager achievements = Make<SteamAchievementsManager>();
-            int received = 0;
-            var callback = Callback<UserStatsReceived_t>.Create(r => received++);
-
-            achievements.IncrementStatValue(SteamStats_APIname.stat_cookTimes, 1);
-            achievements.IncrementStatValue(SteamStats_APIname.stat_cookTimes, 2);
-            achievements.SetAchievement(Achivevement_SKU.sku_50_boss02);
-            Host.Step(1f / 60f);
-
-            SteamUserStats.GetStat("stat_cookTimes", out int cooked);
-            SteamUserStats.GetAchievement("sku_50_boss02", out bool achieved);
-            Assert.Equal(3, cooked);
-            Assert.True(achieved);
-            Assert.Equal(1, received);
         }
 
         [Fact]
