@@ -147,6 +147,8 @@ public class Level
         PlayerDamageFlicker flicker = go.AddComponent<PlayerDamageFlicker>();
         Wire(flicker);
 
+        Wire(go.AddComponent<PlayerBlink>());
+
         player = go.AddComponent<PlayerMaster>();
         player.debug = false;
         player.receiveDamageFrom = ObjectKind.enemy | ObjectKind.counterAttack;
@@ -342,6 +344,8 @@ public class Level
         game = go.AddComponent<GameMaster>();
         game.levelId = levelId;
         Set(game, "mainMenuScene", "MainMenu");
+        Set(game, "starterSkins", SkinID.skin_00);
+        Set(game, "earlyAcessSkins", SkinID.skin_01);
         game.breathBar = breathBar;
         game.healthBar = healthBar;
         game.powerUpContainer = powerUpContainer;
