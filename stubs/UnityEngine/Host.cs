@@ -14,6 +14,8 @@ namespace UnityEngine
         internal static event Action onReset;
         // True while Step runs a frame.
         internal static bool inFrame;
+        // Set by SceneManager when it loads a scene: timeSinceLevelLoad restarts at the end of the frame.
+        internal static bool levelLoaded;
 
         class InvokeEntry
         {
@@ -87,6 +89,8 @@ namespace UnityEngine
                 destroys.Remove(d);
                 DestroyNow(d.target);
             }
+            // the new scene's time starts once the old scene's objects are gone (their OnDestroy still reads the old one)
+            if (levelLoaded) { levelLoaded = false; Time.ResetLevelLoadTime(); }
             inFrame = false;
         }
 
@@ -99,6 +103,7 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             destroys.Clear();
+            levelLoaded = false;
             errors.Clear();
             Time.Reset();
             PlayerPrefs.DeleteAll();

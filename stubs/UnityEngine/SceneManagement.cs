@@ -68,7 +68,7 @@ namespace UnityEngine.SceneManagement
             }
             sceneUnloaded?.Invoke(oldScene);
             activeScene = new Scene(sceneName, buildIndex);
-            Time.ResetLevelLoadTime();
+            Host.levelLoaded = true;
             sceneLoaded?.Invoke(activeScene, LoadSceneMode.Single);
         }
     }
