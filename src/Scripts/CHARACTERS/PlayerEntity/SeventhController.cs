@@ -23,7 +23,7 @@ public class SeventhController : MonoBehaviour
 	public float friction = 1f;
 
 	[Header("•Ground Checker")]
-	[SerializeField] private LayerMask groundLayer = ~0;
+	[SerializeField] private LayerMask groundLayer = Physics.DefaultRaycastLayers;
 	[SerializeField] private float groundCastOrigin = .25f;
 	[SerializeField] private float groundCastRadius = .2f;
 	[SerializeField] private float groundSnapDistance = .1f;
@@ -70,6 +70,9 @@ public class SeventhController : MonoBehaviour
 		defaultHeight = cc.height;
 		defaultRadius = cc.radius;
 		defaultCenter = cc.center;
+
+		// grounded or not from the first frame on
+		CheckGround();
 	}
 
 
