@@ -116,6 +116,7 @@ namespace Game.Tests
             root.AddComponent<UISoundsManager>();
             MainMenuManager menu = root.AddComponent<MainMenuManager>();
             Level.Wire(menu);
+            menu.openedDropdown = null;
             Level.Child("CodeText", menu.panel_code.transform).AddComponent<Text>();
             Set(menu, "newGameScene", "NewGame");
             Set(menu, "levelSelectScene", "LevelSelect");
@@ -170,9 +171,19 @@ namespace Game.Tests
             Assert.True(menu.panel_quitConfirm.activeSelf);
             Tap(InputControl.current.Main.BButton);
             Assert.False(menu.panel_quitConfirm.activeSelf);
+            menu.OpenOptions();
+            Assert.True(menu.panel_options.activeSelf);
+            Tap(InputControl.current.Main.BButton);
+            Assert.Same(Get<MenuState>(menu, "s_mainMenu"), menu.currentState);
+            Assert.True(menu.panel_main.activeSelf);
             PickWithStick();
             Tap(InputControl.current.Main.AButton);
             Assert.Equal("LevelSelect", SceneManager.GetActiveScene().name);
+
+            menu = Menu();
+            Tap(InputControl.current.Main.BButton);
+            Tap(InputControl.current.Main.AButton);
+            Assert.True(Application.quitRequested);
             Assert.Empty(Host.errors);
         }
 
