@@ -148,6 +148,8 @@ public class Level
         Wire(flicker);
         Wire(go.AddComponent<PlayerBlink>());
 
+        Wire(go.AddComponent<PlayerBlink>());
+
         player = go.AddComponent<PlayerMaster>();
         player.debug = false;
         player.receiveDamageFrom = ObjectKind.enemy | ObjectKind.counterAttack;
@@ -343,6 +345,8 @@ public class Level
         game = go.AddComponent<GameMaster>();
         game.levelId = levelId;
         Set(game, "mainMenuScene", "MainMenu");
+        Set(game, "starterSkins", SkinID.skin_00);
+        Set(game, "earlyAcessSkins", SkinID.skin_01);
         game.breathBar = breathBar;
         game.healthBar = healthBar;
         game.powerUpContainer = powerUpContainer;
@@ -525,6 +529,19 @@ public class Level
         return box;
     }
 
+    // Water: a trigger tagged Water on the water layer whose object sits at the surface (the player reads the water
+    // level from its position), the volume going size.y down from it
+    public BoxCollider Water(Vector3 surfaceCenter, Vector3 size)
+    {
+        GameObject go = Root("Water", surfaceCenter, "Water", WaterLayer);
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = size;
+        box.center = new Vector3(0, -size.y / 2f, 0);
+        Done(go);
+        return box;
+    }
+
     // ---------- wiring ----------
 
     // Fills every unset serialized reference of an engine type on c with a new child object (of c's object) holding
@@ -650,8 +667,8 @@ public class Level
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
+            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(f.IsStatic ? null : target, value); return; }
         }
         throw new MissingFieldException(target.GetType().Name, field);
     }
@@ -660,8 +677,8 @@ public class Level
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
+            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(f.IsStatic ? null : target);
         }
         throw new MissingFieldException(target.GetType().Name, field);
     }
