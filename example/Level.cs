@@ -146,6 +146,9 @@ public class Level
 
         PlayerDamageFlicker flicker = go.AddComponent<PlayerDamageFlicker>();
         Wire(flicker);
+        Wire(go.AddComponent<PlayerBlink>());
+
+        Wire(go.AddComponent<PlayerBlink>());
 
         player = go.AddComponent<PlayerMaster>();
         player.debug = false;
@@ -342,6 +345,8 @@ public class Level
         game = go.AddComponent<GameMaster>();
         game.levelId = levelId;
         Set(game, "mainMenuScene", "MainMenu");
+        Set(game, "starterSkins", SkinID.skin_00);
+        Set(game, "earlyAcessSkins", SkinID.skin_01);
         game.breathBar = breathBar;
         game.healthBar = healthBar;
         game.powerUpContainer = powerUpContainer;
@@ -471,7 +476,14 @@ public class Level
     // An Enemy01 (Tatu) standing at position, facing yaw degrees, guarding its place (NavMeshAgent + fixed-position patrol)
     public Enemy01 Enemy(Vector3 position, float yaw = 0f)
     {
-        GameObject go = Root("Enemy01", position, "Enemy", EnemyLayer);
+        return Enemy<Enemy01>(position, yaw);
+    }
+
+    // The same body with another enemy script (Enemy02, Enemy03, EnemyGuard, EnemyArcher, BadMoodilloEnemy...);
+    // setup sets the scene's other fields on it before it awakes
+    public T Enemy<T>(Vector3 position, float yaw = 0f, Action<T> setup = null) where T : EnemyMachine
+    {
+        GameObject go = Root(typeof(T).Name, position, "Enemy", EnemyLayer);
         go.transform.rotation = Quaternion.Euler(0, yaw, 0);
 
         CapsuleCollider body = go.AddComponent<CapsuleCollider>();
@@ -482,7 +494,7 @@ public class Level
         go.AddComponent<NavMeshAgent>();
         go.AddComponent<PatrolPatternFixedPosition>();
 
-        Enemy01 enemy = go.AddComponent<Enemy01>();
+        T enemy = go.AddComponent<T>();
         enemy.debug = false;
         enemy.Health = 1;
         enemy.receiveDamageFrom = ObjectKind.mushroom | ObjectKind.counterAttack;
@@ -499,7 +511,8 @@ public class Level
         enemy.fxDizzy.SetActive(false);
         Set(enemy, "sfx_Vanish", "event:/Enemies/Vanish");
         Set(enemy, "sfx_Attack", "event:/Enemies/Tatu/Attack");
-        enemies.Add(enemy);
+        if (enemy is Enemy01 e01) enemies.Add(e01);
+        setup?.Invoke(enemy);
         Done(go);
         return enemy;
     }
@@ -512,6 +525,19 @@ public class Level
         box.isTrigger = true;
         box.size = size;
         deadZones.Add(box);
+        Done(go);
+        return box;
+    }
+
+    // Water: a trigger tagged Water on the water layer whose object sits at the surface (the player reads the water
+    // level from its position), the volume going size.y down from it
+    public BoxCollider Water(Vector3 surfaceCenter, Vector3 size)
+    {
+        GameObject go = Root("Water", surfaceCenter, "Water", WaterLayer);
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = size;
+        box.center = new Vector3(0, -size.y / 2f, 0);
         Done(go);
         return box;
     }
@@ -641,8 +667,8 @@ public class Level
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
+            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(f.IsStatic ? null : target, value); return; }
         }
         throw new MissingFieldException(target.GetType().Name, field);
     }
@@ -651,8 +677,8 @@ public class Level
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
+            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(f.IsStatic ? null : target);
         }
         throw new MissingFieldException(target.GetType().Name, field);
     }
