@@ -1,0 +1,246 @@
+using System.Collections.Generic;
+using FMODUnity;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The hub's props: lottery, sacis, console, fruit basket, barracks, impulsers, save flags, sound and counters.
+    public class HubPropsTests : GameTest
+    {
+        const float Frame = 1f / 60f;
+
+        static void Tap(UnityEngine.InputSystem.InputAction action)
+        {
+            action.Press();
+            Host.Step(Frame);
+            action.Release();
+            Host.Step(Frame);
+        }
+
+        static void Stick(float x, float y)
+        {
+            InputControl.current.Main.Move.Set(new Vector2(x, y));
+            Host.Step(Frame);
+            InputControl.current.Main.Move.Set(Vector2.zero);
+            Host.Step(Frame);
+        }
+
+        static GameObject Panel(string name, Transform parent)
+        {
+            GameObject go = Level.Child(name, parent);
+            go.AddComponent<Animator>();
+            return go;
+        }
+
+        static UILottery Lottery(Level level)
+        {
+            UILottery lottery = Level.Child("Lottery", level.hud).AddComponent<UILottery>();
+            var symbols = new List<Sprite>();
+            for (int i = 0; i < 4; i++) symbols.Add(new Sprite { name = "symbol" + i });
+            Set(lottery, "symbolsList", symbols);
+            foreach (string list in new[] { "symbolsContainer", "resultsContainer", "betContainer" })
+            {
+                var images = new List<Image>();
+                for (int i = 0; i < 3; i++)
+                {
+                    Image image = Level.Child(list + i, lottery.transform).AddComponent<Image>();
+                    image.transform.position = new Vector3(i, 0, 0);
+                    images.Add(image);
+                }
+                Set(lottery, list, images);
+            }
+            Set(lottery, "panelBet", Panel("Bet", lottery.transform));
+            Set(lottery, "panelConfirm", Panel("Confirm", lottery.transform));
+            Set(lottery, "panelResults", Panel("Results", lottery.transform));
+            Level.Wire(lottery);
+            return lottery;
+        }
+
+        [Fact]
+        public void F12_LotteryBetAndPrize()
+        {
+            Level level = Level.Build();
+            UILottery lottery = Lottery(level);
+            Host.Run(.2f);
+            bool betDone = false;
+            lottery.StartLottery(() => betDone = true);
+            Stick(0, 1);            // hundreds digit 0 -> 1
+            Stick(1, 0);            // to the tens digit
+            Stick(0, 1);
+            Stick(0, 1);            // tens 2
+            Host.Run(.8f);
+            Tap(InputControl.current.Main.AButton);   // confirm panel
+            Host.Run(.8f);
+            Tap(InputControl.current.Main.AButton);   // saved
+            Assert.True(betDone);
+            Assert.Equal(120, level.game.LocalGameData.betnum);
+            Assert.True(level.game.LocalGameData.hasbet);
+
+            Set(lottery, "sortedNumber", 123);        // the draw: two hits
+            int hits = -1, coins = level.game.Coins;
+            lottery.ShowResults(h => hits = h);
+            Assert.False(level.game.LocalGameData.hasbet);
+            Host.Run(.8f);
+            Tap(InputControl.current.Main.AButton);
+            Assert.Equal(2, hits);
+            Assert.Equal(coins + 200, level.game.Coins);
+            Assert.Equal(level.game.Coins, level.game.LocalGameData.spks);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void LotteryPrizesByHitsAndCancel()
+        {
+            Level level = Level.Build();
+            UILottery lottery = Lottery(level);
+            Host.Run(.2f);
+            // B on the confirm panel goes back to the digits; stick left wraps from the last digit to the first
+            lottery.StartLottery(null);
+            Stick(-1, 0);           // actualSymbol 2 -> 3 wraps to 0 (units)
+            Stick(0, -1);           // units 0 -> 3 (wraps down)
+            Host.Run(.8f);
+            Tap(InputControl.current.Main.AButton);
+            Host.Run(.8f);
+            Tap(InputControl.current.Main.BButton);
+            Assert.False(Get<bool>(lottery, "confirmScreen"));
+            Host.Run(.8f);
+            Tap(InputControl.current.Main.AButton);
+            Host.Run(.8f);
+            Tap(InputControl.current.Main.AButton);
+            Assert.Equal(3, level.game.LocalGameData.betnum);
+            foreach (var (draw, prize) in new[] { (3, 1000), (13, 200), (223, 50), (111, 0) })
+            {
+                level.game.LocalGameData.betnum = 3;
+                Set(lottery, "sortedNumber", draw);
+                int coins = level.game.Coins;
+                lottery.ShowResults(null);
+                Host.Run(.8f);
+                Tap(InputControl.current.Main.AButton);
+                Assert.Equal(coins + prize, level.game.Coins);
+            }
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void F13_SacisFoundAndCounted()
+        {
+            Level level = Level.Build();
+            SacisManager sacis = Level.Child("Sacis", level.hud).AddComponent<SacisManager>();
+            Set(sacis, "messages", new List<string> { "saci_msg_01", "saci_msg_02" });
+            Set(sacis, "sfx_prize", "event:/UI/SaciPrize");
+            Set(sacis, "panelSaci", Panel("SaciPanel", sacis.transform));
+            Level.Wire(sacis);
+            level.game.LocalGameData.gnomes = 0b1011;
+            GameObject counterGo = Level.Child("SaciCounter", level.hud);
+            counterGo.SetActive(false);
+            UISaciCounter counter = counterGo.AddComponent<UISaciCounter>();
+            Level.Wire(counter);
+            counterGo.SetActive(true);
+            Host.Run(.1f);
+
+            bool closed = false;
+            sacis.ShowSaciPanel(3, () => closed = true);
+            Assert.Equal("03", Get<Text>(sacis, "counterSaci").text);
+            Tap(InputControl.current.Main.AButton);   // too soon: the arrow is not shown yet
+            Assert.False(closed);
+            Host.Run(1.1f);
+            Tap(InputControl.current.Main.AButton);
+            Assert.True(closed);
+            Assert.True(RuntimeManager.WasPlayed("event:/UI/SaciPrize"));
+            Assert.True(SteamUserStats.achievements["sku_17_saciDiscover"]);
+
+            Assert.Equal("03", Get<Text>(counter, "counterLabel").text);
+
+            // a book frame stamps the moment a found saci was first seen and keeps that stamp
+            GameObject frameGo = Level.Child("Frame", level.hud);
+            frameGo.AddComponent<Animator>();
+            SacisBookFrame frame = frameGo.AddComponent<SacisBookFrame>();
+            Level.Wire(frame);
+            Get<Transform>(frame, "artHolder").gameObject.AddComponent<Image>();
+            frame.Setup(null, 2);
+            Assert.True(Get<GameObject>(frame, "checkMark").activeSelf);
+            Assert.True(level.game.LocalGameData.saciTimestamp.ContainsKey(1));
+            Assert.Equal("02", Get<Text>(frame, "indexLabel").text);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void F16_HubProps()
+        {
+            Level level = Level.Build();
+            // GameboolsSaver
+            GameboolsSaver saver = Make<GameboolsSaver>();
+            Set(saver, "gameBoolToSave", GameBools01.BookSaciPictures);
+            saver.SaveGameBool();
+            Assert.NotEqual(0u, level.game.LocalGameData.gamebools_01 & (uint)GameBools01.BookSaciPictures);
+
+            // Impulser
+            Impulser impulser = Make<Impulser>("Crate", new Vector3(0, 5, 0));
+            Rigidbody rb = impulser.gameObject.AddComponent<Rigidbody>();
+            Set(impulser, "force", new Vector3(0, 0, 4));
+            Host.Step(Frame);
+            impulser.Play();
+            Host.Run(.5f);
+            Assert.True(impulser.transform.position.z > 1f);
+            impulser.Restore();
+            Assert.Equal(new Vector3(0, 5, 0), impulser.transform.position);
+            Assert.True(rb.isKinematic);
+
+            // Barracs: the agents come out one by one toward the player
+            GameObject barracsGo = new GameObject("Barracs");
+            barracsGo.SetActive(false);
+            Barracs barracs = barracsGo.AddComponent<Barracs>();
+            Set(barracs, "navmeshCollider", barracsGo.AddComponent<MeshRenderer>());
+            GameObject group = Level.Child("Enemies", barracsGo.transform);
+            for (int i = 0; i < 2; i++) Level.Child("Agent" + i, group.transform).AddComponent<NavMeshAgent>();
+            GameObject trigger = Level.Child("Trigger", barracsGo.transform);
+            trigger.AddComponent<BoxCollider>().size = new Vector3(4, 4, 4);
+            Set(barracs, "enemiesGroup", group.transform);
+            Set(barracs, "triggerCollider", trigger);
+            barracsGo.transform.position = new Vector3(20, 0, 0);
+            barracsGo.SetActive(true);
+            Host.Run(.1f);
+            Assert.False(group.transform.GetChild(0).gameObject.activeSelf);
+            level.player.transform.position = new Vector3(20, 0, 0);
+            barracsGo.SendMessage("OnTriggerEnter", level.characterController, SendMessageOptions.DontRequireReceiver);
+            Host.Run(1.1f);
+            Assert.Equal(2, barracs.enemiesOut);
+            Assert.Equal(20f, group.transform.GetChild(1).GetComponent<NavMeshAgent>().destination.x);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void F17_SoundsAndCounters()
+        {
+            Level level = Level.Build();
+            Host.Step(Frame);
+            RuntimeManager.ClearPlayed();
+            level.sfx.PlayCoin();
+            level.sfx.PlayVictory();
+            level.sfx.PlayWaterSplash(new Vector3(1, 2, 3));
+            level.sfx.PlayBreathBarDamage();
+            Assert.Equal(new[] { "event:/Collectables/Coin", "event:/Music/Victory", "event:/World/WaterSplash", "event:/UI/BreathUnit" },
+                RuntimeManager.played.ConvertAll(e => e.path));
+            Assert.Equal(new Vector3(1, 2, 3), RuntimeManager.played[2].position);
+            Assert.Equal(1f, RuntimeManager.played[3].parameters["damage"]);
+
+            SharedManager.players.Add(level.player.transform);
+            new GameObject("Shared").AddComponent<SharedManager>();
+            Assert.Empty(SharedManager.players);
+
+            FPSCounter fps = Make<FPSCounter>();
+            Level.Wire(fps);
+            Host.Run(2f);
+            Assert.Equal("60", Get<Text>(fps, "fpsDisplay").text);
+
+            level.game.LocalGameData.drPag = 0b101;
+            level.pagesCounter.OnUpdateValue();
+            Assert.Equal("02", Get<Text>(level.pagesCounter, "textLabel").text);
+            Assert.Empty(Host.errors);
+        }
+    }
+}
