@@ -278,6 +278,7 @@ public class Level
         for (int i = 0; i < buttons.Length; i++)
         {
             prompts[i] = Child("Prompt" + buttons[i], context.transform);
+            prompts[i].SetActive(false);
             labels[i] = Child("Label", prompts[i].transform).AddComponent<Text>();
         }
         Set(context, "prompts", prompts);
