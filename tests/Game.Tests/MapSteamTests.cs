@@ -1,0 +1,200 @@
+using System.Collections.Generic;
+using FMODUnity;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The level-select map and Steam's achievements and stats.
+    public class MapSteamTests : GameTest
+    {
+        const float Frame = 1f / 60f;
+
+        static void Tap(UnityEngine.InputSystem.InputAction action)
+        {
+            action.Press();
+            Host.Step(Frame);
+            action.Release();
+            Host.Step(Frame);
+        }
+
+        // The map scene: managers, camera, the map's player, two pins 6 m apart, a crossing at (0, 0, 6)
+        class Map
+        {
+            public LevelSelectManager manager;
+            public PlayerLevelSelect player;
+            public LevelPin3D[] pins = new LevelPin3D[2];
+            public WorldMapObstacle obstacle;
+            public Transform rune;
+        }
+
+        static Map BuildMap()
+        {
+            Map map = new Map();
+            var roots = new List<GameObject>();
+            GameObject Root(string name, Vector3 position = default)
+            {
+                GameObject go = new GameObject(name);
+                go.SetActive(false);
+                go.transform.position = position;
+                roots.Add(go);
+                return go;
+            }
+            GameObject managers = Root("Managers");
+            managers.AddComponent<SteamManager>();
+            managers.AddComponent<SteamAchievementsManager>();
+            managers.AddComponent<AudioManager>();
+            managers.AddComponent<UISoundsManager>();
+            managers.AddComponent<RumbleManager>();
+
+            GameObject cam = Root("Main Camera", new Vector3(0, 10, -10));
+            cam.tag = "MainCamera";
+            cam.transform.rotation = Quaternion.Euler(45, 0, 0);
+            cam.AddComponent<Camera>();
+            Level.Wire(cam.AddComponent<CameraEffectCutoff>());
+            cam.AddComponent<CameraShake>();
+
+            GameObject player = Root("Raccoo");
+            player.tag = "Player";
+            player.AddComponent<Rigidbody>().isKinematic = true;
+            player.AddComponent<CapsuleCollider>();
+            player.AddComponent<Animator>();
+            map.player = player.AddComponent<PlayerLevelSelect>();
+            Level.Wire(map.player);
+
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject pinGo = Root("Pin" + i, new Vector3(6 * i, 0, 0));
+                pinGo.AddComponent<BoxCollider>().isTrigger = true;
+                LevelPin3D pin = map.pins[i] = pinGo.AddComponent<LevelPin3D>();
+                pin.sceneName = "Level_0" + i;
+                Set(pin, "levelName", "level_name_0" + i);
+                Set(pin, "tiles", new[] { Level.Child("TileA", pinGo.transform), Level.Child("TileB", pinGo.transform) });
+                Set(pin, "pieces", new[] { Level.Child("PieceA", pinGo.transform), Level.Child("PieceB", pinGo.transform) });
+                Level.Wire(pin);
+            }
+
+            GameObject obstacleGo = Root("Crossing", new Vector3(0, 0, 6));
+            BoxCollider trigger = obstacleGo.AddComponent<BoxCollider>();
+            trigger.isTrigger = true;
+            map.obstacle = obstacleGo.AddComponent<WorldMapObstacle>();
+            map.obstacle.myID = Crossings.crossing_02;
+            Set(map.obstacle, "minPieces", 2);
+            Set(map.obstacle, "minTiles", 3);
+            Set(map.obstacle, "m_trigger", trigger);
+            Set(map.obstacle, "totalEventTime", 1f);
+            Level.Wire(map.obstacle);
+            PlatformRise rise = Level.Child("Rune", obstacleGo.transform).AddComponent<PlatformRise>();
+            Set(rise, "moveCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));
+            Level.Wire(rise);
+            rise.pointDown.localPosition = new Vector3(0, -2, 0);
+            map.rune = Get<Transform>(rise, "platform");
+            Set(map.obstacle, "obstacleRune", rise);
+
+            GameObject managerGo = Root("LevelSelectManager");
+            map.manager = managerGo.AddComponent<LevelSelectManager>();
+            Set(map.manager, "levels", new List<LevelPin3D>(map.pins));
+            Set(map.manager, "mainMenuScene", "MainMenu");
+            Set(map.manager, "homeScene", "Home");
+            Level.Wire(map.manager);
+            foreach (string panel in new[] { "panel_levelSelect", "panel_levelName", "panel_gameStats", "panel_regionName", "panel_achievements", "panel_quitConfirm", "panel_loading", "panel_obstacle" })
+                Get<GameObject>(map.manager, panel).AddComponent<Animator>();
+
+            foreach (GameObject go in roots) go.SetActive(true);
+            return map;
+        }
+
+        static void Save(GameData gd) => SaveLoad.Save(gd, Utils.ActiveSaveSlot());
+
+        static GameData Saved() => SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
+
+        // Level 0 finished with tiles 0 and 1 and one piece, level 1 new, last played level 0
+        static GameData Progress()
+        {
+            GameData gd = new GameData();
+            gd.levels.Add(0, new LevelData { id = 0, fnsh = true, tiles = 0b01, pieces = 0b100 });
+            gd.levels.Add(1, new LevelData { id = 1 });
+            gd.newLv = true;
+            gd.pieces = 0b111;
+            gd.tiles_w = 0b11;
+            gd.tiles_b = 0b1;
+            return gd;
+        }
+
+        [Fact]
+        public void F09_LevelSelectMap()
+        {
+            Save(Progress());
+            Map map = BuildMap();
+            Host.Step(Frame);
+            LevelPin3D done = map.pins[0], fresh = map.pins[1];
+            Assert.True(Get<GameObject>(done, "finishedObject").activeSelf);
+            Assert.Equal(new[] { true, false }, System.Array.ConvertAll(Get<GameObject[]>(done, "tiles"), t => t.activeSelf));
+            Assert.Equal(new[] { true, false }, System.Array.ConvertAll(Get<GameObject[]>(done, "pieces"), t => t.activeSelf));
+            Assert.False(Get<GameObject>(fresh, "pinObject").activeSelf);   // the new pin appears after its reveal
+            Assert.Equal(Vector3.zero, map.player.transform.position);
+            Assert.False(Saved().newLv);
+            Host.Run(3f);
+            Assert.True(Get<GameObject>(fresh, "pinObject").activeSelf);
+
+            // walk to the new pin with the stick, its name shows, A loads its scene
+            InputControl.current.Main.Move.Set(new Vector2(1, 0));
+            for (int i = 0; i < 300 && map.player.transform.position.x < 5.8f; i++) Host.Step(Frame);
+            InputControl.current.Main.Move.Set(Vector2.zero);
+            Host.Run(.5f);
+            Assert.True(Get<GameObject>(map.manager, "panel_levelName").activeSelf);
+            Assert.Equal("LEVEL_NAME_01", Get<Text>(map.manager, "label_levelName").text);
+            Tap(InputControl.current.Main.AButton);
+            Assert.Equal("Level_01", SceneManager.GetActiveScene().name);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void CrossingUnlocksWhenMetAndStays()
+        {
+            GameData gd = Progress();
+            gd.newLv = false;
+            gd.tiles_b = 0;          // two tiles: short of the three the crossing asks
+            Save(gd);
+            Map map = BuildMap();
+            Host.Run(.5f);
+            map.player.transform.position = new Vector3(0, 0, 6);
+            Host.Run(.2f);
+            Assert.True(Get<GameObject>(map.manager, "warningText").activeSelf);
+            Tap(InputControl.current.Main.AButton);
+            Assert.Equal(0u, Saved().crossings);
+            Assert.Equal("", SceneManager.GetActiveScene().name ?? "");
+            map.player.transform.position = Vector3.zero;
+            Host.Run(.2f);
+            Host.Reset();
+
+            gd.tiles_b = 1;
+            Save(gd);
+            map = BuildMap();
+            bool unlocked = false;
+            Get<UnityEvent>(map.obstacle, "OnAlreadyUnlockedEvent").AddListener(() => unlocked = true);
+            Host.Run(.5f);
+            map.player.transform.position = new Vector3(0, 0, 6);
+            Host.Run(.2f);
+            Assert.True(Get<GameObject>(map.manager, "activateButton").activeSelf);
+            Tap(InputControl.current.Main.AButton);
+            Assert.Equal((uint)Crossings.crossing_02, Saved().crossings);
+            Host.Run(2.5f);
+            Assert.True(unlocked);
+            Assert.Equal(-2f, map.rune.position.y, 3);
+            Assert.True(RuntimeManager.WasPlayed("event:/UI/CrossingActivation"));
+            Host.Reset();
+
+            map = BuildMap();
+            unlocked = false;
+            Get<UnityEvent>(map.obstacle, "OnAlreadyUnlockedEvent").AddListener(() => unlocked = true);
+            Host.Run(.1f);
+            Assert.True(unlocked);
+            Assert.Empty(Host.errors);
+        }
+    }
+}
