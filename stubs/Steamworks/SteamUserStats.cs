@@ -1,6 +1,6 @@
 // Stand-in for Steamworks.NET's SteamUserStats: stats and achievements kept in memory per API name (a stat never
 // set reads 0, an achievement never set is not achieved); RequestCurrentStats queues a UserStatsReceived_t.
-// There are no achievement icons: GetAchievementIcon gives 0.
+// Each achievement's icon is an image handle of SteamUtils (a blank 64x64 image).
 using System.Collections.Generic;
 
 namespace Steamworks
@@ -78,7 +78,7 @@ namespace Steamworks
 
         public static int GetAchievementIcon(string pchName)
         {
-            return 0;
+            return SteamUtils.IconHandle(pchName);
         }
 
         // Host.Reset forgets what Steam holds.

@@ -196,5 +196,107 @@ namespace Game.Tests
             Assert.True(unlocked);
             Assert.Empty(Host.errors);
         }
+
+        // The purchase kind is read once per run of the game; a test reads it as a new run would
+        static void ReadPurchaseAgain()
+        {
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(PurchaseGiftManager).GetField("m_isInitialized", flags).SetValue(null, false);
+            typeof(PurchaseGiftManager).GetField("m_value", flags).SetValue(null, 0);
+        }
+
+        static int Stat(SteamStats_APIname stat) => SteamUserStats.stats.TryGetValue(stat.ToString(), out int v) ? v : 0;
+
+        static bool Achieved(Achivevement_SKU sku) => SteamUserStats.achievements.TryGetValue(sku.ToString(), out bool v) && v;
+
+        [Fact]
+        public void F10_SteamAchievementsAndStats()
+        {
+            Level level = Level.Build();
+            Enemy01 enemy = level.Enemy(new Vector3(5, 0, 0));
+            Host.Run(.2f);
+            Assert.True(SteamManager.Initialized);
+
+            AchievementTrigger trigger = Make<AchievementTrigger>();
+            Set(trigger, "achivevement", Achivevement_SKU.sku_17_saciDiscover);
+            Set(trigger, "stat_name", SteamStats_APIname.stat_cookTimes);
+            Set(trigger, "stat_value", 2);
+            trigger.SetAchievement();
+            trigger.IncrementStatValue();
+            trigger.IncrementStatValue();
+            Assert.True(Achieved(Achivevement_SKU.sku_17_saciDiscover));
+            Assert.Equal(4, Stat(SteamStats_APIname.stat_cookTimes));
+            trigger.SetStatValue();
+            Assert.Equal(2, Stat(SteamStats_APIname.stat_cookTimes));
+
+            level.game.AddCoins(999);
+            Assert.Equal(0, Stat(SteamStats_APIname.stat_maxCoins));
+            level.game.AddCoins(2);
+            Assert.Equal(1001, Stat(SteamStats_APIname.stat_maxCoins));
+
+            while (!enemy.isDead) enemy.OnReceiveDamageFromIKillable(ObjectKind.mushroom);
+            Host.Run(3f);
+            Assert.Equal(1, Stat(SteamStats_APIname.stat_killedTatus));
+
+            // the achievements screen: one entry per achievement, a progressive one with its stat's share
+            GameObject assets = new GameObject("Assets");
+            assets.SetActive(false);
+            GameObject entry = Level.Child("AchievementEntry", assets.transform);
+            Level.Wire(entry.AddComponent<SteamAchievementObject>());
+            GameObject screen = new GameObject("AchievementsScreen");
+            screen.SetActive(false);
+            SteamAchievementsLoader loader = screen.AddComponent<SteamAchievementsLoader>();
+            Set(loader, "container", Level.Child("Container", screen.transform));
+            Set(loader, "UIAchivementObjPrefab", entry);
+            Set(loader, "allAchievements", new List<AchievementObject> {
+                new AchievementObject { sku = Achivevement_SKU.sku_17_saciDiscover },
+                new AchievementObject { sku = Achivevement_SKU.sku_05_aurora, isProgressive = true, stat = SteamStats_APIname.stat_cookTimes, maxValue = 8 } });
+            screen.SetActive(true);
+            Host.Run(.1f);
+            Transform container = Get<GameObject>(loader, "container").transform;
+            Assert.Equal(2, container.childCount);
+            Assert.Equal("sku_05_aurora", Get<Text>(container.GetChild(1).GetComponent<SteamAchievementObject>(), "a_name").text);
+            Assert.Equal(.25f, Get<Image>(container.GetChild(1).GetComponent<SteamAchievementObject>(), "a_progressBar").fillAmount);
+            Assert.Equal(1f, Get<Image>(container.GetChild(0).GetComponent<SteamAchievementObject>(), "a_progressBar").fillAmount);   // achieved
+
+            // the overlay pauses the game
+            Make<SteamGameExtras>();
+            Host.Step(Frame);
+            SteamAPI.Post(new GameOverlayActivated_t { m_bActive = 1 });
+            Host.Step(Frame);
+            Assert.True(level.pausePanel.activeSelf);
+
+            // nothing bought: the purchase gifts stay off
+            ReadPurchaseAgain();
+            Assert.Equal(0, PurchaseGiftManager.Value);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void SteamRegionsAndPurchaseKinds()
+        {
+            // a region counts when all its pieces and both sides of all its tiles are found
+            GameData gd = Progress();
+            gd.pieces = (uint)(ChessPiece.Pawn_Black_1 | ChessPiece.Pawn_White_2 | ChessPiece.Knight_L_White | ChessPiece.Rook_L_Black | ChessPiece.Pawn_Black_2);
+            gd.tiles_w = gd.tiles_b = (uint)(Tiles.tA1 | Tiles.tA2 | Tiles.tA3 | Tiles.tA4 | Tiles.tB1);
+            gd.tiles_b &= ~(uint)Tiles.tB1;
+            Save(gd);
+            BuildMap().manager.gameObject.AddComponent<PiecesAchievChecker>();
+            Host.Run(.1f);
+            Assert.True(Achieved(Achivevement_SKU.sku_05_aurora));
+            Assert.False(Achieved(Achivevement_SKU.sku_06_luma));
+            Assert.False(Achieved(Achivevement_SKU.sku_07_central));
+
+            // the purchase kind is read once from stat_pKind; a negative one (reset) reads as early access
+            foreach (var (kind, value) in new[] { (4, 4), (-1, 1) })
+            {
+                SteamUserStats.SetStat("stat_pKind", kind);
+                ReadPurchaseAgain();
+                Assert.Equal(value, PurchaseGiftManager.Value);
+            }
+            Assert.Equal(1, SteamUserStats.stats["stat_pKind"]);
+            ReadPurchaseAgain();
+            Assert.Empty(Host.errors);
+        }
     }
 }
