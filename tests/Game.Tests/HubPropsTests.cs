@@ -3,6 +3,7 @@ using FMODUnity;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
 
@@ -210,6 +211,80 @@ namespace Game.Tests
             Host.Run(1.1f);
             Assert.Equal(2, barracs.enemiesOut);
             Assert.Equal(20f, group.transform.GetChild(1).GetComponent<NavMeshAgent>().destination.x);
+
+            // N64: A poses Raccoo at the console, the TV and its sound come on; B turns them off
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(20, 1, 20));
+            level.player.transform.position = Vector3.zero;
+            GameObject n64Go = new GameObject("N64");
+            n64Go.SetActive(false);
+            n64Go.AddComponent<BoxCollider>().isTrigger = true;
+            N64Interact n64 = n64Go.AddComponent<N64Interact>();
+            Set(n64, "actionStart", ActionTag.toTalk);
+            Set(n64, "actionEnd", ActionTag.toDrop);
+            Set(n64, "videos", new List<UnityEngine.Video.VideoClip> { new UnityEngine.Video.VideoClip() });
+            Set(n64, "tvGameBG", "event:/Home/TvGame");
+            Set(n64, "tvTurnOff", "event:/Home/TvOff");
+            Set(n64, "introCameraPoint", Level.Child("Intro", n64Go.transform).AddComponent<CameraPoint>());
+            Set(n64, "outroCameraPoint", Level.Child("Outro", n64Go.transform).AddComponent<CameraPoint>());
+            Level.Wire(n64);
+            Get<Transform>(n64, "playerActionPosition").position = new Vector3(.5f, 0, .5f);
+            n64Go.SetActive(true);
+            Host.Run(.2f);
+            Tap(InputControl.current.Main.AButton);
+            Assert.Equal(new Vector3(.5f, 0, .5f), level.player.transform.position);
+            Host.Run(2f);
+            var video = Get<UnityEngine.Video.VideoPlayer>(n64, "videoPlayer");
+            Assert.True(video.isPlaying);
+            Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, RuntimeManager.played.Find(e => e.path == "event:/Home/TvGame").state);
+            Tap(InputControl.current.Main.BButton);
+            Host.Run(1f);
+            Assert.False(video.isPlaying);
+            Assert.True(RuntimeManager.WasPlayed("event:/Home/TvOff"));
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void FruitBasketCountsAcceptedFruitsAndLocks()
+        {
+            Level level = Level.Build();
+            GameObject basketGo = new GameObject("Basket");
+            basketGo.SetActive(false);
+            basketGo.transform.position = new Vector3(10, 0, 0);
+            basketGo.AddComponent<BoxCollider>().isTrigger = true;
+            FruitsCounter basket = basketGo.AddComponent<FruitsCounter>();
+            basket.acceptedObjects = ObjectKind.mushroom;
+            Set(basket, "objectsToActivate", 2);
+            Level.Wire(basket);
+            int activated = 0;
+            Get<UnityEvent>(basket, "onActivateEvent").AddListener(() => activated++);
+            basketGo.SetActive(true);
+            GrabbableObject Fruit(ObjectKind kind)
+            {
+                GameObject go = new GameObject("Fruit");
+                go.SetActive(false);
+                go.tag = "Fruits";
+                go.AddComponent<SphereCollider>();
+                go.AddComponent<Rigidbody>().isKinematic = true;
+                go.AddComponent<SurfaceFriction>();
+                GrabbableObject fruit = go.AddComponent<GrabbableObject>();
+                fruit.kind = kind;
+                Level.Wire(fruit);
+                go.SetActive(true);
+                return fruit;
+            }
+            var fruits = new[] { Fruit(ObjectKind.mushroom), Fruit(ObjectKind.enemy), Fruit(ObjectKind.mushroom) };
+            Host.Run(.2f);
+            foreach (var f in fruits) f.transform.position = new Vector3(10, 0, 0);
+            Host.Run(.5f);
+            Assert.Equal(0, activated);          // the delay has not passed yet
+            Host.Run(1f);
+            Assert.Equal(1, activated);
+            Assert.Equal(2, basket.GetObjectsCount());     // the enemy kind is not counted
+            Assert.True(Get<bool>(basket, "finished"));
+            Assert.Equal(.3f, fruits[0].GetComponent<SurfaceFriction>().friction);
+            fruits[0].transform.position = Vector3.zero;     // locked: taking one out changes nothing
+            Host.Run(.2f);
+            Assert.Equal(2, basket.GetObjectsCount());
             Assert.Empty(Host.errors);
         }
 
