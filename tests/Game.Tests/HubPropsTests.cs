@@ -169,6 +169,85 @@ namespace Game.Tests
             Assert.Empty(Host.errors);
         }
 
+        // A prop Raccoo uses with A where he stands: a trigger box around the origin
+        static T Prop<T>(System.Action<T> fill, params string[] shots) where T : ButtonInteractable
+        {
+            GameObject go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            go.AddComponent<BoxCollider>().isTrigger = true;
+            T prop = go.AddComponent<T>();
+            Set(prop, "actionStart", ActionTag.toTalk);
+            Set(prop, "actionEnd", ActionTag.toDrop);
+            foreach (string shot in shots) Set(prop, shot, Level.Child(shot, go.transform).AddComponent<CameraPoint>());
+            fill(prop);
+            Level.Wire(prop);
+            go.SetActive(true);
+            return prop;
+        }
+
+        [Fact]
+        public void SacisBookAndChestShowTheSave()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(20, 1, 20));
+            level.game.LocalGameData.gnomes = (uint)(GnomeID.saci_02 | GnomeID.saci_03);
+            level.game.LocalGameData.gnomes2 = (uint)Gnome2ID.saci_33;
+            // without the pictures flag the book only tells its dialogue
+            UISacisBook hidden = Prop<UISacisBook>(b => 
+            {
+                DialogueRoot root = ScriptableObject.CreateInstance<DialogueRoot>();
+                root.sentences.Add(new DialogueRoot.Sentence { text = "saci_book_hidden" });
+                Set(b, "dialogueHidden", root);
+            }, "cameraPointHidden");
+            Host.Run(.2f);
+            Tap(InputControl.current.Main.AButton);
+            Host.Step(Frame);
+            Assert.True(level.dialogue.transform.parent.Find("DialoguePanel").gameObject.activeSelf);
+            Tap(InputControl.current.Main.AButton);
+            Object.Destroy(hidden.gameObject);
+            Host.Run(.2f);
+
+            level.game.LocalGameData.gamebools_01 = (uint)GameBools01.BookSaciPictures;
+            GameObject framePrefab = new GameObject("FramePrefab");
+            framePrefab.AddComponent<Animator>();
+            SacisBookFrame prefabFrame = framePrefab.AddComponent<SacisBookFrame>();
+            Level.Wire(prefabFrame);
+            Get<Transform>(prefabFrame, "artHolder").gameObject.AddComponent<Image>();
+            UISacisBook book = Prop<UISacisBook>(b =>
+            {
+                Set(b, "framePrefab", framePrefab);
+                Set(b, "sfx_flip", "event:/UI/PageFlip");
+                Set(b, "frames", new List<SaciFrame> { new SaciFrame { saciID = GnomeID.saci_01 }, new SaciFrame { saciID = GnomeID.saci_02 } });
+            }, "cameraPointShow");
+            Host.Run(.2f);
+            Transform holder = Get<Transform>(book, "framesHolder");
+            Assert.Equal(2, holder.childCount);
+            Assert.False(Get<GameObject>(holder.GetChild(0).GetComponent<SacisBookFrame>(), "checkMark").activeSelf);
+            Assert.True(Get<GameObject>(holder.GetChild(1).GetComponent<SacisBookFrame>(), "checkMark").activeSelf);
+            Tap(InputControl.current.Main.AButton);
+            book.ShowPanel(true);                 // the show camera's start event
+            Assert.True(Get<GameObject>(book, "panel").activeSelf);
+            InputControl.current.Main.Move.Set(new Vector2(1, 0));
+            Host.Step(Frame);
+            InputControl.current.Main.Move.Set(Vector2.zero);
+            Host.Step(Frame);
+            Assert.True(RuntimeManager.WasPlayed("event:/UI/PageFlip"));
+            Tap(InputControl.current.Main.BButton);
+            Object.Destroy(book.gameObject);
+            Host.Run(.2f);
+
+            // the chest counts three sacis: the 1 and 2 figures show, the mount does not
+            SacisHomeCounter chest = Prop<SacisHomeCounter>(c => { }, "cameraPoint");
+            Host.Run(.2f);
+            Assert.True(Get<GameObject>(chest, "saci0001").activeSelf);
+            Assert.True(Get<GameObject>(chest, "saci0010").activeSelf);
+            Assert.False(Get<GameObject>(chest, "saci0100").activeSelf);
+            Assert.False(Get<GameObject>(chest, "saciMount").activeSelf);
+            Tap(InputControl.current.Main.AButton);
+            Assert.Equal("03/ ?", Get<Text>(chest, "sacisCounter").text);
+            Assert.Empty(Host.errors);
+        }
+
         [Fact]
         public void F16_HubProps()
         {
