@@ -154,6 +154,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SaciLevelShowerPlacesTheFoundSacis()
+        {
+            GameData gd = Progress();
+            gd.newLv = false;
+            gd.gnomes = (uint)(GnomeID.saci_01 | GnomeID.saci_03);
+            gd.gnomes2 = (uint)Gnome2ID.saci_34;
+            Save(gd);
+            BuildMap();
+            GameObject go = new GameObject("SaciShower");
+            go.SetActive(false);
+            go.transform.position = new Vector3(0, 0, -4);
+            SaciLevelShower shower = go.AddComponent<SaciLevelShower>();
+            shower.saciID = GnomeID.saci_01 | GnomeID.saci_02;     // this level's sacis: one of them found
+            shower.saci2ID = Gnome2ID.saci_34;
+            Level.Wire(shower);
+            Set(shower, "radius", 2f);
+            go.SetActive(true);
+            Host.Step(Frame);
+            Transform pivot = Get<Transform>(shower, "pivot");
+            Assert.Equal(2, pivot.childCount);
+            Assert.Equal(new Vector3(0, 0, -2), pivot.GetChild(0).position);
+            Assert.Equal(0f, pivot.GetChild(1).position.x, 3);
+            Assert.Equal(-6f, pivot.GetChild(1).position.z, 3);
+            Assert.False(Get<GameObject>(shower, "saciPrefab").activeSelf);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
         public void CrossingUnlocksWhenMetAndStays()
         {
             GameData gd = Progress();
