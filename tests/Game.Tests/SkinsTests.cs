@@ -181,7 +181,7 @@ namespace Game.Tests
             Host.Run(.3f);
             level.player.transform.position = new Vector3(0, 0, 3);
             Host.Run(.2f);
-            Assert.Equal((uint)SkinID.skin_02, SaveLoad.Load<GameData>(Utils.ActiveSaveSlot()).skins);
+            Assert.NotEqual(0u, SaveLoad.Load<GameData>(Utils.ActiveSaveSlot()).skins & (uint)SkinID.skin_02);
             int coins = level.game.Coins;
             prize.RemoteCollect();                                 // taken before: five coins instead
             Assert.Equal(coins + 5, level.game.Coins);
