@@ -267,6 +267,8 @@ public class GameMaster : Singleton<GameMaster>
 
             sunflakes = localGameData.flks;
 
+            UpdateBreathPower();
+
         }
 
         if (levelId >= 0)
