@@ -516,6 +516,66 @@ public class Level
         return box;
     }
 
+    // Pru, the second player, standing at position: tagged SecPlayer, her own camera view (tagged SecPlayerCameraView)
+    // and camera point, her canvas (health, stamina, swap icon) on the HUD. The level's events make her available
+    // (SetAvailable) and let the player swap (SetSwap).
+    public PlayerPru Pru(Vector3 position)
+    {
+        GameObject rig = Root("PruRig", position);
+        GameObject go = Child("Pru", rig.transform);
+        go.tag = "SecPlayer";
+        go.layer = PlayerLayer;
+        CharacterController cc = go.AddComponent<CharacterController>();
+        cc.height = .6f;
+        cc.radius = .25f;
+        cc.center = new Vector3(0, .3f, 0);
+        cc.skinWidth = .05f;
+        SeventhController sc = go.AddComponent<SeventhController>();
+        sc.jumpPower = 5f;
+        Set(sc, "groundLayer", (LayerMask)(GroundMask | BounceMask | 1 << DefaultLayer));
+        go.AddComponent<Animator>();
+        Wire(go.AddComponent<PlayerDamageFlicker>());
+
+        GameObject view = Root("PruCameraView", position, "SecPlayerCameraView");
+        view.transform.rotation = Quaternion.Euler(25f, 0f, 0f);
+        CameraView cameraView = view.AddComponent<CameraView>();
+        Set(cameraView, "isMain", false);
+        Set(cameraView, "target", go.transform);
+        GameObject holder = Child("CameraHolder", view.transform);
+        holder.transform.localPosition = new Vector3(0, 0, -12f);
+        CameraPoint point = Child("PruCameraPoint", holder.transform).AddComponent<CameraPoint>();
+
+        GameObject canvasGo = Child("PruCanvas", hud);
+        PlayerPruCanvas canvas = canvasGo.AddComponent<PlayerPruCanvas>();
+        HealthBar health = Child("PruHealthBar", canvasGo.transform).AddComponent<HealthBar>();
+        Set(health, "units", Units<Image>("Heart", health.transform, 3));
+        GameObject staminaGo = Child("PruStamina", canvasGo.transform);
+        staminaGo.AddComponent<Animator>();
+        UIPruStamina stamina = staminaGo.AddComponent<UIPruStamina>();
+        Wire(stamina);
+        GameObject iconGo = Child("SwapIcon", canvasGo.transform);
+        iconGo.AddComponent<Animator>();
+        Set(canvas, "healthBar", health);
+        Set(canvas, "staminaBar", stamina);
+        Set(canvas, "swapIcon", iconGo.AddComponent<UISwapIcon>());
+        Wire(canvas);
+
+        GameObject swap = Prefab("FX_SwapPlayer");
+        if (swap.GetComponent<SwapPlayerEffect>() == null) Wire(swap.AddComponent<SwapPlayerEffect>());
+
+        PlayerPru pru = go.AddComponent<PlayerPru>();
+        Set(pru, "cam", point);
+        Set(pru, "pruCanvas", canvas);
+        Set(pru, "swapEffectPrefab", swap);
+        Set(pru, "sfxFlap", "event:/Pru/Flap");
+        Set(pru, "sfxSwap", "event:/Pru/Swap");
+        Set(pru, "sfxDamage", "event:/Pru/Damage");
+        Wire(pru);
+        Done(rig);
+        Done(view);
+        return pru;
+    }
+
     // Water: a trigger tagged Water on the water layer whose object sits at the surface (the player reads the water
     // level from its position), the volume going size.y down from it
     public BoxCollider Water(Vector3 surfaceCenter, Vector3 size)

@@ -17,7 +17,7 @@ namespace Game.Tests
         }
 
         // A pickup of the given kind as the scene holds it: a trigger sphere, its value, its particle prefab
-        static T Pickup<T>(Level level, string kind, Vector3 position, int value = 1, bool respawn = false, float delay = 5f) where T : PickupableObject
+        internal static T Pickup<T>(Level level, string kind, Vector3 position, int value = 1, bool respawn = false, float delay = 5f) where T : PickupableObject
         {
             GameObject go = new GameObject(kind);
             go.SetActive(false);
