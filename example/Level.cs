@@ -516,6 +516,44 @@ public class Level
         return box;
     }
 
+    // Raccoo's white clone (or the black, mirrored one), waiting unseen until a crystal calls it
+    // (RaccooCloneMaster.OnActivateWhiteClone/OnActivateBlackClone); its life bar is on the HUD
+    public RaccooCloneMaster Clone(bool mirrored)
+    {
+        string kind = mirrored ? "BlackRaccoo" : "WhiteRaccoo";
+        GameObject go = Root(kind, default, kind, PlayerLayer);
+        CharacterController cc = go.AddComponent<CharacterController>();
+        cc.height = .9f;
+        cc.radius = .3f;
+        cc.center = new Vector3(0, .45f, 0);
+        cc.skinWidth = .05f;
+        cc.stepOffset = .25f;
+        SeventhController sc = go.AddComponent<SeventhController>();
+        sc.jumpPower = 7f;
+        Set(sc, "groundLayer", (LayerMask)(GroundMask | BounceMask | EnemyMask | 1 << DefaultLayer));
+        go.AddComponent<Animator>();
+
+        GameObject lifeGo = Child(kind + "UILifeTime", hud);
+        lifeGo.tag = kind + "UILifeTime";
+        lifeGo.AddComponent<Animator>();
+        Wire(lifeGo.AddComponent<UICloneLifeTime>());
+
+        RaccooCloneMaster clone = go.AddComponent<RaccooCloneMaster>();
+        clone.debug = false;
+        clone.receiveDamageFrom = ObjectKind.enemy | ObjectKind.counterAttack;
+        Set(clone, "isMirrored", mirrored);
+        Set(clone, "enemyLayer", (LayerMask)EnemyMask);
+        Set(clone, "groundLayer", (LayerMask)(GroundMask | BounceMask));
+        Set(clone, "bouncingLandLayer", (LayerMask)BounceMask);
+        Set(clone, "waterLayer", (LayerMask)WaterMask);
+        Set(clone, "groundPoundLayer", (LayerMask)(GroundMask | BounceMask | EnemyMask));
+        Set(clone, "sfx_playerJump", "event:/Raccoo/Jump");
+        Set(clone, "sfx_cloneBreak", "event:/Raccoo/CloneBreak");
+        Wire(clone);
+        Done(go);
+        return clone;
+    }
+
     // Pru, the second player, standing at position: tagged SecPlayer, her own camera view (tagged SecPlayerCameraView)
     // and camera point, her canvas (health, stamina, swap icon) on the HUD. The level's events make her available
     // (SetAvailable) and let the player swap (SetSwap).
