@@ -53,5 +53,31 @@ namespace Game.Tests
             Assert.Equal(0f, Life(white).GetComponent<CanvasGroup>().alpha);
             Assert.Empty(Host.errors);
         }
+
+        [Fact]
+        public void CloneBreaksOnDamageOfItsKindsOrWaterAndNotAfterGameOver()
+        {
+            Play();
+            RaccooCloneMaster.OnActivateWhiteClone(new Vector3(0, 0, 2), 10f);
+            RaccooCloneMaster.OnActivateBlackClone(new Vector3(0, 0, -2), 10f);
+            Host.Run(1.2f);
+            white.ApplyDamage(1, Vector3.right, ObjectKind.mushroom);   // not a kind it takes
+            Assert.Same(S(white, "idleState"), white.currentState);
+            white.ApplyDamage(1, Vector3.right, ObjectKind.enemy);
+            Assert.Same(S(white, "deadState"), white.currentState);
+            Assert.Same(white.transform, destroyed);
+
+            // deep water breaks the black one
+            level.Water(new Vector3(0, 2f, -2), new Vector3(4, 4, 4));
+            Host.Run(.2f);
+            Assert.Same(S(black, "deadState"), black.currentState);
+
+            // a crystal broken after the game is over calls no clone
+            level.game.OnGameOver();
+            RaccooCloneMaster.OnActivateWhiteClone(new Vector3(0, 0, 2), 10f);
+            Host.Run(1.2f);
+            Assert.Same(S(white, "deadState"), white.currentState);
+            Assert.Empty(Host.errors);
+        }
     }
 }

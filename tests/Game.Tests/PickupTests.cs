@@ -115,5 +115,48 @@ namespace Game.Tests
             Assert.False(box.enabled || rend.enabled);
             Assert.Empty(Host.errors);
         }
+
+        [Fact]
+        public void FullHealthDeadZoneCheckpointAndVisionCancelledByGameOver()
+        {
+            Level level = Play();
+            level.game.Health = 6;
+            var heart = Pickup<PickupableObject>(level, "health", level.player.transform.position);
+            heart.gameObject.SetActive(true);
+            Host.Run(.1f);
+            Assert.Equal(6, level.game.Health);
+            Assert.True(Shown(heart));   // left for later
+
+            // a pickup falling into a dead zone (a loose one has its Rigidbody) is gone
+            var coin = Pickup<PickupableObject>(level, "coin", new Vector3(6, .5f, 0));
+            coin.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+            coin.gameObject.SetActive(true);
+            level.DeadZone(new Vector3(6, .5f, 0), Vector3.one);
+            Host.Run(.1f);
+            Assert.False(coin.gameObject.activeSelf);
+
+            // a coin taken after the last checkpoint comes back when the level reloads it
+            var spark = Pickup<PickupableObject>(level, "coin", new Vector3(-4, .5f, 0));
+            spark.gameObject.SetActive(true);
+            level.Checkpoint(level.player.transform.position);
+            Host.Run(.1f);
+            spark.transform.position = level.player.transform.position;
+            Host.Run(.1f);
+            Assert.False(Shown(spark));
+            CheckpointManager.main.Load();
+            Assert.True(Shown(spark));
+
+            // game over ends the vision at once
+            var hidden = Make<BoxCollider>("InvisiblePlatform");
+            hidden.gameObject.AddComponent<InvisibleSurfaceCollider>();
+            Host.Run(.1f);
+            PowerUp(level, PowerUpKind.vision, level.player.transform.position + Vector3.up * .5f, 5f);
+            Host.Run(1.2f);
+            Assert.True(hidden.enabled);
+            level.game.OnGameOver();
+            Assert.Equal(0f, InvisibleSurfaceControl.radius);
+            Assert.False(hidden.enabled);
+            Assert.Empty(Host.errors);
+        }
     }
 }

@@ -121,5 +121,39 @@ namespace Game.Tests
             Assert.Equal(new Vector3(3, 0, 0), pru.transform.position);
             Assert.Empty(Host.errors);
         }
+
+        [Fact]
+        public void SwapNeedsLeaveAndAvailabilityAndHealthStopsAtThree()
+        {
+            Play(swap: false);
+            Tap(Main.BButton);
+            Assert.Equal(_GameState.play, level.game.state);
+            pru.SetSwap(true);
+            pru.SetAvailable(false);
+            Tap(Main.BButton);
+            Assert.Equal(_GameState.play, level.game.state);
+
+            // taken away while she plays: Raccoo plays again
+            pru.SetAvailable(true);
+            Tap(Main.BButton);
+            Assert.Equal(_GameState.secPlayer, level.game.state);
+            pru.SetAvailable(false);
+            Host.Step(1 / 60f);
+            Assert.Equal(_GameState.play, level.game.state);
+            Assert.Same(S("inactiveState"), pru.currentState);
+
+            // a heart taken by Pru heals her, up to 3, not Raccoo
+            pru.SetAvailable(true);
+            Tap(Main.BButton);
+            pru.ApplyDamage(1, Vector3.right, ObjectKind.enemy);
+            Host.Run(1.5f);
+            int raccoo = level.game.Health;
+            PickupTests.Pickup<PickupableObject>(level, "health", pru.transform.position, 2).gameObject.SetActive(true);
+            Host.Run(.1f);
+            Assert.Equal(3, Get<int>(pru, "health"));
+            Assert.Equal(raccoo, level.game.Health);
+            Assert.False(pru.AddHealth(1));
+            Assert.Empty(Host.errors);
+        }
     }
 }
