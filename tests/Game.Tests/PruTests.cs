@@ -119,11 +119,12 @@ namespace Game.Tests
             Assert.Equal(3, Get<int>(pru, "health"));
             Assert.Same(S("inactiveState"), pru.currentState);
             Assert.Equal(new Vector3(3, 0, 0), pru.transform.position);
+            Assert.Equal(_GameState.play, level.game.state);
             Assert.Empty(Host.errors);
         }
 
         [Fact]
-        public void SwapNeedsLeaveAndAvailabilityAndHealthStopsAtThree()
+        public void SwapNeedsPermissionAndAvailabilityAndHealthStopsAtThree()
         {
             Play(swap: false);
             Tap(Main.BButton);
