@@ -10,7 +10,7 @@ namespace Game.Tests
         {
             Level lv = Level.Build(0, Vector3.zero);
             lv.Ground(new Vector3(0, -.5f, 0), new Vector3(80, 1, 80));
-            Host.Run(.2f);
+            Host.Run(1f);
             return lv;
         }
 
@@ -119,6 +119,69 @@ namespace Game.Tests
             Assert.Equal(trailCam.transform, Pivot(lv).parent);
             Assert.True(Vector3.Distance(new Vector3(25, 5, -10), trailCam.transform.position) < .5f);
             Assert.InRange(trailCam.fov, 39f, 41f);
+            Assert.Empty(Host.errors);
+        }
+    
+        [Fact]
+        public void W02_CameraViewFollowsAndChangerTurnsIt()
+        {
+            Level lv = Rig();
+            CameraChangerTrigger changer = Trigger(new Vector3(10, 1, 0)).gameObject.AddComponent<CameraChangerTrigger>();
+            Set(changer, "horizontalAngleView", 45f);
+            Set(changer, "changeDistance", true);
+            Set(changer, "cameraDistance", 16f);
+            Host.Step(1 / 60f);
+
+            lv.player.transform.position = new Vector3(10, 0, 0);
+            Host.Run(1.5f);
+            Vector3 cam = lv.cameraView.transform.position;
+            Assert.True(cam.x > 1.5f && cam.y > .05f && cam.z == 0f);
+            Assert.Equal(45f, lv.cameraView.transform.eulerAngles.x, 2);
+            Assert.Equal(16f, lv.cameraView.GetCamDistance);
+            Assert.Equal(new Vector3(0, 0, 16), lv.cameraSystem.audioListener.localPosition);
+
+            lv.player.transform.position = new Vector3(20, 0, 0);
+            Host.Run(.1f);
+            Assert.InRange(lv.cameraView.transform.eulerAngles.x, 26f, 44f);
+            Host.Run(.2f);
+            Assert.Equal(25f, lv.cameraView.transform.eulerAngles.x, 2);
+            Assert.Equal(12f, lv.cameraView.GetCamDistance);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void CameraViewSpreadCornerGameOverAndCheckpointRestore()
+        {
+            Level lv = Rig();
+            Transform holder = lv.cameraView.transform.GetChild(0);
+            lv.cameraView.AddCameraTarget(Make<Transform>("Pru", new Vector3(30, 0, 0)));
+            Host.Run(3f);
+            Assert.InRange(lv.cameraView.transform.position.x, 3f, 15f);
+            Assert.True(holder.localPosition.z < -14f);
+
+            lv.checkpoints.Save(null);
+            lv.cameraView.SetGameOverCamera(true);
+            Set(lv.cameraView, "gOverMovement", new Vector3(0, .1f, 0));
+            float y = lv.cameraView.transform.position.y;
+            Host.Run(.5f);
+            Assert.True(lv.cameraView.transform.position.y > y + 2f);
+            lv.cameraView.SetGameOverCamera(false);
+
+            Transform corner = Make<Transform>("Corner", new Vector3(0, 0, 10));
+            CameraCornerRotate rotate = Trigger(new Vector3(0, 1, 10)).gameObject.AddComponent<CameraCornerRotate>();
+            rotate.GetComponent<BoxCollider>().size = new Vector3(10, 3, 10);
+            Set(rotate, "corner", corner);
+            lv.player.transform.position = new Vector3(1, 0, 14);
+            Host.Run(.2f);
+            Assert.InRange(lv.cameraView.transform.eulerAngles.y, 269f, 271f);
+            lv.player.transform.position = new Vector3(1, 0, 11);
+            Host.Run(.2f);
+            Assert.InRange(lv.cameraView.transform.eulerAngles.y, 280f, 300f);
+
+            lv.cameraView.Restore();
+            Assert.Equal(lv.player.transform.position + Vector3.up * .5f, lv.cameraView.transform.position);
+            Assert.Equal(25f, lv.cameraView.transform.eulerAngles.x, 2);
+            Assert.Equal(0f, lv.cameraView.transform.eulerAngles.y, 2);
             Assert.Empty(Host.errors);
         }
     }
