@@ -85,5 +85,25 @@ namespace Game.Tests
             Host.Run(8f);
             Assert.Empty(Host.errors);
         }
+    
+        [Fact]
+        public void PageTakenAfterCheckpointComesBackAsGhostThatGivesCoins()
+        {
+            Level lv = Rig();
+            lv.Checkpoint(new Vector3(-4, 0, 0));
+            DiaryPage page = lv.Page(new Vector3(6, .5f, 0), DiaryPageID.page_01);
+            Walk(lv, new Vector3(-4, 0, 0));
+            Walk(lv, new Vector3(6, 0, 0), 8f);
+            Assert.False(Get<GameObject>(page, "collectObj").activeSelf);
+            lv.checkpoints.Load();
+            Host.Run(1f);
+            Assert.True(page.GetComponent<Collider>().enabled);
+            Assert.True(Get<GameObject>(page, "ghostObj").activeSelf);
+            int coins = lv.game.Coins;
+            Walk(lv, new Vector3(6, 0, 0), 1f);
+            Assert.Equal(coins + 5, lv.game.Coins);
+            Assert.Equal(1, lv.game.Pages);
+            Assert.Empty(Host.errors);
+        }
     }
 }

@@ -49,5 +49,32 @@ namespace Game.Tests
             Assert.True(container.GetComponentInChildren<Rigidbody>().velocity.y > 0f);
             Assert.Empty(Host.errors);
         }
+    
+        [Fact]
+        public void HealerSpawnerShowsHealersInsteadOfCoinsAndResets()
+        {
+            Level lv = Level.Build(0, new Vector3(0, 0, 20));
+            GameObject coin = lv.Coin(new Vector3(0, -50, 0)).gameObject;
+            coin.AddComponent<Rigidbody>().useGravity = false;
+            coin.transform.SetParent(lv.Prefab("CoinPrefab").transform.parent);
+            GameObject healer = lv.Coin(new Vector3(0, -50, 0)).gameObject;
+            healer.AddComponent<Rigidbody>().useGravity = false;
+            healer.transform.SetParent(coin.transform.parent);
+            CoinSpawner spawner = Make<CoinSpawner>("Spawner", new Vector3(5, 1, 0));
+            spawner.coinQuantity = 2;
+            spawner.canSpawnHealer = true;
+            Set(spawner, "kind", System.Enum.ToObject(Get<object>(spawner, "kind").GetType(), 2));
+            Set(spawner, "coinPrefab", coin);
+            Set(spawner, "healerPrefab", healer);
+            Host.Run(.2f);
+            spawner.SpawnCoinsAndHealers();
+            var healers = Get<System.Collections.Generic.List<GameObject>>(spawner, "hiddenHealers");
+            var coins = Get<System.Collections.Generic.List<GameObject>>(spawner, "hiddenCoins");
+            Assert.True(healers.TrueForAll(h => h.activeSelf) && coins.TrueForAll(c => !c.activeSelf));
+            Assert.Equal(1.6f, healers[0].transform.position.y, 3);
+            spawner.ResetSpawner();
+            Assert.True(healers.TrueForAll(h => !h.activeSelf));
+            Assert.Empty(Host.errors);
+        }
     }
 }
