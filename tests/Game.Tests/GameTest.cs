@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -28,18 +30,27 @@ namespace Game.Tests
             if (Directory.Exists(saves)) Directory.Delete(saves, true);
         }
 
-        // Static delegates, lists and the input actions of the game live on between scenes; a new test starts without them.
+        // The game's statics live on between scenes; a new test starts with them as they were at start-up
+        // (lists emptied, delegates and the input actions dropped).
+        static Dictionary<FieldInfo, object> startUp;
+
         static void ResetGameStatics()
         {
-            foreach (Type t in typeof(Singleton<>).Assembly.GetTypes())
+            if (startUp == null)
             {
-                if (t.ContainsGenericParameters) continue;
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                startUp = new Dictionary<FieldInfo, object>();
+                foreach (Type t in typeof(Singleton<>).Assembly.GetTypes())
                 {
-                    if (f.IsLiteral || f.IsInitOnly && !typeof(IList).IsAssignableFrom(f.FieldType)) continue;
-                    if (typeof(Delegate).IsAssignableFrom(f.FieldType) || f.FieldType.Name == "Controls") f.SetValue(null, null);
-                    else if (typeof(IList).IsAssignableFrom(f.FieldType)) (f.GetValue(null) as IList)?.Clear();
+                    if (t.ContainsGenericParameters) continue;
+                    RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsLiteral && !f.IsInitOnly) startUp[f] = f.GetValue(null);
                 }
+            }
+            foreach (KeyValuePair<FieldInfo, object> s in startUp)
+            {
+                if (s.Value is IList list) list.Clear();
+                else s.Key.SetValue(null, s.Value);
             }
         }
 
