@@ -68,6 +68,15 @@ namespace Game.Tests
 
         protected static T Get<T>(object target, string field) { return Level.Get<T>(target, field); }
 
+        // A button pressed for one frame and let go.
+        protected static void Tap(UnityEngine.InputSystem.InputAction action)
+        {
+            action.Press();
+            Host.Step(1 / 60f);
+            action.Release();
+            Host.Step(1 / 60f);
+        }
+
         // A method the engine or an animation event would call by name.
         protected static object Call(object target, string method, params object[] args)
         {

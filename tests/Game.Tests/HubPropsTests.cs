@@ -14,14 +14,6 @@ namespace Game.Tests
     {
         const float Frame = 1f / 60f;
 
-        static void Tap(UnityEngine.InputSystem.InputAction action)
-        {
-            action.Press();
-            Host.Step(Frame);
-            action.Release();
-            Host.Step(Frame);
-        }
-
         static void Stick(float x, float y)
         {
             InputControl.current.Main.Move.Set(new Vector2(x, y));

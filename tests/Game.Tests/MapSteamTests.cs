@@ -14,14 +14,6 @@ namespace Game.Tests
     {
         const float Frame = 1f / 60f;
 
-        static void Tap(UnityEngine.InputSystem.InputAction action)
-        {
-            action.Press();
-            Host.Step(Frame);
-            action.Release();
-            Host.Step(Frame);
-        }
-
         // The map scene: managers, camera, the map's player, two pins 6 m apart, a crossing at (0, 0, 6)
         class Map
         {

@@ -15,14 +15,6 @@ namespace Game.Tests
     {
         const float Frame = 1f / 60f;
 
-        static void Tap(InputAction action)
-        {
-            action.Press();
-            Host.Step(Frame);
-            action.Release();
-            Host.Step(Frame);
-        }
-
         static GameObject Prompt(Level level, inButton button) => level.context.transform.GetChild((int)button).gameObject;
 
         static string Label(Level level, inButton button) => Prompt(level, button).GetComponentInChildren<Text>().text;

@@ -23,14 +23,6 @@ namespace Game.Tests
             pru.SetAvailable(true);
         }
 
-        static void Tap(InputAction button)
-        {
-            button.Press();
-            Host.Step(1 / 60f);
-            button.Release();
-            Host.Step(1 / 60f);
-        }
-
         object S(string state) => Get<object>(pru, state);
         float Stamina => Get<float>(pru, "m_realStamina");
         HealthBar PruHealthBar => Get<HealthBar>(Get<PlayerPruCanvas>(pru, "pruCanvas"), "healthBar");

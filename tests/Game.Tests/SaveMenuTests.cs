@@ -20,14 +20,6 @@ namespace Game.Tests
             return data;
         }
 
-        static void Tap(InputAction action)
-        {
-            action.Press();
-            Host.Step(1 / 60f);
-            action.Release();
-            Host.Step(1 / 60f);
-        }
-
         static void Key(KeyCode key)
         {
             Input.Press(key);

@@ -18,11 +18,9 @@ namespace Game.Tests
             return level;
         }
 
-        static void Tap(UnityEngine.InputSystem.InputAction action)
+        static void TapAndWait(UnityEngine.InputSystem.InputAction action)
         {
-            action.Press();
-            Host.Step(1 / 60f);
-            action.Release();
+            Tap(action);
             Host.Run(.3f);
         }
 
@@ -141,7 +139,7 @@ namespace Game.Tests
             GameMaster game = level.game;
             var controls = InputControl.current.Main;
 
-            Tap(controls.Start);
+            TapAndWait(controls.Start);
             Assert.True(game.isPaused);
             Assert.Equal(0f, Time.timeScale);
             Assert.True(level.pausePanel.activeSelf);
@@ -150,18 +148,18 @@ namespace Game.Tests
             game.ToggleOptions();
             Assert.True(level.optionsPanel.activeSelf);
             Assert.Equal(_GameState.options, game.state);
-            Tap(controls.BButton);
+            TapAndWait(controls.BButton);
             Assert.Equal(_GameState.pause, game.state);
             Assert.True(level.optionsPanel.GetComponent<Animator>().GetBool("exit"));
 
-            Tap(controls.BButton);
+            TapAndWait(controls.BButton);
             Assert.False(game.isPaused);
             Assert.Equal(1f, Time.timeScale);
             Assert.Equal(_GameState.play, game.state);
 
-            Tap(controls.Back);
+            TapAndWait(controls.Back);
             game.QuitConfirm();
-            Tap(controls.AButton);
+            TapAndWait(controls.AButton);
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
             Assert.Equal(1f, Time.timeScale);
             Assert.Empty(Host.errors);
@@ -226,7 +224,7 @@ namespace Game.Tests
             Assert.True(level.retryPanel.activeSelf);
             Assert.Equal(_GameState.gameover, level.game.state);
 
-            Tap(InputControl.current.Main.Start);
+            TapAndWait(InputControl.current.Main.Start);
             Host.Run(1f);
             Assert.Equal(_GameState.play, level.game.state);
             Assert.Empty(Host.errors);
@@ -262,7 +260,7 @@ namespace Game.Tests
             Assert.Equal("0/1", Get<Text>(level.game, "majorCounter").text);
 
             Host.Run(1f);
-            Tap(InputControl.current.Main.AButton);
+            TapAndWait(InputControl.current.Main.AButton);
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
             Assert.Empty(Host.errors);
         }

@@ -13,14 +13,6 @@ namespace Game.Tests
         const float Frame = 1f / 60f;
         static readonly SkinID[] Owned = { SkinID.skin_01, SkinID.cangaco };
 
-        static void Tap(UnityEngine.InputSystem.InputAction action)
-        {
-            action.Press();
-            Host.Step(Frame);
-            action.Release();
-            Host.Step(Frame);
-        }
-
         // A level whose save owns skin_01 and cangaco (active), the player with a SkinManager over three skins
         static SkinManager Skins(Level level, uint active = (uint)SkinID.cangaco)
         {
