@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Raccoo's jobs P01–P08 on a level built as its scene would be, driven by the input stand-in and the frame loop.
+    public class PlayerTests : GameTest
+    {
+
+        [Fact]
+        public void P01_RunFallLand()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(4, 1, 6));     // top at 0, ends at z = 3
+            level.Ground(new Vector3(0, -3.5f, 8), new Vector3(4, 1, 10));   // lower ground, top at -3
+            PlayerMaster p = level.player;
+            int lands = 0;
+            level.controller.OnLandCallback += h => lands++;
+            Host.Run(.5f);
+            Assert.Same(p.idleState, p.currentState);
+
+            var seen = new List<object>();
+            InputControl.current.Main.Move.Set(new Vector2(0, 1));
+            for (int i = 0; i < 240 && p.transform.position.z < 4f; i++) { Host.Step(1 / 60f); if (!seen.Contains(p.currentState)) seen.Add(p.currentState); }
+            InputControl.current.Main.Move.Set(Vector2.zero);
+            Host.Run(1.5f);
+
+            Assert.Equal(new object[] { p.idleState, p.runningState, p.fallingState }, seen.GetRange(0, 3));
+            Assert.Same(p.idleState, p.currentState);
+            Assert.True(System.Math.Abs(p.transform.position.y + 3f) < .1f, p.transform.position.ToString());
+            Assert.Equal(0f, p.transform.position.x, 2);       // along the camera's forward
+            Assert.True(lands >= 1);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void P02_JumpCutDoubleAndCallback()
+        {
+            Level level = Level.Build();
+            BoxCollider ground = level.Ground(new Vector3(0, -.5f, 0), new Vector3(6, 1, 6));
+            var platform = ground.gameObject.AddComponent<PlatformRolling>();
+            PlayerMaster p = level.player;
+            Host.Run(.5f);
+
+            float held = Jump(p, 40), cut = Jump(p, 2);
+            Assert.True(cut < held * .7f, cut + " vs " + held);
+            Assert.Same(p.idleState, p.currentState);
+            Assert.Contains(p.transform, Get<List<Transform>>(platform, "objectsOver"));   // landed: OnReceiveJump
+
+            level.game.UsePowerUp(new PowerUp { powerUpKind = PowerUpKind.doubleJump }, null, 0);
+            Assert.True(p.canDoubleJump);
+            float twice = Jump(p, 20, 25);
+            Assert.True(twice > held * 1.3f, twice + " vs " + held);
+            Assert.Empty(Host.errors);
+        }
+
+        // A held for holdFrames (A pressed again at frame again, if any); the highest point reached above the start
+        static float Jump(PlayerMaster p, int holdFrames, int again = -1)
+        {
+            var a = InputControl.current.Main.AButton;
+            float y0 = p.transform.position.y, top = y0;
+            a.Press();
+            for (int i = 0; i < 150; i++)
+            {
+                Host.Step(1 / 60f);
+                if (i == holdFrames) a.Release();
+                if (i == again) a.Press();
+                if (again > 0 && i == again + 2) a.Release();
+                top = Mathf.Max(top, p.transform.position.y);
+            }
+            return top - y0;
+        }
+    }
+}
