@@ -55,6 +55,42 @@ namespace Game.Tests
             Assert.Empty(Host.errors);
         }
 
+
+        [Fact]
+        public void P03_GroundPoundComboPaysCoins()
+        {
+            Level level = Level.Build(playerPosition: new Vector3(0, 1.5f, 0));
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(6, 1, 6));
+            Enemy01 enemy = level.Enemy(Vector3.zero);
+            enemy.Health = 3;
+            PlayerMaster p = level.player;
+            Host.Run(.5f);
+            int coins = level.game.Coins;
+
+            InputControl.current.Main.AButton.Press();
+            for (int i = 0; i < 3; i++)
+                Pound(p);       // each pound on the enemy bounces Raccoo up for the next one
+            InputControl.current.Main.AButton.Release();
+            Host.Run(1f);
+            Assert.Same(p.idleState, p.currentState);
+            Assert.Equal(coins + 3, level.game.Coins);
+            Assert.Equal("+3", Get<UnityEngine.UI.Text>(level.hitCounter, "rewardScore").text);
+            Assert.Equal(0, enemy.Health);
+            Assert.Empty(Host.errors);
+        }
+
+        // X at the top of a jump: a ground pound down to what is below
+        static void Pound(PlayerMaster p)
+        {
+            Host.Step(1 / 60f);
+            for (int i = 0; i < 60 && p.sc.accel_gravity.y > 0; i++) Host.Step(1 / 60f);
+            InputControl.current.Main.XButton.Press();
+            Host.Step(1 / 60f);
+            Assert.Same(p.grounPoundState, p.currentState);
+            InputControl.current.Main.XButton.Release();
+            for (int i = 0; i < 120 && p.currentState == p.grounPoundState; i++) Host.Step(1 / 60f);
+        }
+
         // A held for holdFrames (A pressed again at frame again, if any); the highest point reached above the start
         static float Jump(PlayerMaster p, int holdFrames, int again = -1)
         {
