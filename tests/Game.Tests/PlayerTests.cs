@@ -79,6 +79,55 @@ namespace Game.Tests
             Assert.Empty(Host.errors);
         }
 
+        [Fact]
+        public void P04_GrabCarryThrow()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(6, 1, 10));
+            PlayerMaster p = level.player;
+            GrabbableObject crate = Crate(new Vector3(0, .25f, .7f));
+            Host.Run(.5f);
+
+            Tap(InputControl.current.Main.XButton);
+            Assert.Same(p.grabIdleState, p.currentState);
+            p.SendMessage("ParentGrabbedObj");                          // the lift clip's event
+            Assert.Same(Get<Transform>(p, "grabAnchor"), crate.transform.parent);
+            Host.Run(1.2f);
+
+            InputControl.current.Main.Move.Set(new Vector2(0, 1));
+            Host.Step(1 / 60f);
+            Tap(InputControl.current.Main.XButton);
+            Assert.Same(p.throwingState, p.currentState);
+            p.SendMessage("TrowGrabbedObj");                            // the throw clip's event
+            InputControl.current.Main.Move.Set(Vector2.zero);
+            Assert.Same(p.idleState, p.currentState);
+            Assert.Null(crate.transform.parent);
+            Assert.True(crate.GetComponent<Rigidbody>().velocity.z > 5f);
+            Assert.True(crate.IsAvailable());
+            Assert.Empty(Host.errors);
+        }
+
+        // A grabbable mushroom as the scene holds it: collider, Rigidbody (no gravity: the stand-in's bodies would sink through the ground)
+        GrabbableObject Crate(Vector3 position, bool breaks = false)
+        {
+            GrabbableObject g = Make<GrabbableObject>("Mushroom", position);
+            g.gameObject.AddComponent<BoxCollider>().size = Vector3.one * .5f;
+            g.gameObject.AddComponent<Rigidbody>().useGravity = false;
+            g.artObject = Level.Child("MushroomArt", g.transform);
+            g.kind = ObjectKind.mushroom;
+            Set(g, "canDestroyOnCollision", breaks);
+            Set(g, "fxParticlePrefab", Level.Child("FX_MushroomBreak", g.transform).AddComponent<ParticleSystem>().gameObject);
+            Set(g, "playerLayer", (LayerMask)Level.PlayerMask);
+            return g;
+        }
+
+        static void Tap(UnityEngine.InputSystem.InputAction button)
+        {
+            button.Press();
+            Host.Step(1 / 60f);
+            button.Release();
+        }
+
         // X at the top of a jump: a ground pound down to what is below
         static void Pound(PlayerMaster p)
         {
