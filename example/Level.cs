@@ -149,6 +149,7 @@ public class Level
 
         player = go.AddComponent<PlayerMaster>();
         player.debug = false;
+        player.floatOffset = .25f;
         player.receiveDamageFrom = ObjectKind.enemy | ObjectKind.counterAttack;
         player.enemyLayer = EnemyMask;
         player.groundLayer = GroundMask | BounceMask;

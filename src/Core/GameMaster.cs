@@ -258,6 +258,8 @@ public class GameMaster : Singleton<GameMaster>
             Debug.Log("[GameMaster] Creating new data...");
             localGameData = new GameData();
 
+            UpdateBreathPower();
+
             if (levelId >= 0)
             {
                 localLevelData = new LevelData();

@@ -107,6 +107,27 @@ namespace Game.Tests
             Assert.Empty(Host.errors);
         }
 
+        [Fact]
+        public void P06_SwimDiveDrown()
+        {
+            Level level = Level.Build(playerPosition: new Vector3(0, .5f, 0));
+            level.Ground(new Vector3(0, -3.5f, 0), new Vector3(10, 1, 10));
+            level.Water(Vector3.zero, new Vector3(10, 3, 10));
+            PlayerMaster p = level.player;
+            Host.Run(1.5f);
+            Assert.Same(p.swimState, p.currentState);
+            Assert.Equal(5, level.game.Breath);                         // a new save's breath
+
+            InputControl.current.Main.XButton.Press();                  // dive, and keep sinking
+            Host.Run(2f);
+            Assert.Same(p.diveState, p.currentState);
+            Assert.InRange(Get<float>(level.breathBar, "breath"), 2.5f, 3.5f);
+            Host.Run(3.5f);
+            Assert.Same(p.deadState, p.currentState);
+            Assert.Equal(_GameState.gameover, level.game.state);
+            Assert.Empty(Host.errors);
+        }
+
         // A grabbable mushroom as the scene holds it: collider, Rigidbody (no gravity: the stand-in's bodies would sink through the ground)
         GrabbableObject Crate(Vector3 position, bool breaks = false)
         {

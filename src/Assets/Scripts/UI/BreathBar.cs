@@ -30,6 +30,7 @@ public class BreathBar : UIAnimated {
             breathing = false;
             keepOnScreen = false;
             GameMaster.main.sfx.PlayBreathBarDamage();
+            GameMaster.main.OnGameOver();
             onDrown();
             return;
         }

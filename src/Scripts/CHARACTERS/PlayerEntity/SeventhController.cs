@@ -105,7 +105,7 @@ public class SeventhController : MonoBehaviour
 		ignoreInertia = false;
 		motion = Vector3.zero;
 
-		Vector3 delta = (inertia + accel_gravity) * dt;
+		Vector3 delta = (inertia + (useGravity ? accel_gravity : Vector3.zero)) * dt;
 
 		if( useExternalForces )
 		{
