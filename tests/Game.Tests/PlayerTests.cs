@@ -128,6 +128,41 @@ namespace Game.Tests
             Assert.Empty(Host.errors);
         }
 
+        [Fact]
+        public void P07_DamageIFramesDeadZoneRevive()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(4, 1, 6));
+            level.DeadZone(new Vector3(0, -6, 8), new Vector3(10, 2, 10));
+            CheckpointObject checkpoint = level.Checkpoint(Vector3.zero);
+            PlayerMaster p = level.player;
+            Host.Run(.5f);
+            level.game.AddCoins(60);
+            int health = level.game.Health;
+
+            p.ApplyDamage(1, Vector3.back, ObjectKind.mushroom);        // a kind it doesn't take
+            Assert.Same(p.idleState, p.currentState);
+            p.ApplyDamage(1, Vector3.back, ObjectKind.enemy);
+            Assert.Same(p.damageState, p.currentState);
+            Host.Run(.5f);
+            p.ApplyDamage(1, Vector3.back, ObjectKind.enemy);           // within the i-frames
+            Assert.Equal(health - 1, level.game.Health);
+            Host.Run(.5f);
+            Assert.Same(p.idleState, p.currentState);
+
+            InputControl.current.Main.Move.Set(new Vector2(0, 1));      // run off the edge into the dead zone
+            for (int i = 0; i < 400 && p.currentState != p.deadState; i++) Host.Step(1 / 60f);
+            InputControl.current.Main.Move.Set(Vector2.zero);
+            Assert.Same(p.deadState, p.currentState);
+            Assert.Equal(_GameState.gameover, level.game.state);
+            Host.Run(8f);                                               // game over, revive paid, back at the checkpoint
+            Assert.Same(p.idleState, p.currentState);
+            Assert.True(Vector3.Distance(checkpoint.spawnPosition.position, p.transform.position) < .5f, p.transform.position.ToString());
+            Assert.Equal(_GameState.play, level.game.state);
+            Assert.Equal(10, level.game.Coins);                         // the revive costs 50
+            Assert.Empty(Host.errors);
+        }
+
         // A grabbable mushroom as the scene holds it: collider, Rigidbody (no gravity: the stand-in's bodies would sink through the ground)
         GrabbableObject Crate(Vector3 position, bool breaks = false)
         {
