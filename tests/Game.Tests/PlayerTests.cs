@@ -163,6 +163,53 @@ namespace Game.Tests
             Assert.Empty(Host.errors);
         }
 
+        [Fact]
+        public void P08_CutscenePoses()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(10, 1, 10));
+            GameMaster game = level.game;
+            PlayerMaster p = level.player;
+            Host.Run(.5f);
+
+            game.StaticPlayer = true;
+            Assert.Same(p.staticState, p.currentState);
+            Assert.Equal(_GameState.cutscene, game.state);
+            game.StaticPlayer = false;
+            Assert.Same(p.idleState, p.currentState);
+            Assert.Equal(_GameState.play, game.state);
+
+            p.PreparePrizeMove(1, new Vector3(2, 1, 1));               // the page's miniature, prize point on the ground below
+            game.PrizingPlayer = true;
+            Host.Run(.6f);
+            Assert.Same(p.prizeState, p.currentState);
+            Assert.Equal(new Vector3(2, 0, 1), p.transform.position);
+            Assert.True(p.miniaturesHolder.activeSelf && p.miniaturesHolder.transform.GetChild(1).gameObject.activeSelf);
+            game.PrizingPlayer = false;
+            Assert.Same(p.idleState, p.currentState);
+            Assert.False(p.miniaturesHolder.activeSelf);
+
+            game.HidePlayer = true;
+            Assert.Same(p.staticState, p.currentState);
+            Assert.False(p.playerVisibleArt.activeSelf);
+            game.HidePlayer = false;
+            Assert.True(p.playerVisibleArt.activeSelf);
+            Assert.Same(p.idleState, p.currentState);
+
+            game.SecondaryPlayer = true;
+            Assert.Same(p.staticState, p.currentState);
+            Assert.Equal(_GameState.secPlayer, game.state);
+            game.SecondaryPlayer = false;
+            Assert.Same(p.idleState, p.currentState);
+            Assert.Equal(_GameState.play, game.state);
+
+            game.FinishLevel();
+            Assert.Same(p.finishState, p.currentState);
+            Assert.Equal(_GameState.finished, game.state);
+            Host.Run(1f);
+            Assert.Empty(Host.errors);
+        }
+
         // A grabbable mushroom as the scene holds it: collider, Rigidbody (no gravity: the stand-in's bodies would sink through the ground)
         GrabbableObject Crate(Vector3 position, bool breaks = false)
         {
