@@ -108,6 +108,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void P05_ThrownGrabbableBreaksOnEnemyAndComesBack()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(10, 1, 10));
+            Enemy01 enemy = level.Enemy(new Vector3(0, 0, 4));
+            GrabbableObject mushroom = Crate(new Vector3(0, .25f, .7f), breaks: true);
+            Vector3 start = mushroom.transform.position;
+            Host.Run(.5f);
+
+            Tap(InputControl.current.Main.XButton);
+            level.player.SendMessage("ParentGrabbedObj");
+            Host.Run(1.2f);
+            InputControl.current.Main.Move.Set(new Vector2(0, 1));
+            Host.Step(1 / 60f);
+            Tap(InputControl.current.Main.XButton);
+            level.player.SendMessage("TrowGrabbedObj");
+            InputControl.current.Main.Move.Set(Vector2.zero);
+            Host.Run(.2f);
+
+            // it strikes the enemy hard, as the engine reports it
+            Collider body = enemy.GetComponent<Collider>();
+            Vector3 hit = mushroom.transform.position;
+            mushroom.SendMessage("OnCollisionEnter", new Collision(body, mushroom.GetComponent<Rigidbody>().velocity,
+                new ContactPoint(hit, Vector3.back, body, mushroom.GetComponent<Collider>())), SendMessageOptions.DontRequireReceiver);
+            Assert.Equal(0, enemy.Health);                              // a mushroom hurts a Tatu
+            Assert.True(mushroom.GetComponent<Rigidbody>().isKinematic);
+            Assert.True(Get<ParticleSystem>(mushroom, "fxParticle").isPlaying);
+
+            Host.Run(2.2f);                                             // rebornTime
+            Assert.Equal(start, mushroom.transform.position);
+            Assert.True(mushroom.IsAvailable());
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
         public void P06_SwimDiveDrown()
         {
             Level level = Level.Build(playerPosition: new Vector3(0, .5f, 0));
