@@ -245,6 +245,28 @@ namespace Game.Tests
             Assert.Empty(Host.errors);
         }
 
+        [Fact]
+        public void PoundOverDeepWaterDivesAndBounceLayerBounces()
+        {
+            Level level = Level.Build(playerPosition: new Vector3(0, 3f, 0));
+            level.Ground(new Vector3(0, -3.5f, 0), new Vector3(10, 1, 10));
+            level.Water(new Vector3(0, 0, 0), new Vector3(10, 3, 4));   // water for z in -2..2
+            level.Ground(new Vector3(0, 1.5f, 0), new Vector3(2, 1, 2), Level.BounceLayer);  // a bouncy box above it, top at 2
+            PlayerMaster p = level.player;
+            bool rose = false;
+            for (int i = 0; i < 60; i++) { float y = p.transform.position.y; Host.Step(1 / 60f); rose |= p.transform.position.y > y + .001f; }
+            Assert.True(rose);                                          // landing on the bounce layer pushes up again
+
+            p.transform.position = new Vector3(3, 4f, 0);               // in the air above the deep water
+            Host.Run(.2f);
+            Assert.Same(p.fallingState, p.currentState);
+            Tap(InputControl.current.Main.XButton);
+            Assert.Same(p.jumpDiveState, p.currentState);               // not a ground pound
+            Host.Run(1f);
+            Assert.Same(p.diveState, p.currentState);
+            Assert.Empty(Host.errors);
+        }
+
         // A grabbable mushroom as the scene holds it: collider, Rigidbody (no gravity: the stand-in's bodies would sink through the ground)
         GrabbableObject Crate(Vector3 position, bool breaks = false)
         {
