@@ -146,6 +146,9 @@ public class Level
 
         PlayerDamageFlicker flicker = go.AddComponent<PlayerDamageFlicker>();
         Wire(flicker);
+        Wire(go.AddComponent<PlayerBlink>());
+
+        Wire(go.AddComponent<PlayerBlink>());
 
         player = go.AddComponent<PlayerMaster>();
         player.debug = false;
@@ -283,6 +286,7 @@ public class Level
         for (int i = 0; i < buttons.Length; i++)
         {
             prompts[i] = Child("Prompt" + buttons[i], context.transform);
+            prompts[i].SetActive(false);
             labels[i] = Child("Label", prompts[i].transform).AddComponent<Text>();
         }
         Set(context, "prompts", prompts);
@@ -347,6 +351,8 @@ public class Level
         game = go.AddComponent<GameMaster>();
         game.levelId = levelId;
         Set(game, "mainMenuScene", "MainMenu");
+        Set(game, "starterSkins", SkinID.skin_00);
+        Set(game, "earlyAcessSkins", SkinID.skin_01);
         game.breathBar = breathBar;
         game.healthBar = healthBar;
         game.powerUpContainer = powerUpContainer;
@@ -476,7 +482,14 @@ public class Level
     // An Enemy01 (Tatu) standing at position, facing yaw degrees, guarding its place (NavMeshAgent + fixed-position patrol)
     public Enemy01 Enemy(Vector3 position, float yaw = 0f)
     {
-        GameObject go = Root("Enemy01", position, "Enemy", EnemyLayer);
+        return Enemy<Enemy01>(position, yaw);
+    }
+
+    // The same body with another enemy script (Enemy02, Enemy03, EnemyGuard, EnemyArcher, BadMoodilloEnemy...);
+    // setup sets the scene's other fields on it before it awakes
+    public T Enemy<T>(Vector3 position, float yaw = 0f, Action<T> setup = null) where T : EnemyMachine
+    {
+        GameObject go = Root(typeof(T).Name, position, "Enemy", EnemyLayer);
         go.transform.rotation = Quaternion.Euler(0, yaw, 0);
 
         CapsuleCollider body = go.AddComponent<CapsuleCollider>();
@@ -487,7 +500,7 @@ public class Level
         go.AddComponent<NavMeshAgent>();
         go.AddComponent<PatrolPatternFixedPosition>();
 
-        Enemy01 enemy = go.AddComponent<Enemy01>();
+        T enemy = go.AddComponent<T>();
         enemy.debug = false;
         enemy.Health = 1;
         enemy.receiveDamageFrom = ObjectKind.mushroom | ObjectKind.counterAttack;
@@ -504,7 +517,8 @@ public class Level
         enemy.fxDizzy.SetActive(false);
         Set(enemy, "sfx_Vanish", "event:/Enemies/Vanish");
         Set(enemy, "sfx_Attack", "event:/Enemies/Tatu/Attack");
-        enemies.Add(enemy);
+        if (enemy is Enemy01 e01) enemies.Add(e01);
+        setup?.Invoke(enemy);
         Done(go);
         return enemy;
     }
@@ -519,6 +533,104 @@ public class Level
         deadZones.Add(box);
         Done(go);
         return box;
+    }
+
+    // Raccoo's white clone (or the black, mirrored one), waiting unseen until a crystal calls it
+    // (RaccooCloneMaster.OnActivateWhiteClone/OnActivateBlackClone); its life bar is on the HUD
+    public RaccooCloneMaster Clone(bool mirrored)
+    {
+        string kind = mirrored ? "BlackRaccoo" : "WhiteRaccoo";
+        GameObject go = Root(kind, default, kind, PlayerLayer);
+        CharacterController cc = go.AddComponent<CharacterController>();
+        cc.height = .9f;
+        cc.radius = .3f;
+        cc.center = new Vector3(0, .45f, 0);
+        cc.skinWidth = .05f;
+        cc.stepOffset = .25f;
+        SeventhController sc = go.AddComponent<SeventhController>();
+        sc.jumpPower = 7f;
+        Set(sc, "groundLayer", (LayerMask)(GroundMask | BounceMask | EnemyMask | 1 << DefaultLayer));
+        go.AddComponent<Animator>();
+
+        GameObject lifeGo = Child(kind + "UILifeTime", hud);
+        lifeGo.tag = kind + "UILifeTime";
+        lifeGo.AddComponent<Animator>();
+        Wire(lifeGo.AddComponent<UICloneLifeTime>());
+
+        RaccooCloneMaster clone = go.AddComponent<RaccooCloneMaster>();
+        clone.debug = false;
+        clone.receiveDamageFrom = ObjectKind.enemy | ObjectKind.counterAttack;
+        Set(clone, "isMirrored", mirrored);
+        Set(clone, "enemyLayer", (LayerMask)EnemyMask);
+        Set(clone, "groundLayer", (LayerMask)(GroundMask | BounceMask));
+        Set(clone, "bouncingLandLayer", (LayerMask)BounceMask);
+        Set(clone, "waterLayer", (LayerMask)WaterMask);
+        Set(clone, "groundPoundLayer", (LayerMask)(GroundMask | BounceMask | EnemyMask));
+        Set(clone, "sfx_playerJump", "event:/Raccoo/Jump");
+        Set(clone, "sfx_cloneBreak", "event:/Raccoo/CloneBreak");
+        Wire(clone);
+        Done(go);
+        return clone;
+    }
+
+    // Pru, the second player, standing at position: tagged SecPlayer, her own camera view (tagged SecPlayerCameraView)
+    // and camera point, her canvas (health, stamina, swap icon) on the HUD. The level's events make her available
+    // (SetAvailable) and let the player swap (SetSwap).
+    public PlayerPru Pru(Vector3 position)
+    {
+        GameObject rig = Root("PruRig", position);
+        GameObject go = Child("Pru", rig.transform);
+        go.tag = "SecPlayer";
+        go.layer = PlayerLayer;
+        CharacterController cc = go.AddComponent<CharacterController>();
+        cc.height = .6f;
+        cc.radius = .25f;
+        cc.center = new Vector3(0, .3f, 0);
+        cc.skinWidth = .05f;
+        SeventhController sc = go.AddComponent<SeventhController>();
+        sc.jumpPower = 5f;
+        Set(sc, "groundLayer", (LayerMask)(GroundMask | BounceMask | 1 << DefaultLayer));
+        go.AddComponent<Animator>();
+        Wire(go.AddComponent<PlayerDamageFlicker>());
+
+        GameObject view = Root("PruCameraView", position, "SecPlayerCameraView");
+        view.transform.rotation = Quaternion.Euler(25f, 0f, 0f);
+        CameraView cameraView = view.AddComponent<CameraView>();
+        Set(cameraView, "isMain", false);
+        Set(cameraView, "target", go.transform);
+        GameObject holder = Child("CameraHolder", view.transform);
+        holder.transform.localPosition = new Vector3(0, 0, -12f);
+        CameraPoint point = Child("PruCameraPoint", holder.transform).AddComponent<CameraPoint>();
+
+        GameObject canvasGo = Child("PruCanvas", hud);
+        PlayerPruCanvas canvas = canvasGo.AddComponent<PlayerPruCanvas>();
+        HealthBar health = Child("PruHealthBar", canvasGo.transform).AddComponent<HealthBar>();
+        Set(health, "units", Units<Image>("Heart", health.transform, 3));
+        GameObject staminaGo = Child("PruStamina", canvasGo.transform);
+        staminaGo.AddComponent<Animator>();
+        UIPruStamina stamina = staminaGo.AddComponent<UIPruStamina>();
+        Wire(stamina);
+        GameObject iconGo = Child("SwapIcon", canvasGo.transform);
+        iconGo.AddComponent<Animator>();
+        Set(canvas, "healthBar", health);
+        Set(canvas, "staminaBar", stamina);
+        Set(canvas, "swapIcon", iconGo.AddComponent<UISwapIcon>());
+        Wire(canvas);
+
+        GameObject swap = Prefab("FX_SwapPlayer");
+        if (swap.GetComponent<SwapPlayerEffect>() == null) Wire(swap.AddComponent<SwapPlayerEffect>());
+
+        PlayerPru pru = go.AddComponent<PlayerPru>();
+        Set(pru, "cam", point);
+        Set(pru, "pruCanvas", canvas);
+        Set(pru, "swapEffectPrefab", swap);
+        Set(pru, "sfxFlap", "event:/Pru/Flap");
+        Set(pru, "sfxSwap", "event:/Pru/Swap");
+        Set(pru, "sfxDamage", "event:/Pru/Damage");
+        Wire(pru);
+        Done(rig);
+        Done(view);
+        return pru;
     }
 
     // Water: a trigger tagged Water on the water layer whose object sits at the surface (the player reads the water
@@ -659,8 +771,8 @@ public class Level
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
+            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(f.IsStatic ? null : target, value); return; }
         }
         throw new MissingFieldException(target.GetType().Name, field);
     }
@@ -669,8 +781,8 @@ public class Level
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
-            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(target);
+            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(f.IsStatic ? null : target);
         }
         throw new MissingFieldException(target.GetType().Name, field);
     }

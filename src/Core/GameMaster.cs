@@ -269,6 +269,8 @@ public class GameMaster : Singleton<GameMaster>
 
             sunflakes = localGameData.flks;
 
+            UpdateBreathPower();
+
         }
 
         if (levelId >= 0)
