@@ -30,7 +30,6 @@ public class BreathBar : UIAnimated {
             breathing = false;
             keepOnScreen = false;
             GameMaster.main.sfx.PlayBreathBarDamage();
-            GameMaster.main.OnGameOver();
             onDrown();
             return;
         }

@@ -151,6 +151,7 @@ public class PlayerDiveState : State<PlayerMaster>
 
         AudioManager.main.SetUnderwaterSnapshot(false);
 
+        GameMaster.main.OnGameOver();
         owner.ChangeState(owner.deadState);
     }
 }
