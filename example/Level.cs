@@ -163,11 +163,7 @@ public class Level
 
         GameObject art = Child("Art", go.transform);
         player.playerVisibleArt = art;
-        GameObject model = Child("RaccooModel", art.transform);
-        Set(player, "playerObject", model);
-        PlayerBlink blink = go.AddComponent<PlayerBlink>();
-        Set(blink, "eyesOpen", Child("EyesOpen", model.transform));
-        Set(blink, "eyesClosed", Child("EyesClosed", model.transform));
+        Set(player, "playerObject", Child("RaccooModel", art.transform));
         player.playerShadow = Child("Shadow", go.transform);
 
         Set(player, "standingColliderObj", Child("StandingCollider", go.transform));

@@ -258,8 +258,6 @@ public class GameMaster : Singleton<GameMaster>
             Debug.Log("[GameMaster] Creating new data...");
             localGameData = new GameData();
 
-            UpdateBreathPower();
-
             if (levelId >= 0)
             {
                 localLevelData = new LevelData();
