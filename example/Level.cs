@@ -148,8 +148,6 @@ public class Level
         Wire(flicker);
         Wire(go.AddComponent<PlayerBlink>());
 
-        Wire(go.AddComponent<PlayerBlink>());
-
         player = go.AddComponent<PlayerMaster>();
         player.debug = false;
         player.floatOffset = .25f;
