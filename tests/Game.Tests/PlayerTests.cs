@@ -267,6 +267,162 @@ namespace Game.Tests
             Assert.Empty(Host.errors);
         }
 
+        [Fact]
+        public void P04_ThrowAtBalanceStartsItsShotAndPlacesTheFruit()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(10, 1, 10));
+            PlayerMaster p = level.player;
+            var fruit = Grabbable<GrabbableObject>(new Vector3(0, .25f, .7f), ObjectKind.mushroom);
+            BalanceMechanism balance = Make<BalanceMechanism>("Balance", new Vector3(.8f, 0, 0));
+            var box = balance.gameObject.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(1, 1.6f, 1);
+            balance.interactWith = ObjectKind.mushroom;
+            Set(balance, "meshRenderer", balance.gameObject.AddComponent<MeshRenderer>());
+            Set(balance, "cameraView", Make<CameraPoint>("BalanceShot", new Vector3(0, 3, -4)));
+            Level.Wire(balance);
+            bool on = false;
+            Get<UnityEngine.Events.UnityEvent>(balance, "onInteractEvent").AddListener(() => on = true);
+            Host.Run(.5f);
+
+            Carry(p);
+            Throw(p, hand: false);
+            Assert.Same(p.throwingState, p.currentState);
+            Assert.Equal(Get<CameraPoint>(balance, "cameraView").myId, CameraSystemManager.activeId);
+            p.SendMessage("MechInteract");                              // the place clip's event
+            Assert.Same(p.staticState, p.currentState);
+            Host.Run(.2f);
+            Assert.True(on);
+            Assert.Contains(fruit.gameObject, balance.objectsAbove);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void P05_GrabbedTimeBombExplodesOnItsTimer()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(10, 1, 10));
+            Enemy01 near = level.Enemy(new Vector3(0, 0, 1.5f)), far = level.Enemy(new Vector3(0, 0, 5));
+            var bomb = Grabbable<GrabbableTimeBomb>(new Vector3(0, .25f, .7f), ObjectKind.mushroom);
+            Set(bomb, "isTimed", true);
+            Host.Run(.5f);
+
+            Carry(level.player);                                        // the timer starts in the hands
+            Assert.Equal(1, near.Health);
+            Host.Run(3f);
+            Assert.Equal(0, near.Health);
+            Assert.Equal(1, far.Health);
+            Assert.True(Get<ParticleSystem>(bomb, "fxParticle").isPlaying);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void P05_BraceletCrystalBreaksIntoAClone()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(10, 1, 10));
+            RaccooCloneMaster white = level.Clone(false);
+            level.game.LocalGameData.gamebools_01 |= (uint)GameBools01.bracelet;
+            var crystal = Grabbable<GrabbableCrystal>(new Vector3(0, .25f, .7f), ObjectKind.crystalWhite);
+            Set(crystal, "canDestroyOnCollision", true);
+            Set(crystal, "value", 4f);
+            Host.Run(.5f);
+
+            Carry(level.player);
+            Assert.True(Get<GameObject>(crystal, "activateObject").activeSelf);
+            Throw(level.player);
+            Host.Run(.1f);
+            Vector3 at = crystal.transform.position;
+            Strike(crystal, level.grounds[0], Vector3.down * 8);
+            Host.Run(1.2f);
+            Assert.Same(Get<object>(white, "idleState"), white.currentState);
+            Assert.True(Vector3.Distance(at, white.transform.position) < 1f, white.transform.position.ToString());
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void P05_PoundedTruffleDrawsEnemies()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(20, 1, 20));
+            PlayerMaster p = level.player;
+            Enemy01 enemy = level.Enemy(new Vector3(0, 0, 7));
+            var truffle = Grabbable<GrabbableTruffle>(new Vector3(0, .15f, .7f), ObjectKind.mushroom);
+            Host.Run(.5f);
+
+            Carry(p);                                                   // harvested
+            Tap(InputControl.current.Main.XButton);
+            p.SendMessage("DropGrabbedObj");                            // the drop clip's event
+            Assert.Same(p.idleState, p.currentState);
+            truffle.transform.position = new Vector3(0, .15f, 3);        // where it falls
+            p.transform.position = new Vector3(0, 2.5f, 3);
+            Host.Run(.2f);
+            Tap(InputControl.current.Main.XButton);                     // ground pound on it
+            Host.Run(2f);
+            Assert.Same(Get<object>(enemy, "attractedState"), enemy.currentState);
+            Assert.True(enemy.transform.position.z < 6f, enemy.transform.position.ToString());
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void P06_SwimOutOfTheWaterJumps()
+        {
+            Level level = Level.Build(playerPosition: new Vector3(0, .5f, 0));
+            level.Ground(new Vector3(0, -3.5f, 0), new Vector3(10, 1, 20));
+            level.Water(Vector3.zero, new Vector3(10, 3, 4));           // water for z in -2..2
+            PlayerMaster p = level.player;
+            Host.Run(1.5f);
+            Assert.Same(p.swimState, p.currentState);
+
+            InputControl.current.Main.Move.Set(new Vector2(0, 1));
+            for (int i = 0; i < 300 && p.currentState == p.swimState; i++) Host.Step(1 / 60f);
+            Assert.Same(p.jumpingState, p.currentState);
+            Assert.InRange(p.transform.position.z, 1.5f, 3f);
+            Assert.Empty(Host.errors);
+        }
+
+        // A grabbable as the scene holds it: tagged Fruits, collider, Rigidbody (no gravity: the stand-in's bodies would
+        // sink through the ground), context button, its particle prefabs, the rest wired
+        static T Grabbable<T>(Vector3 position, ObjectKind kind) where T : MonoBehaviour
+        {
+            Rigidbody rb = Make<Rigidbody>(typeof(T).Name, position, "Fruits");
+            rb.useGravity = false;
+            rb.gameObject.AddComponent<BoxCollider>().size = Vector3.one * .3f;
+            rb.gameObject.AddComponent<ShowContextButton>();
+            T g = rb.gameObject.AddComponent<T>();
+            Set(g, "kind", kind);
+            foreach (string fx in g is GrabbableTruffle ? new[] { "fxParticlePrefab", "fxDestroyParticlePrefab" } : new[] { "fxParticlePrefab" })
+                Set(g, fx, Level.Child(fx, g.transform).AddComponent<ParticleSystem>().gameObject);
+            Level.Wire(g);
+            return g;
+        }
+
+        // X facing a grabbable, the lift clip's event, carried until the lift ends
+        static void Carry(PlayerMaster p)
+        {
+            Tap(InputControl.current.Main.XButton);
+            p.SendMessage("ParentGrabbedObj");
+            Host.Run(1.2f);
+        }
+
+        // X with the stick held forward; hand: the throw clip's event
+        static void Throw(PlayerMaster p, bool hand = true)
+        {
+            InputControl.current.Main.Move.Set(new Vector2(0, 1));
+            Host.Step(1 / 60f);
+            Tap(InputControl.current.Main.XButton);
+            if (hand) p.SendMessage("TrowGrabbedObj");
+            InputControl.current.Main.Move.Set(Vector2.zero);
+        }
+
+        // The engine's report of a hard hit against other
+        static void Strike(Component thing, Collider other, Vector3 velocity)
+        {
+            thing.SendMessage("OnCollisionEnter", new Collision(other, velocity, new ContactPoint(thing.transform.position, Vector3.up,
+                thing.GetComponent<Collider>(), other)), SendMessageOptions.DontRequireReceiver);
+        }
+
         // A grabbable mushroom as the scene holds it: collider, Rigidbody (no gravity: the stand-in's bodies would sink through the ground)
         GrabbableObject Crate(Vector3 position, bool breaks = false)
         {
