@@ -71,7 +71,7 @@ namespace Game.Tests
             for (int i = 0; i < 3; i++)
                 Pound(p);       // each pound on the enemy bounces Raccoo up for the next one
             InputControl.current.Main.AButton.Release();
-            Host.Run(1f);
+            Host.Run(2.5f);                                             // he stands on the body until it vanishes (dieDelayTime)
             Assert.Same(p.idleState, p.currentState);
             Assert.Equal(coins + 3, level.game.Coins);
             Assert.Equal("+3", Get<UnityEngine.UI.Text>(level.hitCounter, "rewardScore").text);
