@@ -332,8 +332,10 @@ namespace Game.Tests
             Carry(level.player);
             Assert.True(Get<GameObject>(crystal, "activateObject").activeSelf);
             Throw(level.player);
-            Host.Run(.1f);
+            Host.Run(.2f);
             Vector3 at = crystal.transform.position;
+            Assert.Same(Get<object>(white, "inactiveState"), white.currentState);
+            Assert.True(at.z > 1.5f);                                   // away from where the clone waits
             Strike(crystal, level.grounds[0], Vector3.down * 8);
             Host.Run(1.2f);
             Assert.Same(Get<object>(white, "idleState"), white.currentState);
@@ -355,13 +357,14 @@ namespace Game.Tests
             Tap(InputControl.current.Main.XButton);
             p.SendMessage("DropGrabbedObj");                            // the drop clip's event
             Assert.Same(p.idleState, p.currentState);
+            Host.Run(1f);
             truffle.transform.position = new Vector3(0, .15f, 3);        // where it falls
-            p.transform.position = new Vector3(0, 2.5f, 3);
+            p.transform.position = new Vector3(0, 3f, 2.5f);
             Host.Run(.2f);
-            Tap(InputControl.current.Main.XButton);                     // ground pound on it
-            Host.Run(2f);
+            Tap(InputControl.current.Main.XButton);                     // ground pound beside it
+            Host.Run(4f);                                               // surprised, then it goes to eat
             Assert.Same(Get<object>(enemy, "attractedState"), enemy.currentState);
-            Assert.True(enemy.transform.position.z < 6f, enemy.transform.position.ToString());
+            Assert.True(Vector3.Distance(enemy.transform.position, truffle.transform.position) < 1.2f, enemy.transform.position.ToString());
             Assert.Empty(Host.errors);
         }
 
@@ -372,7 +375,7 @@ namespace Game.Tests
             level.Ground(new Vector3(0, -3.5f, 0), new Vector3(10, 1, 20));
             level.Water(Vector3.zero, new Vector3(10, 3, 4));           // water for z in -2..2
             PlayerMaster p = level.player;
-            Host.Run(1.5f);
+            Host.Run(4f);                                               // in, bobbing until it settles
             Assert.Same(p.swimState, p.currentState);
 
             InputControl.current.Main.Move.Set(new Vector2(0, 1));
