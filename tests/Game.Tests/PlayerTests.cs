@@ -299,6 +299,42 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DropIntoCaldronCooksTheFruitThenFreesRaccoo()
+        {
+            Level level = Level.Build();
+            level.Ground(new Vector3(0, -.5f, 0), new Vector3(10, 1, 10));
+            PlayerMaster p = level.player;
+            var fruit = Grabbable<GrabbableObject>(new Vector3(0, .25f, .7f), ObjectKind.mushroom);
+            MagicCaldron caldron = Make<MagicCaldron>("Caldron", new Vector3(.8f, 0, 0));
+            var box = caldron.gameObject.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(1, 1.6f, 1);
+            caldron.gameObject.AddComponent<Animator>();
+            caldron.interactWith = caldron.activateWith = ObjectKind.mushroom;
+            var colors = ScriptableObject.CreateInstance<FruitColorSet>();
+            colors.colorSet = new List<ColorSet> { new ColorSet { kind = ObjectKind.mushroom, color = Color.red } };
+            Set(caldron, "colorSet", colors);
+            Set(caldron, "circleSmoke", Level.Child("Smoke", caldron.transform).AddComponent<MeshRenderer>().gameObject);
+            Set(caldron, "cameraInteract", Make<CameraPoint>("CaldronShot", new Vector3(0, 3, -4)));
+            Set(caldron, "cameraZoom", Make<CameraPoint>("CaldronZoom", new Vector3(0, 2, -2)));
+            Level.Wire(caldron);
+            Host.Run(.5f);
+
+            Carry(p);
+            Tap(InputControl.current.Main.XButton);                     // stick released: drop
+            Assert.Equal(_GameState.cutscene, level.game.state);
+            Assert.Equal(Get<CameraPoint>(caldron, "cameraInteract").myId, CameraSystemManager.activeId);
+            p.SendMessage("MechInteract");
+            Host.Run(.2f);
+            Assert.False(fruit.gameObject.activeSelf);                  // in the pot
+            Assert.Equal((uint)ObjectKind.mushroom, level.game.LocalGameData.fruitsCooked);
+            Host.Run(1.2f);
+            Assert.Same(p.idleState, p.currentState);
+            Assert.Equal(Get<CameraPoint>(caldron, "cameraZoom").myId, CameraSystemManager.activeId);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
         public void P05_GrabbedTimeBombExplodesOnItsTimer()
         {
             Level level = Level.Build();
