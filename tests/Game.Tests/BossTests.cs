@@ -13,9 +13,9 @@ namespace Game.Tests
         const float Frame = 1f / 60f;
         Level level;
 
-        Level Arena(int levelId = 3)
+        Level Arena(Vector3 playerPosition = default)
         {
-            level = Level.Build(levelId, Vector3.zero);
+            level = Level.Build(3, playerPosition);
             level.Ground(new Vector3(0, -.5f, 0), new Vector3(60, 1, 60));
             Host.Run(.1f);
             return level;
@@ -242,6 +242,175 @@ namespace Game.Tests
             Assert.Equal(0x2000u, SavedFlags() & 0x2000u);
             Assert.Equal(0u, SavedFlags() & 0x200u);
             Assert.True(Achieved(Achivevement_SKU.sku_50_boss02));
+            Assert.Empty(Host.errors);
+        }
+
+        // ---------- Boss 03 ----------
+
+        static Transform Point(string name, Transform parent, Vector3 position)
+        {
+            Transform t = Level.Child(name, parent).transform;
+            t.position = position;
+            return t;
+        }
+
+        // a projectile kept in the arena as the scene holds it: the boss copies it into its pools
+        static T Projectile<T>(string name, Transform parent) where T : Component
+        {
+            GameObject go = Level.Child(name, parent);
+            go.SetActive(false);
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            go.AddComponent<SphereCollider>().isTrigger = true;
+            T bullet = go.AddComponent<T>();
+            Level.Wire(bullet);
+            go.SetActive(true);
+            return bullet;
+        }
+
+        Boss_03 Boss03(int initialHealth)
+        {
+            Transform arena = new GameObject("Boss03Arena").transform;
+            GameObject go = new GameObject("Boss_03");
+            go.SetActive(false);
+            go.tag = "Enemy";
+            go.layer = Level.EnemyLayer;
+            go.transform.SetParent(arena);
+            go.transform.position = new Vector3(0, 0, 6);
+            go.transform.rotation = Quaternion.Euler(0, 180, 0);
+            go.AddComponent<Animator>();
+            Level.Wire(go.AddComponent<StraightArms>());
+            CapsuleCollider body = go.AddComponent<CapsuleCollider>();
+            body.center = new Vector3(0, 1, 0);
+
+            Boss_03 boss = go.AddComponent<Boss_03>();
+            boss.debug = false;
+            Set(boss, "initialHealth", initialHealth);
+            Set(boss, "vulnerableTime", new Vector2(6, 4));
+            Set(boss, "minionsCastInterval", new Vector2(6, 4));
+            Set(boss, "atk3Quantity", 92);   // one ball for each point of the sky attack's grid
+            Set(boss, "damageLayer", (LayerMask)Level.PlayerMask);
+            Set(boss, "col", body);
+            Set(boss, "arenaCenter", Point("ArenaCenter", arena, Vector3.zero));
+            Set(boss, "leftUpPoint", Point("LeftUp", arena, new Vector3(-8, 0, 8)));
+            Set(boss, "leftBottomPoint", Point("LeftBottom", arena, new Vector3(-8, 0, -8)));
+            Set(boss, "rightUpPoint", Point("RightUp", arena, new Vector3(8, 0, 8)));
+            Set(boss, "rightBottomPoint", Point("RightBottom", arena, new Vector3(8, 0, -8)));
+            Set(boss, "safePoint", Point("SafePoint", arena, new Vector3(0, 0, 11)));
+            Set(boss, "defeatPoint", Point("DefeatPoint", arena, new Vector3(0, 0, 5)));
+            Set(boss, "damageTrigger", Level.Child("DamageTrigger", go.transform).AddComponent<SphereCollider>());
+            Set(boss, "poundReceiver", go.AddComponent<BoxCollider>());
+            BoxCollider walls = Level.Child("ArenaWalls", arena).AddComponent<BoxCollider>();
+            walls.enabled = false;
+            Set(boss, "arenaCollider", walls);
+            BoxCollider start = Level.Child("StartBattleTrigger", arena).AddComponent<BoxCollider>();
+            start.transform.position = new Vector3(0, 1, -3);
+            start.isTrigger = true;
+            start.size = new Vector3(4, 2, 2);
+            Get<UnityEvent>(start.gameObject.AddComponent<ColliderTrigger>(), "onTriggerEvent").AddListener(boss.StartIntro);
+            Set(boss, "startBattleTrigger", start);
+            Set(boss, "introDialogue", Dialogue("intro"));
+            Set(boss, "defeatDialogue", Dialogue("defeat"));
+            Set(boss, "introCamera", Shot("Boss03IntroShot", new Vector3(0, 2, 2)));
+            Set(boss, "defeatCamera", Shot("Boss03DefeatShot", new Vector3(0, 2, 2)));
+            Set(boss, "prizeCamera", Shot("Boss03PrizeShot", new Vector3(0, 3, 0)));
+            Set(boss, "bossMusic", "event:/Music/Boss03");
+
+            Set(boss, "minionsPrefab", level.Enemy(new Vector3(20, 0, 20)).gameObject);
+            Set(boss, "atk1Prefab", Projectile<Boss03Bullet01>("Bullet01", arena).gameObject);
+            Set(boss, "atk2Prefab", Projectile<Boss03Bullet02>("Bullet02", arena).gameObject);
+            Set(boss, "atk3Prefab", Projectile<Boss03Bullet03>("Bullet03", arena).gameObject);
+            CircularBeam beam = Level.Child("CircularBeam", arena).AddComponent<CircularBeam>();
+            beam.gameObject.AddComponent<Animator>();
+            Set(beam, "autoPlay", false);
+            Level.Wire(beam);
+            Set(boss, "circularBeam", beam);
+            Level.Wire(boss);
+            go.SetActive(true);
+            Host.Run(.1f);
+            return boss;
+        }
+
+        // a mushroom bomb that goes off at position (one the player threw)
+        GrabbableTimeBomb Blast(Vector3 position)
+        {
+            GrabbableTimeBomb bomb = Object.Instantiate(level.Prefab("MushroomBomb"), position, Quaternion.identity).GetComponent<GrabbableTimeBomb>();
+            bomb.canReborn = false;
+            Host.Step(Frame);
+            Hit(bomb.gameObject, level.grounds[0]);
+            return bomb;
+        }
+
+        static void Until(Boss_03 boss, string state, float seconds)
+        {
+            for (int i = 0; i < seconds * 60 && Name(boss) != state; i++) Host.Step(Frame);
+            Assert.Equal(state, Name(boss));
+        }
+
+        [Fact]
+        public void E08_Boss03FightToDefeat()
+        {
+            Arena(new Vector3(0, 0, -6));
+            BombPrefab();
+            Boss_03 boss = Boss03(3);
+            StraightArms arms = boss.GetComponent<StraightArms>();
+
+            // Raccoo walks into the start trigger: intro dialogue, then the battle
+            InputControl.current.Main.Move.Set(new Vector2(0, 1));
+            Until(boss, "Boss03IntroState", 2f);
+            InputControl.current.Main.Move.Set(Vector2.zero);
+            Host.Run(.2f);
+            PressA();
+            Assert.Equal("Boss03FleeState", Name(boss));
+            Assert.True(Get<Collider>(boss, "arenaCollider").enabled);
+            Assert.Contains(boss.transform, Get<System.Collections.Generic.List<Transform>>(level.cameraView, "targets"));
+            Assert.Contains(RuntimeManager.played, e => e.path == "event:/Music/Boss03");
+
+            // a bomb grabbed: the boss traps Raccoo in a shield and reaches for him
+            GrabbableTimeBomb bomb = Object.Instantiate(level.Prefab("MushroomBomb"), level.player.transform.position + new Vector3(0, .3f, .6f), Quaternion.identity).GetComponent<GrabbableTimeBomb>();
+            Get<UnityEvent>(bomb, "onDestroyEvent").AddListener(boss.MushroomExplosionCallback);
+            Host.Run(.2f);
+            InputControl.current.Main.XButton.Press();
+            Host.Run(.1f);
+            InputControl.current.Main.XButton.Release();
+            Assert.Equal("Boss03TrapState", Name(boss));
+            Assert.Same(level.player.transform, Get<Transform>(arms, "rightTarget"));
+            Transform shield = Get<System.Collections.Generic.List<Transform>>(boss, "shields")[0];
+            Assert.True(shield.gameObject.activeSelf);
+
+            // the bomb goes off: the shields fall and the straight balls come
+            Hit(bomb.gameObject, level.grounds[0]);
+            Until(boss, "Boss03StraightBallsState", 1.5f);
+            Assert.False(shield.gameObject.activeSelf);
+            Host.Run(3.5f);
+            Assert.Contains(Object.FindObjectsOfType<Boss03Bullet01>(), b => b.speed > 0f);
+
+            // a blast at its feet stuns it; a ground pound takes a life, then the centre explosion and the sky balls
+            Blast(boss.transform.position);
+            Assert.Equal("Boss03VulnerableState", Name(boss));
+            level.player.CastForPressables(boss.transform.position);
+            Until(boss, "Boss03CenterArenaState", 1f);
+            Until(boss, "Boss03SkyBallsState", 5f);
+            Host.Run(2f);
+            Assert.Equal(92, Object.FindObjectsOfType<Boss03Bullet03>().Length);
+            Until(boss, "Boss03FleeState", 6f);
+
+            for (int life = 2; life > 0; life--)
+            {
+                for (int i = 0; i < 300 && !boss.GetComponent<CapsuleCollider>().enabled; i++) Host.Step(Frame);
+                Blast(boss.transform.position);
+                Assert.Equal("Boss03VulnerableState", Name(boss));
+                Assert.True(level.player.CastForPressables(boss.transform.position));
+                Host.Run(.6f);
+            }
+            Assert.Equal("Boss03DeadState", Name(boss));
+
+            // the defeat dialogue, the dissolve, then the save and the achievement
+            Host.Run(.2f);
+            PressA();
+            Host.Run(2.5f);
+            Assert.Equal(0x4000u, SavedFlags() & 0x4000u);
+            Assert.True(Achieved(Achivevement_SKU.sku_51_boss03));
+            Assert.False(Get<Collider>(boss, "arenaCollider").enabled);
             Assert.Empty(Host.errors);
         }
     }
