@@ -413,5 +413,168 @@ namespace Game.Tests
             Assert.False(Get<Collider>(boss, "arenaCollider").enabled);
             Assert.Empty(Host.errors);
         }
+
+        Boss_01_Bike Bike()
+        {
+            GameObject go = new GameObject("Boss01_Bike");
+            go.SetActive(false);
+            go.transform.position = new Vector3(4, 0, 4);
+            go.AddComponent<Animator>();
+            BoxCollider box = go.AddComponent<BoxCollider>();
+            box.size = new Vector3(1, 1, 2);
+            Boss_01_Bike bike = go.AddComponent<Boss_01_Bike>();
+            Set(bike, "bikeCollider", box);
+            Level.Wire(bike);
+            go.SetActive(true);
+            Host.Run(.1f);
+            return bike;
+        }
+
+        [Fact]
+        public void E07_Boss01BikeBlownUpAfterTheFight()
+        {
+            Arena();
+            BombPrefab();
+            Boss_01_Bike bike = Bike();
+            GameObject prize = Get<GameObject>(bike, "prizeObject");
+            Assert.False(prize.activeSelf);
+
+            // the boss's defeat lets it be destroyed; a bomb blows it up and leaves the prize
+            bike.SetDestroy(true);
+            Blast(bike.transform.position + Vector3.up);
+            Assert.True(prize.activeSelf);
+            Assert.False(Get<GameObject>(bike, "bikeArt").activeSelf);
+            Assert.False(bike.GetComponent<BoxCollider>().enabled);
+            Assert.Equal(0x20000u, level.game.LocalGameData.gamebools_01 & 0x20000u);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void Boss01BikeKeepsUntilAllowed_CheckpointRestoresIt_SavedFlagRemovesIt()
+        {
+            Arena();
+            level.Checkpoint(new Vector3(0, 0, -10));
+            Boss_01_Bike bike = Bike();
+            GameObject art = Get<GameObject>(bike, "bikeArt");
+            bike.ApplyDamage(1, Vector3.zero, ObjectKind.mushroom);
+            Assert.True(art.activeSelf);
+
+            // destroyed after the checkpoint: the restore brings it back, still destroyable
+            bike.SetDestroy(true);
+            level.checkpoints.Save(level.checkpointObjects[0]);
+            bike.ApplyDamage(1, Vector3.zero, ObjectKind.mushroom);
+            Assert.False(art.activeSelf);
+            level.checkpoints.Load();
+            Assert.True(art.activeSelf);
+            Assert.False(Get<GameObject>(bike, "prizeObject").activeSelf);
+            Assert.True(Get<bool>(bike, "canDestroy"));
+
+            // once its flag is saved the bike is gone when the level starts
+            bike.ApplyDamage(1, Vector3.zero, ObjectKind.mushroom);
+            level.game.SaveGameData();
+            Host.Reset();
+            Arena();
+            bike = Bike();
+            Assert.False(Get<GameObject>(bike, "bikeArt").activeSelf);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void E09_Boss03IntroCutscene()
+        {
+            Arena();
+            GameObject go = new GameObject("Boss03Intro");
+            go.SetActive(false);
+            Boss_03_Intro intro = go.AddComponent<Boss_03_Intro>();
+            Set(intro, "dialogueRoot", Dialogue("", "great_in", "great_out", "bag_close", "panorama"));
+            Set(intro, "raccooReply", Dialogue("reply"));
+            CameraPoint start = Shot("StartShot", new Vector3(0, 2, -4)), great = Shot("GreatShot", new Vector3(0, 4, 8)), bagShot = Shot("BagShot", new Vector3(2, 1, 2));
+            Set(intro, "startCamera", start);
+            Set(intro, "greatCamera", great);
+            Set(intro, "bagCamera", bagShot);
+            Set(intro, "player", level.player.transform);
+            Level.Wire(intro);
+            Transform bag = Get<Transform>(intro, "bag");
+            Get<Transform>(intro, "playerPosition").position = new Vector3(1, 0, 3);
+            Material vortex = Get<Material>(intro, "vortexMaterial");
+            go.SetActive(true);
+            Host.Step(Frame);
+
+            // the cutscene hides Raccoo and puts him in place
+            intro.StartDialogue();
+            Host.Step(Frame);
+            Assert.Same(start, level.cameraSystem.GetActiveCamera());
+            Assert.False(level.player.playerVisibleArt.activeSelf);
+            Assert.True(level.controller.isKinematic);
+            Assert.Equal(new Vector3(1, 0, 3), level.player.transform.position);
+
+            // each sentence's tag: the great one appears in the vortex, the vortex stays, the bag rises, the panorama
+            PressA();
+            Assert.Same(great, level.cameraSystem.GetActiveCamera());
+            Assert.True(Get<GameObject>(intro, "vortexMesh").activeSelf);
+            Host.Run(1.6f);
+            Assert.Equal(1f, vortex.GetFloat("_Opacity"));
+            PressA();
+            Assert.True(Get<ParticleSystem>(intro, "fx_vortex").isPlaying);
+            PressA();
+            Assert.Same(bagShot, level.cameraSystem.GetActiveCamera());
+            float y = bag.localPosition.y;
+            Host.Run(1.5f);
+            Assert.True(bag.localPosition.y > y + .4f);
+            PressA();
+            Assert.NotSame(bagShot, level.cameraSystem.GetActiveCamera());
+
+            // the end: Raccoo shows again, free to move, and replies
+            PressA();
+            Host.Step(Frame);
+            Assert.True(level.player.playerVisibleArt.activeSelf);
+            Assert.False(level.controller.isKinematic);
+            Assert.Equal(Lang.GetString("line_reply"), Get<UnityEngine.UI.Text>(level.dialogue, "sentenceLabel").text);
+            Assert.Empty(Host.errors);
+        }
+
+        [Fact]
+        public void E10_Boss03ProjectilesMoveHomeAndExplode()
+        {
+            Arena(new Vector3(-8, 0, -8));
+            Transform holder = new GameObject("Projectiles").transform;
+            Enemy01 near = level.Enemy(new Vector3(0, 0, 0)), far = level.Enemy(new Vector3(6, 0, 0));
+
+            // straight ball: snaps onto the ground, waits its delay, runs and blows up on the enemy it meets
+            Boss03Bullet01 straight = Projectile<Boss03Bullet01>("Bullet01", holder);
+            Set(straight, "groundLayer", (LayerMask)Level.GroundMask);
+            straight.transform.position = new Vector3(0, 3, 5);
+            straight.PlaceAndSetup(Vector3.back, 6f, .5f);
+            Host.Run(.3f);
+            Assert.Equal(new Vector3(0, .5f, 5), straight.transform.position);
+            Host.Run(.4f);
+            Assert.True(straight.transform.position.z < 5f);
+            Host.Run(1f);
+            Assert.False(straight.gameObject.activeSelf);
+            Assert.True(near.isDead);
+
+            // seeking ball: starts its own way, curves and homes on Raccoo, and is gone when it reaches him
+            Boss03Bullet02 seeking = Projectile<Boss03Bullet02>("Bullet02", holder);
+            seeking.transform.position = new Vector3(0, .3f, 8);
+            seeking.Shot(Vector3.right, 6f, level.player.transform);
+            Host.Run(1.3f);
+            Assert.True(seeking.transform.position.x > 0f);
+            float before = Vector3.Distance(seeking.transform.position, level.player.transform.position);
+            Host.Run(1.5f);
+            Assert.True(Vector3.Distance(seeking.transform.position, level.player.transform.position) < before - 1f);
+            Host.Run(3f);
+            Assert.False(seeking.gameObject.activeSelf);
+
+            // sky ball: charges after its delay and explodes, hitting what is in its radius only
+            Boss03Bullet03 sky = Projectile<Boss03Bullet03>("Bullet03", holder);
+            Set(sky, "damageLayer", (LayerMask)Level.EnemyMask);
+            sky.Place(far.transform.position, .3f);
+            Host.Run(1.5f);
+            Assert.True(Get<ParticleSystem>(sky, "fxShot").isPlaying);
+            Assert.False(far.isDead);
+            Host.Run(.3f);
+            Assert.True(far.isDead);
+            Assert.Empty(Host.errors);
+        }
     }
 }
