@@ -576,5 +576,49 @@ namespace Game.Tests
             Assert.True(far.isDead);
             Assert.Empty(Host.errors);
         }
+
+        [Fact]
+        public void Boss03AttackOrderFollowsItsHealth_MinionsWhileFleeing_CheckpointRestoresTheFight()
+        {
+            Arena(new Vector3(0, 0, -6));
+            BombPrefab();
+            level.Checkpoint(new Vector3(0, 0, -12));
+            Boss_03 boss = Boss03(6);
+            level.checkpoints.Save(level.checkpointObjects[0]);
+            boss.StartIntro();
+            Host.Run(.2f);
+            PressA();
+            Assert.Equal("Boss03FleeState", Name(boss));
+
+            // only mushroom blasts hurt it; hurt while healthy it recovers into the straight balls, then the centre
+            boss.ApplyDamage(1, Vector3.zero, ObjectKind.enemy);
+            Assert.Equal("Boss03FleeState", Name(boss));
+            Blast(boss.transform.position);
+            Assert.Equal("Boss03DamageState", Name(boss));
+            Until(boss, "Boss03StraightBallsState", 1f);
+            Until(boss, "Boss03CenterArenaState", 12f);
+            Until(boss, "Boss03FleeState", 5f);
+
+            // fleeing long enough it summons a minion
+            Host.Run(4.5f);
+            Assert.Contains(Get<System.Collections.Generic.List<EnemyMachine>>(boss, "minions"), m => m.gameObject.activeSelf);
+
+            // weaker, the straight balls are followed by the seeking balls
+            Blast(boss.transform.position);
+            Until(boss, "Boss03StraightBallsState", 1f);
+            Until(boss, "Boss03SeekingBallsState", 12f);
+            Host.Run(5f);
+            Assert.Equal(2, Object.FindObjectsOfType<Boss03Bullet02>().Length);
+
+            // the checkpoint restore: back in place, full health, no minions, the start trigger armed again
+            level.checkpoints.Load();
+            Assert.Equal("Boss03StaticState", Name(boss));
+            Assert.Equal(new Vector3(0, 0, 6), boss.transform.position);
+            Assert.Equal(6, Get<int>(boss, "actualHealth"));
+            Assert.DoesNotContain(Get<System.Collections.Generic.List<EnemyMachine>>(boss, "minions"), m => m.gameObject.activeSelf);
+            Assert.True(Get<Collider>(boss, "startBattleTrigger").enabled);
+            Assert.DoesNotContain(boss.transform, Get<System.Collections.Generic.List<Transform>>(level.cameraView, "targets"));
+            Assert.Empty(Host.errors);
+        }
     }
 }
