@@ -1,4 +1,3 @@
-using System.Linq;
 using FMODUnity;
 using Steamworks;
 using UnityEngine;
@@ -8,10 +7,17 @@ using Xunit;
 namespace Game.Tests
 {
     // Boss 01 (the biker) with its bike, Boss 03 (the wizard) with its intro cutscene and its projectiles.
-    public class BossTests : GameTest
+    public class BossTests : GameTest, System.IDisposable
     {
         const float Frame = 1f / 60f;
         Level level;
+
+        // The bombs' prompt keeps its last action time in a static; the next test's clock starts again at zero.
+        void System.IDisposable.Dispose()
+        {
+            typeof(ShowContextButton).GetField("lastAction", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
+            Dispose();
+        }
 
         Level Arena(Vector3 playerPosition = default)
         {
@@ -602,6 +608,7 @@ namespace Game.Tests
             // fleeing long enough it summons a minion
             Host.Run(4.5f);
             Assert.Contains(Get<System.Collections.Generic.List<EnemyMachine>>(boss, "minions"), m => m.gameObject.activeSelf);
+            Call(boss, "VanishActiveMinions");
 
             // weaker, the straight balls are followed by the seeking balls
             Blast(boss.transform.position);
