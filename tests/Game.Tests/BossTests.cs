@@ -7,17 +7,10 @@ using Xunit;
 namespace Game.Tests
 {
     // Boss 01 (the biker) with its bike, Boss 03 (the wizard) with its intro cutscene and its projectiles.
-    public class BossTests : GameTest, System.IDisposable
+    public class BossTests : GameTest
     {
         const float Frame = 1f / 60f;
         Level level;
-
-        // The bombs' prompt keeps its last action time in a static; the next test's clock starts again at zero.
-        void System.IDisposable.Dispose()
-        {
-            typeof(ShowContextButton).GetField("lastAction", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
-            Dispose();
-        }
 
         Level Arena(Vector3 playerPosition = default)
         {

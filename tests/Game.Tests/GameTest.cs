@@ -41,6 +41,8 @@ namespace Game.Tests
                     else if (typeof(IList).IsAssignableFrom(f.FieldType)) (f.GetValue(null) as IList)?.Clear();
                 }
             }
+            // the context prompts' last action time: the new test's clock starts again at zero
+            typeof(ShowContextButton).GetField("lastAction", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
         }
 
         // A GameObject with one component, placed as the scene would.
