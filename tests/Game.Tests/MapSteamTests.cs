@@ -15,7 +15,7 @@ namespace Game.Tests
         const float Frame = 1f / 60f;
 
         // The map scene: managers, camera, the map's player, two pins 6 m apart, a crossing at (0, 0, 6)
-        class Map
+        internal class Map
         {
             public LevelSelectManager manager;
             public PlayerLevelSelect player;
@@ -24,7 +24,7 @@ namespace Game.Tests
             public Transform rune;
         }
 
-        static Map BuildMap()
+        internal static Map BuildMap()
         {
             Map map = new Map();
             var roots = new List<GameObject>();
