@@ -102,5 +102,33 @@ namespace Game.Tests
             Assert.Equal(lv.cameraPoint.transform, lv.camera.transform.parent.parent);
             Assert.Empty(Host.errors);
         }
+
+        [Fact]
+        public void W09_ChessPiecesShowroomShowsTheSavedPieces()
+        {
+            lv = Level.Build(0, Vector3.zero);
+            lv.Ground(new Vector3(0, -.5f, 0), new Vector3(60, 1, 60));
+            lv.game.LocalGameData.pieces = (uint)(ChessPiece.Pawn_White_1 | ChessPiece.Queen_White | ChessPiece.King_Black);
+            ChessPiecesShowroom room = Display<ChessPiecesShowroom>(6, out CameraPoint shot, out GameObject panel);
+            var pieces = new List<ShowroomPiece>();
+            foreach (ChessPiece kind in new[] { ChessPiece.Pawn_White_1, ChessPiece.Pawn_White_2, ChessPiece.King_Black })
+                pieces.Add(new ShowroomPiece { pieceObj = Level.Child(kind.ToString(), room.transform), pieceKind = kind });
+            Set(room, "pieces", pieces);
+            room.gameObject.SetActive(true);
+            Host.Run(.3f);
+            Assert.Equal(new[] { true, false, true }, pieces.ConvertAll(p => p.pieceObj.activeSelf));
+            Assert.Equal("02/16", Get<Text>(room, "whiteCounter").text);
+            Assert.Equal("01/16", Get<Text>(room, "blackCounter").text);
+            Assert.False(panel.activeSelf);
+
+            lv.player.transform.position = new Vector3(6, 0, 0);
+            Host.Run(.2f);
+            Press(InputControl.current.Main.AButton);
+            Assert.True(panel.activeSelf);
+            Assert.Equal(shot.transform, lv.camera.transform.parent.parent);
+            Press(InputControl.current.Main.BButton);
+            Assert.Equal(lv.cameraPoint.transform, lv.camera.transform.parent.parent);
+            Assert.Empty(Host.errors);
+        }
     }
 }
