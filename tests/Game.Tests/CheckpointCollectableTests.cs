@@ -140,7 +140,7 @@ namespace Game.Tests
             Set(item, "kind", System.Enum.Parse(typeof(Collectable).GetNestedType("m_kind", System.Reflection.BindingFlags.NonPublic), kind));
 
         [Fact]
-        public void W06_FourthTileUnhidesTheMajorPieceAndBothSave()
+        public void FourthTileUnhidesTheMajorPieceAndBothSave()
         {
             Level lv = Rig();
             lv.game.LocalGameData.tiles_w = (uint)(Tiles.tA1 | Tiles.tA2 | Tiles.tA3);

@@ -104,7 +104,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void W09_ChessPiecesShowroomShowsTheSavedPieces()
+        public void ChessPiecesShowroomShowsTheSavedPieces()
         {
             lv = Level.Build(0, Vector3.zero);
             lv.Ground(new Vector3(0, -.5f, 0), new Vector3(60, 1, 60));
