@@ -476,13 +476,6 @@ namespace Game.Tests
             return g;
         }
 
-        static void Tap(UnityEngine.InputSystem.InputAction button)
-        {
-            button.Press();
-            Host.Step(1 / 60f);
-            button.Release();
-        }
-
         // X at the top of a jump: a ground pound down to what is below
         static void Pound(PlayerMaster p)
         {
