@@ -268,7 +268,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void P04_ThrowAtBalanceStartsItsShotAndPlacesTheFruit()
+        public void ThrowAtBalanceStartsItsShotAndPlacesTheFruit()
         {
             Level level = Level.Build();
             level.Ground(new Vector3(0, -.5f, 0), new Vector3(10, 1, 10));
@@ -335,7 +335,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void P05_GrabbedTimeBombExplodesOnItsTimer()
+        public void GrabbedTimeBombExplodesOnItsTimer()
         {
             Level level = Level.Build();
             level.Ground(new Vector3(0, -.5f, 0), new Vector3(10, 1, 10));
@@ -354,7 +354,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void P05_BraceletCrystalBreaksIntoAClone()
+        public void BraceletCrystalBreaksIntoAClone()
         {
             Level level = Level.Build();
             level.Ground(new Vector3(0, -.5f, 0), new Vector3(10, 1, 10));
@@ -380,7 +380,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void P05_PoundedTruffleDrawsEnemies()
+        public void PoundedTruffleDrawsEnemies()
         {
             Level level = Level.Build();
             level.Ground(new Vector3(0, -.5f, 0), new Vector3(20, 1, 20));
@@ -405,7 +405,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void P06_SwimOutOfTheWaterJumps()
+        public void SwimOutOfTheWaterJumps()
         {
             Level level = Level.Build(playerPosition: new Vector3(0, .5f, 0));
             level.Ground(new Vector3(0, -3.5f, 0), new Vector3(10, 1, 20));
