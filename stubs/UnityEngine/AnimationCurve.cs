@@ -19,14 +19,6 @@ namespace UnityEngine
             m_OutTangent = 0f;
         }
 
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            m_Time = time;
-            m_Value = value;
-            m_InTangent = inTangent;
-            m_OutTangent = outTangent;
-        }
-
         public float time { get { return m_Time; } set { m_Time = value; } }
         public float value { get { return m_Value; } set { m_Value = value; } }
         public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
@@ -53,10 +45,6 @@ namespace UnityEngine
                 m_Curve = copy;
             }
         }
-
-        public int length => m_Curve.Length;
-
-        public Keyframe this[int index] => m_Curve[index];
 
         public float Evaluate(float time)
         {
