@@ -18,8 +18,6 @@ namespace UnityEngine
         [NonSerialized] int count;
 
         public bool isPlaying => playing;
-        public bool isEmitting => emitting;
-        public int particleCount => count;
 
         public MainModule main => new MainModule(this);
 
@@ -35,8 +33,6 @@ namespace UnityEngine
         }
 
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-
-        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
 
         // Particles already out would live on in Unity; here none are simulated, so the system stops at once.
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class Shader : Object
     {
-        public static Shader Find(string name) => new Shader { name = name };
     }
 
     // Property values are kept per name; a texture's offset and scale are kept as name + "_ST" (scale xy, offset zw).
@@ -41,18 +40,11 @@ namespace UnityEngine
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
-        public bool HasProperty(string name) =>
-            floats.ContainsKey(name) || ints.ContainsKey(name) || colors.ContainsKey(name) || vectors.ContainsKey(name) ||
-            textures.ContainsKey(name);
-
         public void SetFloat(string name, float value) { floats[name] = value; }
         public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetInt(string name, int value) { ints[name] = value; }
-        public int GetInt(string name) => ints.TryGetValue(name, out int v) ? v : 0;
         public void SetColor(string name, Color value) { colors[name] = value; }
         public Color GetColor(string name) => colors.TryGetValue(name, out Color v) ? v : default;
         public void SetVector(string name, Vector4 value) { vectors[name] = value; }
@@ -101,12 +93,6 @@ namespace UnityEngine
             }
         }
 
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_Materials.Clone(); }
-            set { m_Materials = (Material[])value.Clone(); }
-        }
-
         public Material material
         {
             get { return materials[0]; }
@@ -150,9 +136,6 @@ namespace UnityEngine
         [SerializeField] Vector3[] m_Positions = new Vector3[0];
         public Color startColor = Color.white;
         public Color endColor = Color.white;
-        public float startWidth = 1f;
-        public float endWidth = 1f;
-        public bool useWorldSpace = true;
 
         public int positionCount
         {
@@ -167,9 +150,6 @@ namespace UnityEngine
     // Trail points come from movement over rendered frames, which the stand-in does not keep; Clear has nothing to drop.
     public class TrailRenderer : Renderer
     {
-        public bool emitting = true;
-        public float time = 5f;
-
         public void Clear() { }
     }
 
@@ -183,10 +163,7 @@ namespace UnityEngine
         public Mesh() { name = ""; }
 
         public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = (Vector3[])value.Clone(); } }
-        public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = (Vector3[])value.Clone(); } }
         public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = (Color[])value.Clone(); } }
-        public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = (int[])value.Clone(); } }
-        public int vertexCount => m_Vertices.Length;
 
         internal Mesh Copy() =>
             new Mesh
@@ -201,8 +178,6 @@ namespace UnityEngine
     {
         [SerializeField] Mesh m_Mesh;
         [NonSerialized] bool instanced;
-
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; instanced = false; } }
 
         public Mesh mesh
         {

@@ -35,16 +35,6 @@ namespace UnityEngine
             name = "";
         }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
-            : this(width, height, textureFormat, mipChain) { }
-
-        public TextureFormat format => m_Format;
-
-        public Color[] GetPixels() => (Color[])m_Pixels.Clone();
-        public void SetPixels(Color[] colors) { m_Pixels = (Color[])colors.Clone(); }
-        public Color GetPixel(int x, int y) => m_Pixels[y * m_Width + x];
-        public void SetPixel(int x, int y, Color color) { m_Pixels[y * m_Width + x] = color; }
-
         // Bytes in the texture's format, rows from the bottom as Unity stores them.
         public void LoadRawTextureData(byte[] data)
         {
@@ -68,14 +58,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public int depth;
-
-        public RenderTexture(int width, int height, int depth)
-        {
-            m_Width = width;
-            m_Height = height;
-            this.depth = depth;
-            name = "";
-        }
     }
 
     public class Sprite : Object
