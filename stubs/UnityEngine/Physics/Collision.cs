@@ -4,10 +4,6 @@ namespace UnityEngine
 {
     public class Collision
     {
-        public Collision()
-        {
-        }
-
         // other: the collider that was hit; contacts: their normals point towards the receiving collider.
         public Collision(Collider other, Vector3 relativeVelocity, params ContactPoint[] contacts)
         {

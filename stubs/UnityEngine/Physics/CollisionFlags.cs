@@ -6,10 +6,7 @@ namespace UnityEngine
     {
         None = 0,
         Sides = 1,
-        CollidedSides = 1,
         Above = 2,
-        CollidedAbove = 2,
-        Below = 4,
-        CollidedBelow = 4
+        Below = 4
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
 
@@ -33,12 +32,6 @@ namespace UnityEngine
             return hits.Count > 0;
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
@@ -49,18 +42,6 @@ namespace UnityEngine
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return RayHits(origin, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Linecast(start, end, out _, layerMask, queryTriggerInteraction);
         }
 
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers,
@@ -80,12 +61,6 @@ namespace UnityEngine
             var hits = SphereHits(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, false);
             hitInfo = hits.Count > 0 ? hits[0] : default;
             return hits.Count > 0;
-        }
-
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         // Colliders the sphere overlaps at its start are hits at distance 0 (point zero, normal against the cast).
@@ -114,12 +89,6 @@ namespace UnityEngine
             int n = Math.Min(found.Count, results.Length);
             for (int i = 0; i < n; i++) results[i] = found[i];
             return n;
-        }
-
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return SphereOverlaps(position, radius, layerMask, queryTriggerInteraction).Count > 0;
         }
 
         // ---- queries ----

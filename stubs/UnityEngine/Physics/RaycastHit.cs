@@ -8,8 +8,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
 
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-
         // The hit Rigidbody's transform if the collider has one, else the collider's.
         public Transform transform
         {
