@@ -17,8 +17,6 @@ namespace FMOD.Studio
         PLAYING,
         SUSTAINING,
         STOPPED,
-        STARTING,
-        STOPPING,
     }
 
     // What one created instance holds (stand-in only).
