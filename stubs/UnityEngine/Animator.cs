@@ -8,8 +8,6 @@ namespace UnityEngine
         internal string name;
         internal string tag;
 
-        public bool IsName(string name) { return this.name != null && this.name == name; }
-
         public bool IsTag(string tag) { return this.tag != null && this.tag == tag; }
     }
 
@@ -56,12 +54,6 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             return states.TryGetValue(layerIndex, out AnimatorStateInfo info) ? info : default;
-        }
-
-        // The host's part says which state (name and tag) a layer is in, as a played clip would.
-        public void SetCurrentState(int layerIndex, string name, string tag)
-        {
-            states[layerIndex] = new AnimatorStateInfo { name = name, tag = tag };
         }
     }
 }

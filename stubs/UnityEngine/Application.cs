@@ -22,8 +22,6 @@ namespace UnityEngine
             set { dataPath = value; }
         }
 
-        public static bool isPlaying { get { return true; } }
-
         // Set when the game asks to quit; the host's part reads it.
         public static bool quitRequested;
 

@@ -24,8 +24,6 @@ namespace UnityEngine
         public string tag = "Untagged";
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -60,8 +58,6 @@ namespace UnityEngine
             bool now = activeInHierarchy;
             if (was != now) Host.ActivationChanged(this, now);
         }
-
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 

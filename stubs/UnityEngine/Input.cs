@@ -5,14 +5,13 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         Comma = 44,
         Period = 46,
-        Alpha0 = 48, Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
-        Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57,
-        A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107, L = 108, M = 109,
-        N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119, X = 120, Y = 121, Z = 122,
-        F1 = 282, F2 = 283, F3 = 284, F4 = 285, F5 = 286, F6 = 287, F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293
+        Alpha1 = 49, Alpha2 = 50, Alpha3 = 51, Alpha4 = 52,
+        Alpha5 = 53, Alpha6 = 54,
+        C = 99,
+        P = 112, U = 117, V = 118, X = 120, Z = 122,
+        F1 = 282, F2 = 283, F3 = 284
     }
 
     public static class Input
@@ -39,21 +38,11 @@ namespace UnityEngine
 
         public static void ReleaseButton(string buttonName) { Up(Get(buttons, buttonName)); }
 
-        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
-
         // ---- what the game reads ----
-
-        public static bool GetKey(KeyCode key) { return Held(Find(keys, key)); }
 
         public static bool GetKeyDown(KeyCode key) { return WentDown(Find(keys, key)); }
 
-        public static bool GetKeyUp(KeyCode key) { return WentUp(Find(keys, key)); }
-
-        public static bool GetButton(string buttonName) { return Held(Find(buttons, buttonName)); }
-
         public static bool GetButtonDown(string buttonName) { return WentDown(Find(buttons, buttonName)); }
-
-        public static bool GetButtonUp(string buttonName) { return WentUp(Find(buttons, buttonName)); }
 
         public static float GetAxis(string axisName)
         {

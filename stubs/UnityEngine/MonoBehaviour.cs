@@ -12,8 +12,6 @@ namespace UnityEngine
             return Host.StartCoroutine(this, routine, null);
         }
 
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-
         public Coroutine StartCoroutine(string methodName, object value)
         {
             MethodInfo method = Host.FindMethod(GetType(), methodName, value);
@@ -28,8 +26,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { Host.StopCoroutines(this, c => c == routine); }
-
-        public void StopCoroutine(IEnumerator routine) { Host.StopCoroutines(this, c => c.root == routine); }
 
         public void StopCoroutine(string methodName) { Host.StopCoroutines(this, c => c.methodName == methodName); }
 

@@ -21,8 +21,6 @@ namespace UnityEngine
         internal virtual string GetName() { return objectName; }
         internal virtual void SetName(string value) { objectName = value; }
 
-        public int GetInstanceID() { return instanceID; }
-
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         public override bool Equals(object other) { return this == (other as Object); }
@@ -52,12 +50,6 @@ namespace UnityEngine
             Host.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj)) return;
-            Host.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject;
@@ -84,11 +76,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
         {
             return (T)Cloner.Instantiate(original, parent, instantiateInWorldSpace, false, default, default);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, null, true, true, position, rotation);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object

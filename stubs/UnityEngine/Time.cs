@@ -17,8 +17,6 @@ namespace UnityEngine
 
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : m_deltaTime; } }
 
-        public static float fixedTime { get { return (float)m_fixedTime; } }
-
         public static float fixedDeltaTime { get; set; } = 0.02f;
 
         public static float timeScale { get; set; } = 1f;
@@ -26,8 +24,6 @@ namespace UnityEngine
         public static float unscaledTime { get { return (float)m_unscaledTime; } }
 
         public static float unscaledDeltaTime { get { return m_unscaledDeltaTime; } }
-
-        public static float realtimeSinceStartup { get { return (float)m_unscaledTime; } }
 
         public static float timeSinceLevelLoad { get { return (float)((inFixedStep ? m_fixedTime : m_time) - m_levelLoadTime); } }
 

@@ -92,16 +92,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public Transform root
-        {
-            get
-            {
-                Transform t = this;
-                while (t.m_parent != null) t = t.m_parent;
-                return t;
-            }
-        }
-
         public int childCount { get { return children.Count; } }
 
         public Transform GetChild(int index) { return children[index]; }
@@ -186,8 +176,6 @@ namespace UnityEngine
 
         public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
-        public Vector3 TransformVector(Vector3 vector) { return TransformPoint(vector) - TransformPoint(Vector3.zero); }
-
         public Vector3 InverseTransformVector(Vector3 vector) { return InverseTransformPoint(vector) - InverseTransformPoint(Vector3.zero); }
 
         public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
@@ -198,22 +186,12 @@ namespace UnityEngine
             else position += TransformDirection(translation);
         }
 
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-
-        public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-
         public void Rotate(Vector3 eulers, Space relativeTo)
         {
             Quaternion q = Quaternion.Euler(eulers);
             if (relativeTo == Space.Self) m_localRotation = m_localRotation * q;
             else rotation = q * rotation;
         }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) { Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo); }
 
         public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
 
@@ -222,12 +200,6 @@ namespace UnityEngine
             Vector3 worldAxis = relativeTo == Space.Self ? TransformDirection(axis) : axis;
             rotation = Quaternion.AngleAxis(angle, worldAxis) * rotation;
         }
-
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-
-        public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {

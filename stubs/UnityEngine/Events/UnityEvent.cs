@@ -24,8 +24,6 @@ namespace UnityEngine.Events
 
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 
-        public void RemoveAllListeners() { listeners.Clear(); }
-
         public void Invoke()
         {
             foreach (UnityAction call in listeners.ToArray()) call();
@@ -38,12 +36,6 @@ namespace UnityEngine.Events
         [NonSerialized] readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public UnityEvent() { }
-
-        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-
-        public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke(T0 arg0)
         {
