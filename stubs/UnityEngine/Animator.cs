@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public struct AnimatorStateInfo
     {
-        internal string name;
         internal string tag;
 
         public bool IsTag(string tag) { return this.tag != null && this.tag == tag; }

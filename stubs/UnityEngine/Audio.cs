@@ -6,15 +6,10 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
     }
 
     public class AudioSource : Behaviour
     {
-        [NonSerialized] bool playing;
-
         // Stand-in only: every PlayOneShot call, in order (clip, volume scale).
         [NonSerialized] public readonly List<(AudioClip clip, float volumeScale)> oneShots = new List<(AudioClip, float)>();
 

@@ -66,18 +66,6 @@ namespace UnityEngine
         GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set { m_ColorKeys = Sorted(value, k => k.time); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = Sorted(value, k => k.time); }
-        }
-
         public Color Evaluate(float time)
         {
             Color c = Color.white;
@@ -110,13 +98,6 @@ namespace UnityEngine
             }
             c.a = alpha;
             return c;
-        }
-
-        static T[] Sorted<T>(T[] keys, Func<T, float> time)
-        {
-            T[] copy = (T[])keys.Clone();
-            Array.Sort(copy, (p, q) => time(p).CompareTo(time(q)));
-            return copy;
         }
     }
 }

@@ -60,10 +60,6 @@ namespace UnityEngine
         public float y { get { return m_YMin; } set { m_YMin = value; } }
         public float width { get { return m_Width; } set { m_Width = value; } }
         public float height { get { return m_Height; } set { m_Height = value; } }
-        public float xMin => Math.Min(m_XMin, m_XMin + m_Width);
-        public float yMin => Math.Min(m_YMin, m_YMin + m_Height);
-        public float xMax => Math.Max(m_XMin, m_XMin + m_Width);
-        public float yMax => Math.Max(m_YMin, m_YMin + m_Height);
 
         public override string ToString() =>
             string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);

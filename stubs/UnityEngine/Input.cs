@@ -90,10 +90,6 @@ namespace UnityEngine
             s.upFrame = Time.frameCount + 1;
         }
 
-        static bool Held(State s) { return s != null && resetFrame != Time.frameCount && IsDown(s, Time.frameCount); }
-
         static bool WentDown(State s) { return s != null && resetFrame != Time.frameCount && s.downFrame == Time.frameCount; }
-
-        static bool WentUp(State s) { return s != null && resetFrame != Time.frameCount && s.upFrame == Time.frameCount; }
     }
 }

@@ -30,8 +30,6 @@ namespace UnityEngine
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
 
-        public static float Sign(float f) => f >= 0f ? 1f : -1f;
-
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => value < 0f ? 0f : value > 1f ? 1f : value;
@@ -45,8 +43,6 @@ namespace UnityEngine
             t = -2f * t * t * t + 3f * t * t;
             return to * t + from * (1f - t);
         }
-
-        public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime,
             float maxSpeed, float deltaTime)

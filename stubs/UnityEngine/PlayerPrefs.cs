@@ -9,10 +9,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) { values[key] = value; }
 
-        public static int GetInt(string key, int defaultValue) { return values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-
-        public static float GetFloat(string key, float defaultValue) { return values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
-
         public static string GetString(string key, string defaultValue) { return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
 
         public static void DeleteAll() { values.Clear(); }

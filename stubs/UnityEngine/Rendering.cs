@@ -49,8 +49,6 @@ namespace UnityEngine
         public Color GetColor(string name) => colors.TryGetValue(name, out Color v) ? v : default;
         public void SetVector(string name, Vector4 value) { vectors[name] = value; }
         public Vector4 GetVector(string name) => vectors.TryGetValue(name, out Vector4 v) ? v : default;
-        public void SetTexture(string name, Texture value) { textures[name] = value; }
-        public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture v) ? v : null;
 
         Vector4 ScaleOffset(string name) => vectors.TryGetValue(name + "_ST", out Vector4 st) ? st : new Vector4(1f, 1f, 0f, 0f);
 

@@ -57,7 +57,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth;
     }
 
     public class Sprite : Object

@@ -114,13 +114,6 @@ namespace UnityEngine
             return vector;
         }
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sq = Dot(onNormal, onNormal);
-            if (sq < Mathf.Epsilon) return zero;
-            return onNormal * (Dot(vector, onNormal) / sq);
-        }
-
         // Angle in degrees between two vectors, 0..180.
         public static float Angle(Vector3 from, Vector3 to)
         {

@@ -38,19 +38,6 @@ namespace UnityEngine
             return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return RayHits(origin, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            var d = end - start;
-            return Raycast(start, d, out hitInfo, d.magnitude, layerMask, queryTriggerInteraction);
-        }
-
         // ---- SphereCast ----
 
         // Colliders the sphere already overlaps at its start are not hit.
