@@ -14,7 +14,6 @@ namespace UnityEngine
         internal enum Wait { Frame, Seconds, Realtime, FixedUpdate, EndOfFrame, Until, While, Coroutine }
 
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal string methodName;
         internal Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;

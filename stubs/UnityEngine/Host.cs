@@ -210,8 +210,7 @@ namespace UnityEngine
         {
             if (typeof(Transform).IsAssignableFrom(type)) return ReplaceTransform(go, type);
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type required in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (required != null && !required.IsAbstract && go.GetComponent(required) == null) AddComponent(go, required);
+                if (rc.m_Type0 != null && !rc.m_Type0.IsAbstract && go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
             c.m_gameObject = go;
             go.components.Add(c);
@@ -379,7 +378,7 @@ namespace UnityEngine
                 Debug.LogWarning("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine co = new Coroutine { owner = owner, root = routine, methodName = methodName };
+            Coroutine co = new Coroutine { owner = owner, methodName = methodName };
             co.stack.Push(routine);
             coroutines.Add(co);
             Advance(co);

@@ -14,7 +14,6 @@ namespace UnityEngine
         [SerializeField] MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
         [SerializeField] MinMaxCurve m_StartRotation = new MinMaxCurve(0f);
         [NonSerialized] bool playing;
-        [NonSerialized] bool emitting;
         [NonSerialized] int count;
 
         public bool isPlaying => playing;
@@ -26,10 +25,7 @@ namespace UnityEngine
         public void Play(bool withChildren)
         {
             foreach (ParticleSystem ps in Systems(withChildren))
-            {
                 ps.playing = true;
-                ps.emitting = true;
-            }
         }
 
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
@@ -40,7 +36,6 @@ namespace UnityEngine
             foreach (ParticleSystem ps in Systems(withChildren))
             {
                 ps.playing = false;
-                ps.emitting = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.count = 0;
             }
         }
