@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.MonoBehaviour: coroutines and Invoke by method name; the life messages are sent by Host.
-using System;
 using System.Collections;
 using System.Reflection;
 

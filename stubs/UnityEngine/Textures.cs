@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine's textures and sprites: Texture, Texture2D (pixels kept), RenderTexture, Sprite.
-using System;
 
 namespace UnityEngine
 {
