@@ -148,10 +148,9 @@ public class Level
         Wire(flicker);
         Wire(go.AddComponent<PlayerBlink>());
 
-        Wire(go.AddComponent<PlayerBlink>());
-
         player = go.AddComponent<PlayerMaster>();
         player.debug = false;
+        player.floatOffset = .25f;
         player.receiveDamageFrom = ObjectKind.enemy | ObjectKind.counterAttack;
         player.enemyLayer = EnemyMask;
         player.groundLayer = GroundMask | BounceMask;

@@ -19,6 +19,7 @@ namespace Game.Tests
         protected GameTest()
         {
             Host.Reset();
+            UnityEngine.Random.InitState(0);
             ResetGameStatics();
             saves = Path.Combine(Path.GetTempPath(), "raccoo-tests", Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = saves;
