@@ -78,6 +78,11 @@ namespace UnityEngine
             return (T)Cloner.Instantiate(original, parent, instantiateInWorldSpace, false, default, default);
         }
 
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            return (T)Cloner.Instantiate(original, null, true, true, position, rotation);
+        }
+
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             return (T)Cloner.Instantiate(original, parent, true, true, position, rotation);

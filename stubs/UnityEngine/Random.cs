@@ -7,6 +7,8 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
 
+        public static void InitState(int seed) { rng = new System.Random(seed); }
+
         // 0..1, both ends included.
         public static float value => (float)(rng.Next(0, 16777217) / 16777216.0);
 
