@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.MonoBehaviour: coroutines and Invoke by method name; the life messages are sent by Host.
-using System;
 using System.Collections;
 using System.Reflection;
 
@@ -11,8 +10,6 @@ namespace UnityEngine
         {
             return Host.StartCoroutine(this, routine, null);
         }
-
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 
         public Coroutine StartCoroutine(string methodName, object value)
         {
@@ -28,8 +25,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { Host.StopCoroutines(this, c => c == routine); }
-
-        public void StopCoroutine(IEnumerator routine) { Host.StopCoroutines(this, c => c.root == routine); }
 
         public void StopCoroutine(string methodName) { Host.StopCoroutines(this, c => c.methodName == methodName); }
 

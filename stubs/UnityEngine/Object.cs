@@ -21,8 +21,6 @@ namespace UnityEngine
         internal virtual string GetName() { return objectName; }
         internal virtual void SetName(string value) { objectName = value; }
 
-        public int GetInstanceID() { return instanceID; }
-
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         public override bool Equals(object other) { return this == (other as Object); }
@@ -50,12 +48,6 @@ namespace UnityEngine
         {
             if (IsNull(obj)) return;
             Host.ScheduleDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj)) return;
-            Host.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)

@@ -14,12 +14,9 @@ namespace UnityEngine
         [SerializeField] MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
         [SerializeField] MinMaxCurve m_StartRotation = new MinMaxCurve(0f);
         [NonSerialized] bool playing;
-        [NonSerialized] bool emitting;
         [NonSerialized] int count;
 
         public bool isPlaying => playing;
-        public bool isEmitting => emitting;
-        public int particleCount => count;
 
         public MainModule main => new MainModule(this);
 
@@ -28,15 +25,10 @@ namespace UnityEngine
         public void Play(bool withChildren)
         {
             foreach (ParticleSystem ps in Systems(withChildren))
-            {
                 ps.playing = true;
-                ps.emitting = true;
-            }
         }
 
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-
-        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
 
         // Particles already out would live on in Unity; here none are simulated, so the system stops at once.
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
@@ -44,7 +36,6 @@ namespace UnityEngine
             foreach (ParticleSystem ps in Systems(withChildren))
             {
                 ps.playing = false;
-                ps.emitting = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.count = 0;
             }
         }

@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class Shader : Object
     {
-        public static Shader Find(string name) => new Shader { name = name };
     }
 
     // Property values are kept per name; a texture's offset and scale are kept as name + "_ST" (scale xy, offset zw).
@@ -41,24 +40,15 @@ namespace UnityEngine
         }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
-        public bool HasProperty(string name) =>
-            floats.ContainsKey(name) || ints.ContainsKey(name) || colors.ContainsKey(name) || vectors.ContainsKey(name) ||
-            textures.ContainsKey(name);
-
         public void SetFloat(string name, float value) { floats[name] = value; }
         public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
-        public void SetInt(string name, int value) { ints[name] = value; }
-        public int GetInt(string name) => ints.TryGetValue(name, out int v) ? v : 0;
         public void SetColor(string name, Color value) { colors[name] = value; }
         public Color GetColor(string name) => colors.TryGetValue(name, out Color v) ? v : default;
         public void SetVector(string name, Vector4 value) { vectors[name] = value; }
         public Vector4 GetVector(string name) => vectors.TryGetValue(name, out Vector4 v) ? v : default;
-        public void SetTexture(string name, Texture value) { textures[name] = value; }
-        public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture v) ? v : null;
 
         Vector4 ScaleOffset(string name) => vectors.TryGetValue(name + "_ST", out Vector4 st) ? st : new Vector4(1f, 1f, 0f, 0f);
 
@@ -99,12 +89,6 @@ namespace UnityEngine
                 if (m_Materials.Length == 0) m_Materials = new Material[1];
                 m_Materials[0] = value;
             }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_Materials.Clone(); }
-            set { m_Materials = (Material[])value.Clone(); }
         }
 
         public Material material
@@ -150,9 +134,6 @@ namespace UnityEngine
         [SerializeField] Vector3[] m_Positions = new Vector3[0];
         public Color startColor = Color.white;
         public Color endColor = Color.white;
-        public float startWidth = 1f;
-        public float endWidth = 1f;
-        public bool useWorldSpace = true;
 
         public int positionCount
         {
@@ -167,9 +148,6 @@ namespace UnityEngine
     // Trail points come from movement over rendered frames, which the stand-in does not keep; Clear has nothing to drop.
     public class TrailRenderer : Renderer
     {
-        public bool emitting = true;
-        public float time = 5f;
-
         public void Clear() { }
     }
 
@@ -183,10 +161,7 @@ namespace UnityEngine
         public Mesh() { name = ""; }
 
         public Vector3[] vertices { get { return (Vector3[])m_Vertices.Clone(); } set { m_Vertices = (Vector3[])value.Clone(); } }
-        public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } set { m_Normals = (Vector3[])value.Clone(); } }
         public Color[] colors { get { return (Color[])m_Colors.Clone(); } set { m_Colors = (Color[])value.Clone(); } }
-        public int[] triangles { get { return (int[])m_Triangles.Clone(); } set { m_Triangles = (int[])value.Clone(); } }
-        public int vertexCount => m_Vertices.Length;
 
         internal Mesh Copy() =>
             new Mesh
@@ -201,8 +176,6 @@ namespace UnityEngine
     {
         [SerializeField] Mesh m_Mesh;
         [NonSerialized] bool instanced;
-
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; instanced = false; } }
 
         public Mesh mesh
         {
