@@ -151,6 +151,7 @@ public class Level
         player = go.AddComponent<PlayerMaster>();
         player.debug = false;
         player.floatOffset = .25f;
+        player.waterDamp = 15f;
         player.receiveDamageFrom = ObjectKind.enemy | ObjectKind.counterAttack;
         player.enemyLayer = EnemyMask;
         player.groundLayer = GroundMask | BounceMask;

@@ -411,7 +411,7 @@ namespace Game.Tests
             level.Ground(new Vector3(0, -3.5f, 0), new Vector3(10, 1, 20));
             level.Water(Vector3.zero, new Vector3(10, 3, 4));           // water for z in -2..2
             PlayerMaster p = level.player;
-            Host.Run(4f);                                               // in, bobbing until it settles
+            Host.Run(1.5f);                                             // in, afloat
             Assert.Same(p.swimState, p.currentState);
 
             InputControl.current.Main.Move.Set(new Vector2(0, 1));
