@@ -8,8 +8,6 @@ namespace UnityEngine
 {
     public static class Host
     {
-        // Set by Physics in its static constructor: simulates one fixed step (triggers included).
-        internal static Action<float> physicsStep = null;
         // Other stand-in pieces clear their statics here when Reset runs.
         internal static event Action onReset;
         // True while Step runs a frame.
@@ -35,7 +33,6 @@ namespace UnityEngine
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<PendingDestroy> destroys = new List<PendingDestroy>();
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
-        static bool physicsLooked;
 
         const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
@@ -49,13 +46,6 @@ namespace UnityEngine
 
         public static void Step(float deltaTime)
         {
-            if (!physicsLooked)
-            {
-                physicsLooked = true;
-                Type physics = Type.GetType("UnityEngine.Physics");
-                if (physics != null) System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(physics.TypeHandle);
-            }
-
             inFrame = true;
             Time.m_unscaledDeltaTime = deltaTime;
             Time.m_deltaTime = deltaTime * Time.timeScale;
@@ -71,7 +61,7 @@ namespace UnityEngine
                 RunStarts();
                 CallAll("FixedUpdate");
                 foreach (Coroutine c in Waiting(Coroutine.Wait.FixedUpdate)) Advance(c);
-                physicsStep?.Invoke(Time.fixedDeltaTime);
+                Physics.Simulate(Time.fixedDeltaTime);
                 Time.inFixedStep = false;
             }
 

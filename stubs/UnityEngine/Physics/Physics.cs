@@ -147,7 +147,6 @@ namespace UnityEngine
 
         static Physics()
         {
-            Host.physicsStep = Simulate;
             Host.onReset += () =>
             {
                 s_TriggerPairs.Clear();
