@@ -124,18 +124,8 @@ public class Level
     {
         GameObject go = Root("Raccoo", position, "Player", PlayerLayer);
 
-        characterController = go.AddComponent<CharacterController>();
-        characterController.height = .9f;
-        characterController.radius = .3f;
-        characterController.center = new Vector3(0, .45f, 0);
-        characterController.skinWidth = .05f;
-        characterController.stepOffset = .25f;
-
-        controller = go.AddComponent<SeventhController>();
-        controller.jumpPower = 7f;
-        Set(controller, "groundLayer", (LayerMask)(GroundMask | BounceMask | EnemyMask | 1 << DefaultLayer));
-
-        go.AddComponent<Animator>();
+        controller = RaccooBody(go);
+        characterController = go.GetComponent<CharacterController>();
 
         StepSounds steps = go.AddComponent<StepSounds>();
         Set(steps, "groundLayer", (LayerMask)GroundMask);
@@ -191,6 +181,24 @@ public class Level
 
         // particles, shadow and the other art references
         Wire(player);
+    }
+
+    // Raccoo's body, the player's and his clones': the CharacterController, the motor that moves it, the Animator
+    static SeventhController RaccooBody(GameObject go)
+    {
+        CharacterController cc = go.AddComponent<CharacterController>();
+        cc.height = .9f;
+        cc.radius = .3f;
+        cc.center = new Vector3(0, .45f, 0);
+        cc.skinWidth = .05f;
+        cc.stepOffset = .25f;
+
+        SeventhController sc = go.AddComponent<SeventhController>();
+        sc.jumpPower = 7f;
+        Set(sc, "groundLayer", (LayerMask)(GroundMask | BounceMask | EnemyMask | 1 << DefaultLayer));
+
+        go.AddComponent<Animator>();
+        return sc;
     }
 
     // ---------- camera rig ----------
@@ -536,16 +544,7 @@ public class Level
     {
         string kind = mirrored ? "BlackRaccoo" : "WhiteRaccoo";
         GameObject go = Root(kind, default, kind, PlayerLayer);
-        CharacterController cc = go.AddComponent<CharacterController>();
-        cc.height = .9f;
-        cc.radius = .3f;
-        cc.center = new Vector3(0, .45f, 0);
-        cc.skinWidth = .05f;
-        cc.stepOffset = .25f;
-        SeventhController sc = go.AddComponent<SeventhController>();
-        sc.jumpPower = 7f;
-        Set(sc, "groundLayer", (LayerMask)(GroundMask | BounceMask | EnemyMask | 1 << DefaultLayer));
-        go.AddComponent<Animator>();
+        RaccooBody(go);
 
         GameObject lifeGo = Child(kind + "UILifeTime", hud);
         lifeGo.tag = kind + "UILifeTime";
