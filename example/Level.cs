@@ -438,7 +438,7 @@ public class Level
         trigger.radius = .4f;
 
         PickupableObject coin = go.AddComponent<PickupableObject>();
-        FieldInfo kind = typeof(PickupableObject).GetField("pickupKind", AnyInstance);
+        FieldInfo kind = Field(coin, "pickupKind");
         kind.SetValue(coin, Enum.Parse(kind.FieldType, "coin"));
         Set(coin, "objectValue", value);
         Set(coin, "fxParticlePrefab", ParticlePrefab("FX_CoinPickup"));
@@ -763,20 +763,23 @@ public class Level
     // Sets a field as the scene does, private [SerializeField] ones included
     public static void Set(object target, string field, object value)
     {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(f.IsStatic ? null : target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
+        FieldInfo f = Field(target, field);
+        f.SetValue(f.IsStatic ? null : target, value);
     }
 
     public static T Get<T>(object target, string field)
     {
+        FieldInfo f = Field(target, field);
+        return (T)f.GetValue(f.IsStatic ? null : target);
+    }
+
+    // The field of that name on the target's class or the nearest base class that declares it
+    static FieldInfo Field(object target, string field)
+    {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {
             FieldInfo f = t.GetField(field, AnyInstance | BindingFlags.Static | BindingFlags.DeclaredOnly);
-            if (f != null) return (T)f.GetValue(f.IsStatic ? null : target);
+            if (f != null) return f;
         }
         throw new MissingFieldException(target.GetType().Name, field);
     }
