@@ -74,18 +74,11 @@ namespace UnityEngine
             foreach (var c in Object.FindObjectsOfType<Collider>())
             {
                 if (!c.Counts || c.isTrigger || !c.DetectsCollisions) continue;
-                if (IsSelfOrChild(c.transform)) continue;
+                if (c.transform.IsChildOf(transform)) continue;
                 if (!c.WorldShape().Bounds().Intersects(own)) continue;
                 list.Add(c);
             }
             return list;
-        }
-
-        private bool IsSelfOrChild(Transform t)
-        {
-            for (; t != null; t = t.parent)
-                if (t == transform) return true;
-            return false;
         }
 
         // Pushes the capsule out of solids it sinks into (a platform that moved into it), back to skinWidth off them.
