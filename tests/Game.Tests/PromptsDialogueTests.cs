@@ -81,7 +81,7 @@ namespace Game.Tests
             Get<UnityEvent>(prop, "onStartInteractionEvent").AddListener(() => started++);
             Get<UnityEvent>(prop, "onEndInteractionEvent").AddListener(() => ended++);
             Host.Run(.1f);
-            Assert.Equal("toTalk", Label(level, inButton.AButton));
+            Assert.Equal("Talk", Label(level, inButton.AButton));
             Tap(InputControl.current.Main.AButton);
             Assert.Equal(1, started);
             Assert.True(Prompt(level, inButton.BButton).activeSelf);
@@ -138,7 +138,7 @@ namespace Game.Tests
             level.player.transform.position = new Vector3(0, 0, 8f);
             Host.Run(.1f);
             Assert.True(Prompt(level, inButton.AButton).activeSelf);
-            Assert.Equal("toTalk", Label(level, inButton.AButton));
+            Assert.Equal("Talk", Label(level, inButton.AButton));
             Tap(InputControl.current.Main.AButton);
             Host.Step(Frame);
             Assert.False(Prompt(level, inButton.AButton).activeSelf);

@@ -11,6 +11,16 @@ public static class Lang
         { "boss01_name", "Boss 1" },
         { "boss03_name", "Boss 3" },
 
+        // Context button prompts (ActionTag names)
+        { "toGrab", "Grab" },
+        { "toDrop", "Drop" },
+        { "toThrow", "Throw" },
+        { "toTalk", "Talk" },
+        { "toSink", "Sink" },
+        { "toRise", "Rise" },
+        { "toDive", "Dive" },
+        { "toHarvest", "Harvest" },
+
         // Combos
         { "combo_level1", "Nice" },
         { "combo_level2", "Great" },
