@@ -88,15 +88,26 @@ namespace UnityEngine
             return false;
         }
 
-        // Pushes the capsule out of solids it sinks into (a platform that moved into it), back to skinWidth off them.
+        // Pushes the capsule out of solids it sinks into (a platform that moved into it), back to skinWidth off them,
+        // sliding along the solids it meets on the way (the ground it stands on) instead of passing through them.
         private void Depenetrate(List<Collider> solids)
         {
             foreach (var c in solids)
             {
                 var own = WorldShape();
                 float d = c.WorldShape().SegmentDistance(own.a, own.b, out _, out _, out var n);
-                if (d < own.radius)
-                    transform.position = transform.position + n * (own.radius + skinWidth - d);
+                if (d >= own.radius) continue;
+                var push = n * (own.radius + skinWidth - d);
+                for (int i = 0; i < 2; i++)
+                {
+                    float len = push.magnitude;
+                    if (len < 1e-6f) break;
+                    bool hit = SweepSolids(solids, push / len, len, out float dist, out _, out var normal);
+                    transform.position = transform.position + push / len * dist;
+                    if (!hit) break;
+                    push = push / len * (len - dist);
+                    push -= normal * Vector3.Dot(push, normal);
+                }
             }
         }
 
