@@ -128,6 +128,7 @@ namespace Game.Tests
             Set(sacis, "panelSaci", Panel("SaciPanel", sacis.transform));
             Level.Wire(sacis);
             level.game.LocalGameData.gnomes = 0b1011;
+            level.game.LocalGameData.gnomes2 = (uint)Gnome2ID.saci_34;
             GameObject counterGo = Level.Child("SaciCounter", level.hud);
             counterGo.SetActive(false);
             UISaciCounter counter = counterGo.AddComponent<UISaciCounter>();
@@ -146,7 +147,7 @@ namespace Game.Tests
             Assert.True(RuntimeManager.WasPlayed("event:/UI/SaciPrize"));
             Assert.True(SteamUserStats.achievements["sku_17_saciDiscover"]);
 
-            Assert.Equal("03", Get<Text>(counter, "counterLabel").text);
+            Assert.Equal("04", Get<Text>(counter, "counterLabel").text);
 
             // a book frame stamps the moment a found saci was first seen and keeps that stamp
             GameObject frameGo = Level.Child("Frame", level.hud);

@@ -66,8 +66,15 @@ namespace Game.Tests
             Assert.True(anim.GetBool("attack"));
             trap.SendMessage("SetClosed", 1);
             Assert.True(hurt.activeSelf && main.activeSelf);
-            Host.Run(2f);
+            Host.Run(1.5f);   // shut closedTime (2 s), then open openedTime (1 s)
+            Assert.False(anim.GetBool("release"));
+            Host.Run(.5f);
             Assert.True(anim.GetBool("release"));
+            anim.ResetTrigger("attack");
+            Host.Run(.8f);
+            Assert.False(anim.GetBool("attack"));
+            Host.Run(.2f);
+            Assert.True(anim.GetBool("attack"));
             trap.SendMessage("SetClosed", (object)0);
             Assert.False(hurt.activeSelf);
 

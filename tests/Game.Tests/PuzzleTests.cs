@@ -70,6 +70,17 @@ namespace Game.Tests
             Host.Run(.5f);
             Assert.Same(level.checkpointObjects[0], level.checkpoints.lastCheckpoint);
 
+            // a body tagged PlayerCollider crosses the floor; Raccoo can toggle it after that
+            Rigidbody body = Make<Rigidbody>("Body", new Vector3(4, 0, 0), "PlayerCollider");
+            body.isKinematic = true;
+            body.gameObject.AddComponent<SphereCollider>().radius = .3f;
+            Host.Run(.3f);
+            Assert.True(a.GetState());
+            body.transform.position = new Vector3(-10, 0, 0);
+            level.checkpoints.Load();
+            Host.Run(.3f);
+            Assert.False(a.GetState());
+
             Teleport(level, new Vector3(4, 0, 0));
             Assert.True(a.GetState());
             level.checkpoints.Load();

@@ -32,7 +32,7 @@ public class Trap01 : MonoBehaviour
         if (lastAction > Time.time)
             return;
 
-        lastAction = Time.time + (isClosed ? closedTime : openedTime);
+        lastAction = Time.time + (isClosed ? openedTime : closedTime);
 
         if (isClosed)
         {

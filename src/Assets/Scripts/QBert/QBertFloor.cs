@@ -174,7 +174,7 @@ public class QBertFloor : MonoBehaviour, IQBertFloor, IParentTrigger {
         }
     }
     public void OnChildTriggerExit(Collider other) {
-        if (!other.CompareTag("Player") && !other.CompareTag("SecPlayer") && !other.CompareTag("BlackRaccoo") && !other.CompareTag("WhiteRaccoo") || !playerHover)
+        if (!other.CompareTag("Player") && !other.CompareTag("PlayerCollider") && !other.CompareTag("SecPlayer") && !other.CompareTag("BlackRaccoo") && !other.CompareTag("WhiteRaccoo") || !playerHover)
             return;
         playerHover = false;
 

@@ -17,9 +17,9 @@ public class UISaciCounter : MonoBehaviour {
 
     void OnEnable() {
         GetGameData();
-        if (Utils.BitCount(gameData.gnomes) > 0) {
+        if ((Utils.BitCount(gameData.gnomes) + Utils.BitCount(gameData.gnomes2)) > 0) {
             counterPanel.SetActive(true);
-            counterLabel.text = Utils.BitCount(gameData.gnomes).ToString("00");
+            counterLabel.text = (Utils.BitCount(gameData.gnomes) + Utils.BitCount(gameData.gnomes2)).ToString("00");
         } else {
             counterPanel.SetActive(false);
         }
