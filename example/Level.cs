@@ -275,11 +275,14 @@ public class Level
         pagesCounter = pagesGo.AddComponent<UIPagesCounter>();
         Wire(pagesCounter);
 
+        // the hit counter and the multi-kill banner stay hidden until the game shows them
         hitCounter = Child("ComboHit", hud).AddComponent<UIComboHit>();
         Wire(hitCounter);
+        Get<GameObject>(hitCounter, "hitPanel").SetActive(false);
 
         tupleKill = Child("TupleKill", hud).AddComponent<UITupleKill>();
         Wire(tupleKill);
+        Get<GameObject>(tupleKill, "panel").SetActive(false);
 
         // context prompts, one per button in the order of inButton
         context = Child("ContextControl", hud).AddComponent<ContextControl>();
@@ -443,11 +446,11 @@ public class Level
         Set(coin, "objectValue", value);
         Set(coin, "fxParticlePrefab", ParticlePrefab("FX_CoinPickup"));
 
-        // the scene's event listeners: the coin's art hides when taken and shows again when restored
+        // the scene's event listeners: the coin's art and trigger switch off when taken and on again when restored
         GameObject art = Child("CoinArt", go.transform);
         art.AddComponent<MeshRenderer>();
-        Get<UnityEngine.Events.UnityEvent>(coin, "onPickupEvent").AddListener(() => art.SetActive(false));
-        Get<UnityEngine.Events.UnityEvent>(coin, "onRestoreEvent").AddListener(() => art.SetActive(true));
+        Get<UnityEngine.Events.UnityEvent>(coin, "onPickupEvent").AddListener(() => { art.SetActive(false); trigger.enabled = false; });
+        Get<UnityEngine.Events.UnityEvent>(coin, "onRestoreEvent").AddListener(() => { art.SetActive(true); trigger.enabled = true; });
         coins.Add(coin);
         Done(go);
         return coin;

@@ -32,7 +32,9 @@ namespace Game.Tests
             Assert.Equal("CHECKPOINT", Get<UnityEngine.UI.Text>(lv.game, "screenTitleText").text);
 
             Walk(lv, new Vector3(10, 0, 0));
-            Assert.Equal(1, lv.game.Coins);
+            Walk(lv, new Vector3(7, 0, 0));
+            Walk(lv, new Vector3(10, 0, 0));
+            Assert.Equal(1, lv.game.Coins);   // a taken coin counts once
             Assert.False(coin.transform.Find("CoinArt").gameObject.activeSelf);
             lv.checkpoints.Load();
             Host.Run(.5f);
@@ -40,6 +42,8 @@ namespace Game.Tests
             Assert.Equal(0, lv.game.Coins);
             Assert.True(coin.transform.Find("CoinArt").gameObject.activeSelf);
             Assert.True(checkpoint.vfxRespawnParticles.isPlaying);
+            Walk(lv, new Vector3(10, 0, 0));
+            Assert.Equal(1, lv.game.Coins);   // the reload put it back
             Assert.Empty(Host.errors);
         }
 

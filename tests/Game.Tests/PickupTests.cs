@@ -60,7 +60,7 @@ namespace Game.Tests
             level.game.Health = 3;
             Set(level.breathBar, "breath", 0f);
             var heart = Pickup<PickupableObject>(level, "health", new Vector3(1, .5f, 0), 2, respawn: true, delay: 2f);
-            var coin = Pickup<PickupableObject>(level, "coin", new Vector3(2, .5f, 0), 5);
+            PickupableObject coin = level.Coin(new Vector3(2, .5f, 0), 5);
             var bubble = Pickup<PickupableObject>(level, "breath", new Vector3(3, .5f, 0));
             foreach (var p in new[] { heart, coin, bubble }) p.gameObject.SetActive(true);
 
@@ -74,11 +74,15 @@ namespace Game.Tests
             Assert.Equal(level.game.Breath, Get<float>(level.breathBar, "breath"));
             Assert.True(level.game.Breath > 0);
             Assert.False(Shown(heart));
-            Assert.False(Shown(coin));
+            GameObject coinArt = coin.transform.Find("CoinArt").gameObject;
+            Assert.False(coinArt.activeSelf);
+            level.player.transform.position = new Vector3(2, 0, 0);   // back over the taken coin
+            Host.Run(.2f);
+            Assert.Equal(5, level.game.Coins);
 
             Host.Run(2f);
             Assert.True(Shown(heart));   // respawned after its delay
-            Assert.False(Shown(coin));   // coins don't
+            Assert.False(coinArt.activeSelf);   // coins don't
             Assert.Empty(Host.errors);
         }
 

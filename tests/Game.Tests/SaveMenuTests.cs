@@ -224,7 +224,7 @@ namespace Game.Tests
             Host.Run(2.5f);
             Keyboard.current.Type("hey-game-please-gimme-some-coins");
             Assert.Equal(1005, SaveLoad.Load<GameData>("data").spks);
-            Assert.True(menu.panel_code.activeSelf);
+            Assert.Equal("Special toss code activated:\n\nGIVE A TOSS FOR YOUR RACCOON.", menu.panel_code.GetComponentInChildren<Text>().text);
             Tap(InputControl.current.Main.BButton);
             Assert.Same(Get<MenuState>(menu, "s_credits"), menu.currentState);
             Host.Run(6f);
