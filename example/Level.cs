@@ -292,6 +292,7 @@ public class Level
         for (int i = 0; i < buttons.Length; i++)
         {
             prompts[i] = Child("Prompt" + buttons[i], context.transform);
+            prompts[i].AddComponent<Image>();
             prompts[i].SetActive(false);
             labels[i] = Child("Label", prompts[i].transform).AddComponent<Text>();
         }
@@ -552,7 +553,9 @@ public class Level
         GameObject lifeGo = Child(kind + "UILifeTime", hud);
         lifeGo.tag = kind + "UILifeTime";
         lifeGo.AddComponent<Animator>();
-        Wire(lifeGo.AddComponent<UICloneLifeTime>());
+        UICloneLifeTime life = lifeGo.AddComponent<UICloneLifeTime>();
+        Set(life, "stayTime", 0f);   // on screen until the clone breaks
+        Wire(life);
 
         RaccooCloneMaster clone = go.AddComponent<RaccooCloneMaster>();
         clone.debug = false;
@@ -606,6 +609,7 @@ public class Level
         GameObject staminaGo = Child("PruStamina", canvasGo.transform);
         staminaGo.AddComponent<Animator>();
         UIPruStamina stamina = staminaGo.AddComponent<UIPruStamina>();
+        Set(stamina, "stayTime", 0f);   // on screen until she has recovered
         Wire(stamina);
         GameObject iconGo = Child("SwapIcon", canvasGo.transform);
         iconGo.AddComponent<Animator>();

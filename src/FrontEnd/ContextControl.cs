@@ -21,6 +21,28 @@ public class ContextControl : Singleton<ContextControl>
         main = this;
     }
 
+    private void Start()
+    {
+        ShowIcons(InputDetector.current);
+        InputDetector.UpdateButtonIcon += ShowIcons;
+    }
+
+    private void OnDestroy()
+    {
+        InputDetector.UpdateButtonIcon -= ShowIcons;
+    }
+
+    // Each prompt shows its button's sprite from the icons of the device in use (none without an InputDetector)
+    private void ShowIcons(InputIcons icons)
+    {
+        if (icons == null)
+            return;
+
+        Sprite[] sprites = { icons.southButton, icons.eastButton, icons.westButton, icons.northButton };   // A, B, X, Y
+        for (int i = 0; i < prompts.Length; i++)
+            prompts[i].GetComponent<Image>().sprite = sprites[i];
+    }
+
     public void Add(ActionTag tag, int priority, inButton button)
     {
         stack.Add((tag, priority, button));

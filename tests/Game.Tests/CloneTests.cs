@@ -47,7 +47,10 @@ namespace Game.Tests
             float fill = Life(white).mainFill;
             Assert.InRange(fill, .3f, .95f);
 
-            Host.Run(3.5f);
+            Host.Run(2f);   // the life bar stays while the clone lives
+            Assert.Same(S(white, "idleState"), white.currentState);
+            Assert.Equal(1f, Life(white).GetComponent<CanvasGroup>().alpha);
+            Host.Run(1.5f);
             Assert.Same(S(white, "deadState"), white.currentState);
             Assert.Same(white.transform, destroyed);
             Assert.Equal(0f, Life(white).GetComponent<CanvasGroup>().alpha);

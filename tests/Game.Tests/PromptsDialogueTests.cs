@@ -19,6 +19,18 @@ namespace Game.Tests
 
         static string Label(Level level, inButton button) => Prompt(level, button).GetComponentInChildren<Text>().text;
 
+        static Sprite Icon(Level level, inButton button) => Prompt(level, button).GetComponent<Image>().sprite;
+
+        static InputIcons Icons(string device)
+        {
+            InputIcons icons = ScriptableObject.CreateInstance<InputIcons>();
+            icons.southButton = new Sprite { name = device + "South" };
+            icons.eastButton = new Sprite { name = device + "East" };
+            icons.westButton = new Sprite { name = device + "West" };
+            icons.northButton = new Sprite { name = device + "North" };
+            return icons;
+        }
+
         // A trigger box in front of the player, inactive until filled in, as the scene holds it
         static T Zone<T>(Vector3 position, System.Action<T> fill = null) where T : MonoBehaviour
         {
@@ -52,21 +64,28 @@ namespace Game.Tests
         [Fact]
         public void F14_InputIconsAndPrompts()
         {
-            Level level = Ground();
-            // the icon set follows the device paired
-            InputIcons keyboard = ScriptableObject.CreateInstance<InputIcons>(), dualshock = ScriptableObject.CreateInstance<InputIcons>();
-            InputDetector detector = Make<InputDetector>();
-            Assert.Null(InputDetector.current);   // the scene sets the packs before Awake: made here after
+            // the detector of the menu, kept on loading the level: the icon set and the prompts follow the device paired
+            InputIcons keyboard = Icons("Keyboard"), xbox = Icons("Xbox"), dualshock = Icons("DualShock");
+            GameObject detectorGo = new GameObject("InputDetector");
+            detectorGo.SetActive(false);
+            InputDetector detector = detectorGo.AddComponent<InputDetector>();
             Set(detector, "keyboard", keyboard);
             Set(detector, "dualshock", dualshock);
-            Set(detector, "xbox", ScriptableObject.CreateInstance<InputIcons>());
+            Set(detector, "xbox", xbox);
+            detectorGo.SetActive(true);
+            Level level = Ground();
+            Assert.Same(keyboard.southButton, Icon(level, inButton.AButton));
             InputIcons shown = null;
             InputDetector.UpdateButtonIcon += p => shown = p;
+            InputUser.NotifyChange(InputUserChange.DevicePaired, Gamepad.Connect("XInputControllerWindows"));
+            Assert.Same(xbox.westButton, Icon(level, inButton.XButton));
             InputUser.NotifyChange(InputUserChange.DevicePaired, Gamepad.Connect("DualShock4GamepadHID"));
             Assert.Same(dualshock, shown);
+            Assert.Same(dualshock.eastButton, Icon(level, inButton.BButton));
             Assert.Equal(InputType.gamepad, InputDetector.inputType);
             InputUser.NotifyChange(InputUserChange.DevicePaired, Keyboard.current);
             Assert.Same(keyboard, InputDetector.current);
+            Assert.Same(keyboard.southButton, Icon(level, inButton.AButton));
 
             // a button prop: prompt near it, A starts, B ends
             int started = 0, ended = 0;

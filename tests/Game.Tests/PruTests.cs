@@ -74,7 +74,9 @@ namespace Game.Tests
             Host.Run(2f);
             Assert.True(Get<SeventhController>(pru, "sc").isGrounded);
             Assert.Same(S("noStaminaState"), pru.currentState);
-            Host.Run(2.5f);
+            Host.Run(1f);
+            Assert.Equal(1f, Alpha(Get<UIPruStamina>(Get<PlayerPruCanvas>(pru, "pruCanvas"), "staminaBar")));   // shown while she recovers
+            Host.Run(1.5f);
             Assert.Same(S("idleState"), pru.currentState);
             Assert.True(UIPruStamina.mainFill > .99f);
 

@@ -44,6 +44,8 @@ namespace Game.Tests
 
         static GameData Saved() => SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
 
+        static int Hearts(Level level) => System.Array.FindAll(Get<Image[]>(level.healthBar, "units"), u => u.fillAmount > 0).Length;
+
         [Fact]
         public void F03_LevelStartCreatesTheSlotAndFadesIn()
         {
@@ -57,6 +59,10 @@ namespace Game.Tests
             Assert.Same(level.player, level.game.player);
             Assert.False(level.pausePanel.activeSelf || level.finishPanel.activeSelf || level.gameOverPanel.activeSelf);
             Assert.Equal(_GameState.play, level.game.state);
+            Host.Run(.5f);   // the HUD's first quick view
+            Assert.Equal(1f, level.healthBar.GetComponent<CanvasGroup>().alpha);
+            Assert.Equal(3, Hearts(level));
+            Assert.Equal("00", Get<Text>(level.pagesCounter, "textLabel").text);
             Assert.Empty(Host.errors);
         }
 
@@ -197,7 +203,9 @@ namespace Game.Tests
             int gameOvers = 0;
             GameMaster.GameOverDelegate += () => gameOvers++;
 
-            game.AddHealth(-game.Health);
+            game.AddHealth(1 - game.Health);
+            Assert.Equal(1, Hearts(level));
+            game.AddHealth(-1);
             Assert.Equal(_GameState.gameover, game.state);
             Assert.True(level.gameOverPanel.activeSelf);
             Assert.Equal(1, gameOvers);
@@ -209,6 +217,7 @@ namespace Game.Tests
             Assert.Equal(1, Saved().totalDeaths);
             Assert.Equal(_GameState.play, game.state);
             Assert.Equal(3, game.Health);
+            Assert.Equal(3, Hearts(level));
             Assert.Equal(0f, level.player.transform.position.x, 1);
             Assert.False(level.retryPanel.activeSelf);
             Assert.Empty(Host.errors);

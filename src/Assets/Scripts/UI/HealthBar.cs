@@ -12,6 +12,11 @@ public class HealthBar : UIAnimated {
         Initialize();
     }
 
+    // the hearts follow the health whenever it changes, shown or not
+    void Update() {
+        OnUpdateValue();
+    }
+
     public override void OnUpdateValue() {
         int value = this == GameMaster.main.healthBar ? GameMaster.main.Health : remoteValue;
         for (int i = 0; i < units.Length; i++)

@@ -8,6 +8,7 @@ public class UIPagesCounter : UIAnimated {
 
     void Start() {
         anim = GetComponent<Animator>();
+        textLabel.text = GameMaster.main.Pages.ToString("00");
         Initialize();
     }
 
