@@ -17,9 +17,10 @@ public class UISaciCounter : MonoBehaviour {
 
     void OnEnable() {
         GetGameData();
-        if ((Utils.BitCount(gameData.gnomes) + Utils.BitCount(gameData.gnomes2)) > 0) {
+        int totalCount = Utils.BitCount(gameData.gnomes) + Utils.BitCount(gameData.gnomes2);
+        if (totalCount > 0) {
             counterPanel.SetActive(true);
-            counterLabel.text = (Utils.BitCount(gameData.gnomes) + Utils.BitCount(gameData.gnomes2)).ToString("00");
+            counterLabel.text = totalCount.ToString("00");
         } else {
             counterPanel.SetActive(false);
         }
