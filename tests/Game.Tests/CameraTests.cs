@@ -53,6 +53,18 @@ namespace Game.Tests
             Host.Run(1f);
             Assert.Equal(lv.cameraPoint.transform, Pivot(lv).parent);
             Assert.Equal(40f, lv.camera.fieldOfView);
+
+            // a timed shot started twice and ended early holds the player once, and not past the next shot
+            CameraPointTimed early = Point<CameraPointTimed>("Early", new Vector3(0, 3, -5), 30f);
+            Set(early, "timer", 1f);
+            early.StartShot();
+            early.StartShot();
+            early.EndShot();
+            Point<CameraPointTimed>("Later", new Vector3(5, 3, -5), 30f).StartShot();
+            Host.Run(1.5f);
+            Assert.Equal(_GameState.cutscene, lv.game.state);
+            Host.Run(1.5f);
+            Assert.Equal(_GameState.play, lv.game.state);
             Assert.Empty(Host.errors);
         }
 
@@ -146,6 +158,20 @@ namespace Game.Tests
             Host.Run(.2f);
             Assert.Equal(25f, lv.cameraView.transform.eulerAngles.x, 2);
             Assert.Equal(12f, lv.cameraView.GetCamDistance);
+
+            // Pru entering a zone that Raccoo is in keeps Raccoo's view to come back to
+            PlayerPru pru = lv.Pru(new Vector3(-20, 0, 0));
+            Set(Trigger(new Vector3(-10, 1, 0)).gameObject.AddComponent<CameraChangerTrigger>(), "horizontalAngleView", 45f);
+            Host.Step(1 / 60f);
+            GameObject.FindGameObjectWithTag("SecPlayerCameraView").GetComponent<CameraView>().SetCameraAngle(60f);
+            Host.Run(.5f);
+            lv.player.transform.position = new Vector3(-11, 0, 0);
+            Host.Run(.2f);
+            pru.transform.position = new Vector3(-9, 0, 0);
+            Host.Run(.2f);
+            lv.player.transform.position = new Vector3(20, 0, 0);
+            Host.Run(.5f);
+            Assert.Equal(25f, lv.cameraView.transform.eulerAngles.x, 2);
             Assert.Empty(Host.errors);
         }
 

@@ -54,6 +54,15 @@ namespace Game.Tests
             Assert.Same(S(white, "deadState"), white.currentState);
             Assert.Same(white.transform, destroyed);
             Assert.Equal(0f, Life(white).GetComponent<CanvasGroup>().alpha);
+
+            // a clone broken in mid-jump stays broken when a cutscene ends
+            RaccooCloneMaster.OnActivateWhiteClone(new Vector3(0, 0, 2), 4f);
+            Host.Run(1.2f);
+            Tap(InputControl.current.Main.AButton);
+            white.ApplyDamage(1, Vector3.right, ObjectKind.enemy);
+            level.game.StaticPlayer = true;
+            level.game.StaticPlayer = false;
+            Assert.Same(S(white, "deadState"), white.currentState);
             Assert.Empty(Host.errors);
         }
 

@@ -117,6 +117,20 @@ namespace Game.Tests
             Host.Run(2f);
             Assert.Equal(0f, InvisibleSurfaceControl.radius);
             Assert.False(box.enabled || rend.enabled);
+
+            // a second double jump taken while the first lasts runs its whole time
+            PowerUp(level, PowerUpKind.doubleJump, level.player.transform.position + Vector3.up * .5f, 0);
+            Host.Run(1f);
+            PowerUp(level, PowerUpKind.doubleJump, level.player.transform.position + Vector3.up * .5f, 0);
+            Host.Run(1.5f);
+            Assert.True(level.player.canDoubleJump);
+
+            // a manager gone with its scene while the vision lasts is not called at game over
+            PowerUp(level, PowerUpKind.vision, level.player.transform.position + Vector3.up * .5f, 3f);
+            Host.Run(.5f);
+            UnityEngine.Object.Destroy(level.powerUps);
+            Host.Step(1 / 60f);
+            Assert.DoesNotContain(GameMaster.GameOverDelegate?.GetInvocationList() ?? new Delegate[0], d => d.Target == (object)level.powerUps);
             Assert.Empty(Host.errors);
         }
 

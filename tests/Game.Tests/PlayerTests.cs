@@ -195,6 +195,16 @@ namespace Game.Tests
             Assert.True(Vector3.Distance(checkpoint.spawnPosition.position, p.transform.position) < .5f, p.transform.position.ToString());
             Assert.Equal(_GameState.play, level.game.state);
             Assert.Equal(10, level.game.Coins);                         // the revive costs 50
+
+            p.ApplyDamage(1, Vector3.back, ObjectKind.enemy);           // hit just as a cutscene holds him
+            level.game.StaticPlayer = true;
+            Host.Run(.6f);
+            Assert.Same(p.staticState, p.currentState);
+
+            p.gameObject.SetActive(false);                              // hidden, then gone with its scene
+            UnityEngine.Object.Destroy(p.gameObject);
+            Host.Step(1 / 60f);
+            Assert.DoesNotContain(Get<System.Delegate>(level.checkpoints, "OnReload_Durable")?.GetInvocationList() ?? new System.Delegate[0], d => d.Target == (object)p);
             Assert.Empty(Host.errors);
         }
 

@@ -51,6 +51,11 @@ namespace Game.Tests
             Assert.Equal(_GameState.play, level.game.state);
             Assert.Equal(level.cameraPoint.myId, CameraSystemManager.activeId);
             Assert.Equal(0f, Alpha(PruHealthBar));
+
+            pru.DisableAndHide();   // a hidden Pru takes no swap
+            Tap(Main.BButton);
+            Host.Run(.5f);
+            Assert.Equal(_GameState.play, level.game.state);
             Assert.Empty(Host.errors);
         }
 

@@ -26,6 +26,16 @@ namespace Game.Tests
             Assert.True(moved > .01f);
             Host.Run(1f);
             Assert.Equal(Vector3.zero, shake.transform.localPosition);
+
+            // a one-off shake during an endless one leaves the endless one going
+            shake.StartEndlessShake();
+            Host.Run(.2f);
+            shake.SmallShake(player);
+            Host.Run(1f);
+            Assert.NotEqual(Vector3.zero, shake.transform.localPosition);
+            shake.StopEndlessShake();
+            Host.Run(.1f);
+            Assert.Equal(Vector3.zero, shake.transform.localPosition);
         }
 
         [Fact]

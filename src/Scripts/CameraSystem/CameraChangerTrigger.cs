@@ -22,6 +22,9 @@ public class CameraChangerTrigger : MonoBehaviour
     private float lastCameraXAngle;
     private float lastCameraYAngle;
     private float lastCameraDistance;
+    private float secLastCameraXAngle;
+    private float secLastCameraYAngle;
+    private float secLastCameraDistance;
 
     private CameraView secCameraView;
     private SavedData s_data;
@@ -66,11 +69,11 @@ public class CameraChangerTrigger : MonoBehaviour
         {
             if (secTriggersIn++ > 0) return;
 
-            lastCameraXAngle = secCameraView.targetAngles.x;
-            lastCameraYAngle = secCameraView.targetAngles.y;
-            lastCameraDistance = secCameraView.GetCamDistance;
+            secLastCameraXAngle = secCameraView.targetAngles.x;
+            secLastCameraYAngle = secCameraView.targetAngles.y;
+            secLastCameraDistance = secCameraView.GetCamDistance;
 
-            float _vertAngleView = (changeVerticalAngle? verticalAngleView : lastCameraYAngle);
+            float _vertAngleView = (changeVerticalAngle? verticalAngleView : secLastCameraYAngle);
 
             secActiveId = myId;
             secCameraView.SetCameraAngle(horizontalAngleView, _vertAngleView);
@@ -98,8 +101,8 @@ public class CameraChangerTrigger : MonoBehaviour
 
             if (resetCameraWhenExit && secActiveId == myId)
             {
-                secCameraView.SetCameraAngle(lastCameraXAngle, lastCameraYAngle);
-                if (changeDistance) secCameraView.SetCamDistance(lastCameraDistance);
+                secCameraView.SetCameraAngle(secLastCameraXAngle, secLastCameraYAngle);
+                if (changeDistance) secCameraView.SetCamDistance(secLastCameraDistance);
             }
         }
     }

@@ -20,6 +20,7 @@ public class CameraShake : Singleton<CameraShake>
     private Transform player;
     private float lastDistance;
     private Coroutine co;
+    private Shake endlessShake;
 
     private void Awake()
     {
@@ -59,17 +60,20 @@ public class CameraShake : Singleton<CameraShake>
     {
         if (co != null) StopCoroutine(co);
         isShaking = true;
+        endlessShake = shake;
         co = StartCoroutine(EndlessShake(shake));
     }
     public void StartEndlessShake()
     {
         if (co != null) StopCoroutine(co);
         isShaking = true;
+        endlessShake = mediumShake;
         co = StartCoroutine(EndlessShake(mediumShake));
     }
     public void StopEndlessShake()
     {
         isShaking = false;
+        endlessShake = null;
     }
 
     private System.Collections.IEnumerator ShakeAction(Shake shake, float distance)
@@ -96,6 +100,7 @@ public class CameraShake : Singleton<CameraShake>
         transform.localPosition = Vector3.zero;
 
         isShaking = false;
+        if (endlessShake != null) StartEndlessShake(endlessShake);
     }
 
     private System.Collections.IEnumerator EndlessShake(Shake shake)

@@ -67,6 +67,7 @@ public class PowerUpManager : MonoBehaviour
     private void OnDestroy()
     {
         e_visionLoop.release();
+        GameMaster.GameOverDelegate -= CancelVision;
     }
 
     // PUBLIC METHODS:
@@ -266,6 +267,7 @@ public class PowerUpManager : MonoBehaviour
     public void DoubleJumpOn()
     {
         Singleton<GameMaster>.main.player.canDoubleJump = true;
+        CancelInvoke("DoubleJumpOff");
         Invoke("DoubleJumpOff", doubleJumpDuration);
     }
 

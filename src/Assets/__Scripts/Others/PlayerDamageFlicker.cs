@@ -16,6 +16,13 @@ public class PlayerDamageFlicker : MonoBehaviour
         mat.SetFloat("_Flick", 0);
     }
 
+    void OnDisable()
+    {
+        if (co == null) return;
+        mat.SetFloat("_Flick", 0);
+        co = null;
+    }
+
     public void StartFlick()
     {
         if (co == null)

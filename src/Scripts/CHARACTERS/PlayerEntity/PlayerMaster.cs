@@ -190,7 +190,7 @@ public class PlayerMaster : StateMachine<PlayerMaster>, IKillable
 		if( this.currentState != null )
 			this.currentState.ExitState(null);
 
-		if( !isActiveAndEnabled )
+		if( this.currentState == null )
 			return;
 
 		CheckpointManager.main.OnReload_Durable -= Revive;

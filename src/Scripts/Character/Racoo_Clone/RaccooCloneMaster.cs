@@ -439,12 +439,14 @@ public class RaccooCloneMaster : StateMachine<RaccooCloneMaster>, IKillable {
     }
    
     private void OnUnfreezePlayer(){
+        if(currentState == inactiveState || currentState == deadState) return;
+
         if(lastState == jumpingState || lastState == droppingState || lastState == throwingState){
             ChangeState(idleState);
             return;
         }
 
-        if(currentState != inactiveState && currentState != deadState) ChangeState(lastState);
+        ChangeState(lastState);
     }
 
     private void DeadFall(){

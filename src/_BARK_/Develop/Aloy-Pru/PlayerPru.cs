@@ -204,6 +204,7 @@ public class PlayerPru : StateMachine<PlayerPru>, IKillable, IRestorable
 
   private void OnDestroy()
   {
+    InputControl.current.Main.BButton.started -= SwapAction;
     CheckpointManager.main.OnReload_Durable -= Restore;
     CheckpointManager.main.CheckForActives -= SaveCheckpointData;
     GameMaster.OnFreezePlayer -= FreezePru;
@@ -211,6 +212,9 @@ public class PlayerPru : StateMachine<PlayerPru>, IKillable, IRestorable
     GameMaster.GameOverDelegate -= OnGameOver;
 
     sc.OnLandCallback -= OnLandCallback;
+
+    eSfxWind.release();
+    eSfxTiredBreathing.release();
   }
 
   private void Update()

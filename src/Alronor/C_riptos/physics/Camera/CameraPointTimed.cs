@@ -10,6 +10,7 @@ public class CameraPointTimed : CameraPoint
 
     public override void StartShot()
     {
+        if (CameraSystemManager.activeId == myId) return;
         base.StartShot();
         StartShotComplement();
         Invoke("TimedEndShot", timer);
@@ -17,6 +18,7 @@ public class CameraPointTimed : CameraPoint
 
     public override void StartShot(System.Action callback)
     {
+        if (CameraSystemManager.activeId == myId) return;
         base.StartShot(callback);
         StartShotComplement();
         Invoke("TimedEndShot", timer);
@@ -41,6 +43,7 @@ public class CameraPointTimed : CameraPoint
 
     public override void EndShot(bool breakSequence = false)
     {
+        CancelInvoke("TimedEndShot");
         if (freezePlayer)
         {
             activeCameras--;

@@ -42,7 +42,7 @@ public class CameraTrail : MonoBehaviour
 
         //Getting point on line and on segment
         pointOnLine = GetClosestPointOnLine();
-        GetPointOnSegment();
+        pointOnSegment = GetPointOnSegment();
     }
 
     //Calculating point on line
@@ -137,6 +137,8 @@ public class CameraTrail : MonoBehaviour
     //Gizmos
     private void OnDrawGizmos()
     {
+        if (points.Count == 0) return;
+
         //Segments
         Gizmos.DrawLine(points[0].t_transform.position, points[points.Count - 1].t_transform.position);
 
@@ -159,7 +161,7 @@ public class CameraTrail : MonoBehaviour
         //pointOnSegment - Yellow
         c = Color.yellow;
         Gizmos.color = c;
-        Gizmos.DrawSphere(GetPointOnSegment(false), 0.2f);
+        Gizmos.DrawSphere(pointOnSegment, 0.2f);
 
         //Red
         if (activePoint == null) return;

@@ -4,6 +4,7 @@ public class PlayerDamageState : State<PlayerMaster>
 {
     float damageRecoveryTime = 0.4f;
     float moveDelay;
+    Coroutine co;
     public override void EnterState()
     {
         // iFrames
@@ -11,7 +12,7 @@ public class PlayerDamageState : State<PlayerMaster>
         // GAME
         Singleton<GameMaster>.main.AddHealth(-1);
         // MOVEMENT
-        owner.StartCoroutine(ReturnState());
+        co = owner.StartCoroutine(ReturnState());
         owner.ResetControllerVelocities();
         owner.sc.UseGravity(false);
         moveDelay = Time.time + damageRecoveryTime;
@@ -32,6 +33,7 @@ public class PlayerDamageState : State<PlayerMaster>
     {
         owner.anim.SetBool("onDamage", false);
         owner.sc.UseGravity(true);
+        if (co != null) owner.StopCoroutine(co);
     }
     public override void FixedUpdateState()
     {
