@@ -93,6 +93,12 @@ namespace Game.Tests
             seed.gameObject.SetActive(true);
             Host.Run(.05f);
             Assert.Equal(1f, Stamina, 2);
+
+            Object.Destroy(pru.gameObject);   // gone with her scene, A flaps no one
+            Host.Step(1 / 60f);
+            int flaps = FMODUnity.RuntimeManager.played.FindAll(e => e.path == "event:/Pru/Flap").Count;
+            Tap(Main.AButton);
+            Assert.Equal(flaps, FMODUnity.RuntimeManager.played.FindAll(e => e.path == "event:/Pru/Flap").Count);
             Assert.Empty(Host.errors);
         }
 

@@ -205,6 +205,7 @@ public class PlayerPru : StateMachine<PlayerPru>, IKillable, IRestorable
   private void OnDestroy()
   {
     InputControl.current.Main.BButton.started -= SwapAction;
+    InputControl.current.Main.AButton.started -= FlyAction;
     CheckpointManager.main.OnReload_Durable -= Restore;
     CheckpointManager.main.CheckForActives -= SaveCheckpointData;
     GameMaster.OnFreezePlayer -= FreezePru;
