@@ -57,6 +57,15 @@ namespace Game.Tests
 
             SaveLoad.Clear("data1");
             Assert.False(SaveLoad.HasData("data1"));
+
+            // a slot reads back with its saci timestamps and bets; a file holding any other type is refused
+            var sacis = new GameData { betIds = { 123 } };
+            sacis.saciTimestamp.Add(4, new DateTime(2020, 1, 2));
+            SaveLoad.Save(sacis, "data2");
+            Assert.Equal(new DateTime(2020, 1, 2), SaveLoad.Load<GameData>("data2").saciTimestamp[4]);
+            Assert.Equal(123, SaveLoad.Load<GameData>("data2").betIds[0]);
+            SaveLoad.Save(new System.Collections.Generic.List<string> { "x" }, "data2");
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => SaveLoad.Load<GameData>("data2"));
             Assert.Empty(Host.errors);
         }
 

@@ -1,5 +1,9 @@
 using UnityEngine;
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
 using System.IO;
 
 public class SaveLoad : MonoBehaviour
@@ -16,9 +20,10 @@ public class SaveLoad : MonoBehaviour
         }
 
         BinaryFormatter formatter = new BinaryFormatter();
-        FileStream stream = File.Create(destination + dir + fileName);
-        formatter.Serialize(stream, dataPackage);
-        stream.Close();
+        using (FileStream stream = File.Create(destination + dir + fileName))
+        {
+            formatter.Serialize(stream, dataPackage);
+        }
 
         Debug.Log("[SaveLoad] Data Saved! " + fileName);
     }
@@ -28,9 +33,12 @@ public class SaveLoad : MonoBehaviour
         string destination = Application.persistentDataPath;
 
         BinaryFormatter formatter = new BinaryFormatter();
-        FileStream stream = File.Open(destination + dir + fileName, FileMode.Open);
-        T data = (T)formatter.Deserialize(stream);
-        stream.Close();
+        formatter.Binder = new SaveBinder();
+        T data;
+        using (FileStream stream = File.Open(destination + dir + fileName, FileMode.Open))
+        {
+            data = (T)formatter.Deserialize(stream);
+        }
 
         Debug.Log("[SaveLoad] Data loaded! " + fileName);
         return data;
@@ -49,5 +57,33 @@ public class SaveLoad : MonoBehaviour
     {
         string destination = Application.persistentDataPath;
         return File.Exists(destination + dir + fileName);
+    }
+
+    // Admits only the types a save file holds (GameData and what it keeps); any other type fails the load
+    private class SaveBinder : SerializationBinder
+    {
+        private static readonly Type[] saveTypes =
+        {
+            typeof(GameData), typeof(LevelData), typeof(List<int>),
+            typeof(Dictionary<int, LevelData>), typeof(KeyValuePair<int, LevelData>),
+            typeof(Dictionary<int, DateTime>), typeof(KeyValuePair<int, DateTime>),
+            EqualityComparer<int>.Default.GetType()
+        };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            foreach (Type type in saveTypes)
+            {
+                if (WithoutAssemblies(type.FullName) == WithoutAssemblies(typeName))
+                    return type;
+            }
+            throw new SerializationException("[SaveLoad] Not a save type: " + typeName);
+        }
+
+        // The type arguments' assembly names differ between runtimes (mscorlib, System.Private.CoreLib)
+        private static string WithoutAssemblies(string typeName)
+        {
+            return Regex.Replace(typeName, @",[^\[\]]*", "");
+        }
     }
 }

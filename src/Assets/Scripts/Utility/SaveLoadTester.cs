@@ -30,9 +30,9 @@ public class SaveLoadTester : MonoBehaviour
         }
         if (Input.GetKeyDown(KeyCode.F2))
         {
-            if (SaveLoad.HasData(Utils.ActiveSaveSlot()))
+            if (SaveLoad.HasData(gameDataFileName))
             {
-                gameData = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
+                gameData = SaveLoad.Load<GameData>(gameDataFileName);
 
                 if (gameData.levels.ContainsKey(levelID))
                 {
