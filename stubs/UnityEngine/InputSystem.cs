@@ -1,5 +1,5 @@
 // Stand-in for Unity's Input System package (UnityEngine.InputSystem and .Users): actions with their callbacks and
-// phases, the keyboard's text input, gamepads with their motors, device pairing notices, PlayerInput. No devices are
+// phases, the keyboard's text input, the mouse, gamepads with their motors, device pairing notices, PlayerInput. No devices are
 // read: the host's part drives the controls through the stand-in-only members marked below.
 using System;
 using System.Collections.Generic;
@@ -209,6 +209,13 @@ namespace UnityEngine.InputSystem
             foreach (char c in text)
                 onTextInput?.Invoke(c);
         }
+    }
+
+    public class Mouse : InputDevice
+    {
+        Mouse() : base("Mouse") { }
+
+        public static Mouse current { get; } = new Mouse();
     }
 
     public class Gamepad : InputDevice

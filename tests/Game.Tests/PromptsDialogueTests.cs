@@ -84,7 +84,9 @@ namespace Game.Tests
             Assert.Same(dualshock.eastButton, Icon(level, inButton.BButton));
             Assert.Equal(InputType.gamepad, InputDetector.inputType);
             InputUser.NotifyChange(InputUserChange.DevicePaired, Keyboard.current);
+            InputUser.NotifyChange(InputUserChange.DevicePaired, Mouse.current);    // paired with the keyboard
             Assert.Same(keyboard, InputDetector.current);
+            Assert.Equal(InputType.keyboard, InputDetector.inputType);
             Assert.Same(keyboard.southButton, Icon(level, inButton.AButton));
 
             // a button prop: prompt near it, A starts, B ends
@@ -186,6 +188,17 @@ namespace Game.Tests
             Host.Run(.1f);
             Tap(InputControl.current.Main.AButton);
             Assert.Equal(1, ended);
+
+            // a dialogue that froze Raccoo, replaced by one that doesn't, lets him go and runs its end callback
+            int frozenEnded = 0;
+            DialogueManager.main.StartDialogue(Dialogue(("wait", null)), () => frozenEnded++);
+            Host.Step(Frame);
+            Assert.Same(level.player.staticState, level.player.currentState);
+            DialogueManager.main.StartDialogue(Dialogue(("look", null)), null, false);
+            Host.Step(Frame);
+            Tap(InputControl.current.Main.AButton);
+            Assert.Equal(1, frozenEnded);
+            Assert.NotSame(level.player.staticState, level.player.currentState);
             Assert.Empty(Host.errors);
         }
 

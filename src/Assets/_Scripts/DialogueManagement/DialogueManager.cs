@@ -15,6 +15,8 @@ public class DialogueManager : Singleton<DialogueManager>
 
     private Coroutine co;
     private bool next;
+    private bool frozen;
+    private Action endCallback;
 
     void Awake()
     {
@@ -24,13 +26,25 @@ public class DialogueManager : Singleton<DialogueManager>
 
     public void StartDialogue(DialogueRoot root, Action onEndCallback = null, bool staticPlayer = true, Action<string> onSentenceCallback = null)
     {
-        // a new dialogue replaces the one showing
-        if (co != null)
+        // a new dialogue replaces the one showing, which ends as it would: the player it froze is let go and its
+        // end callback runs (that callback may start a dialogue of its own, replaced in turn)
+        while (co != null)
         {
             StopCoroutine(co);
             InputControl.current.Main.AButton.started -= NextAction;
+            co = null;
+
+            if (frozen)
+                Singleton<GameMaster>.main.StaticPlayer = false;
+            frozen = false;
+
+            Action replacedCallback = endCallback;
+            endCallback = null;
+            if (replacedCallback != null)
+                replacedCallback();
         }
 
+        endCallback = onEndCallback;
         co = StartCoroutine(ShowDialogue(root, onEndCallback, staticPlayer, onSentenceCallback));
     }
 
@@ -40,7 +54,7 @@ public class DialogueManager : Singleton<DialogueManager>
         yield return null;
 
         if (staticPlayer)
-            Singleton<GameMaster>.main.StaticPlayer = true;
+            Singleton<GameMaster>.main.StaticPlayer = frozen = true;
 
         panel.SetActive(true);
         InputControl.current.Main.AButton.started += NextAction;
@@ -59,6 +73,7 @@ public class DialogueManager : Singleton<DialogueManager>
         InputControl.current.Main.AButton.started -= NextAction;
         panel.SetActive(false);
         co = null;
+        frozen = false;
 
         if (staticPlayer)
             Singleton<GameMaster>.main.StaticPlayer = false;

@@ -64,7 +64,15 @@ public class InputDetector : MonoBehaviour
                     current = switchPro;
                     break;
                 default:
-                    current = xbox;
+                    if (device is Gamepad)
+                    {
+                        current = xbox;
+                    }
+                    else
+                    {
+                        current = keyboard;
+                        inputType = InputType.keyboard;
+                    }
                     break;
             }
 
