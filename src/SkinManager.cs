@@ -119,7 +119,12 @@ public class SkinManager : MonoBehaviour
         gd.skinsUsed |= (uint) activeSkin.id;
 
         //Save the data
-        GameMaster.main.SaveGameData();
+        if(GameMaster.main != null)
+        {
+            GameMaster.main.SaveGameData();
+        }else{
+            SaveLoad.Save(gd, Utils.ActiveSaveSlot());
+        }
 
         //Analytics
         SendAnalytics();

@@ -105,7 +105,9 @@ public class SkinShowRoom : ButtonInteractable
         }
         else if (SaveLoad.HasData(Utils.ActiveSaveSlot()))
         {
-            skins = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot()).skins;
+            GameData gameData = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
+            skins = gameData.skins;
+            activeSkin = gameData.activeSkin;
         }
         else //Abort if no source is valid
         {

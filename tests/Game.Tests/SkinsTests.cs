@@ -92,6 +92,19 @@ namespace Game.Tests
             Host.Run(1.1f);
             Assert.Equal("SkinChanger", SceneManager.GetActiveScene().name);
             Assert.NotEqual(0u, SaveLoad.Load<GameData>(Utils.ActiveSaveSlot()).gamebools_01 & (uint)GameBools01.spawnPoint_skinChangerReturn);
+
+            // in a scene without a game master the skins come from the slot and the chosen one is saved to it
+            Host.Reset();
+            GameObject playerGo = new GameObject("Player");
+            playerGo.SetActive(false);
+            SkinManager slotSkins = playerGo.AddComponent<SkinManager>();
+            Set(slotSkins, "allSkins", new List<Skin> { new Skin { id = SkinID.cangaco, artObject = Level.Child("Art", playerGo.transform) } });
+            Set(slotSkins, "baseMesh", Level.Child("Base", playerGo.transform));
+            playerGo.SetActive(true);
+            Host.Step(Frame);
+            slotSkins.NextSkin();
+            slotSkins.SaveActiveSkin();
+            Assert.Equal((uint)SkinID.cangaco, SaveLoad.Load<GameData>(Utils.ActiveSaveSlot()).activeSkin);
             Assert.Empty(Host.errors);
         }
 

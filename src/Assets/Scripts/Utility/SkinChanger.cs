@@ -271,7 +271,6 @@ public class SkinChanger : MonoBehaviour
     {
         inTransition = true;
 
-        Singleton<UISoundsManager>.main.PlayButtonConfirm();
         autoRotate = true;
 
         confirmCamera.StartShot();
