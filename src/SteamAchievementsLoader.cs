@@ -30,6 +30,12 @@ public class SteamAchievementsLoader : MonoBehaviour
         SteamUserStats.RequestCurrentStats();
     }
 
+    private void OnDestroy()
+    {
+        if (m_userAchievementIconFetched != null) m_userAchievementIconFetched.Dispose();
+        if (m_userStatsReceived != null) m_userStatsReceived.Dispose();
+    }
+
     private void OnUserStatsReceived(UserStatsReceived_t pCallback)
     {
         Debug.Log("[UserStatsReceived] Callback");

@@ -234,6 +234,7 @@ public class GameMaster : Singleton<GameMaster>
             localGameData = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
 
             coins = localGameData.spks;
+            sunflakes = localGameData.flks;
 
             UpdateBreathPower();
 
@@ -631,7 +632,7 @@ public class GameMaster : Singleton<GameMaster>
             tilesCounter.color = statsColors.Evaluate((Mathf.FloorToInt((float)tilesCount / 4) + 1f) / 2);
 
         // piece setup
-        uint piece = localLevelData.pieces;
+        uint piece = localLevelData != null ? localLevelData.pieces : 0;
 
         if ((piece & 0X000000FF) > 0)
         {

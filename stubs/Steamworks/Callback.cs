@@ -1,5 +1,5 @@
 // Stand-in for Steamworks.NET's Callback<T>: Create registers a delegate that SteamAPI.RunCallbacks calls with each
-// queued callback of type T.
+// queued callback of type T, until Dispose.
 namespace Steamworks
 {
     internal interface ICallbackTarget
@@ -22,6 +22,11 @@ namespace Steamworks
         {
             m_Func = func;
             SteamAPI.registered.Add(this);
+        }
+
+        public void Dispose()
+        {
+            SteamAPI.registered.Remove(this);
         }
 
         void ICallbackTarget.Dispatch(object callback)

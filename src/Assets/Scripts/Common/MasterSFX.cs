@@ -44,6 +44,12 @@ public class MasterSFX : MonoBehaviour
         e_breathUnit.getParameter("damage", out p_breathDamage);
     }
 
+    private void OnDestroy()
+    {
+        e_breathUnit.stop(STOP_MODE.IMMEDIATE);
+        e_breathUnit.release();
+    }
+
     public void PlayCoin()
     {
         PlayFmodEvent(coinSfx);

@@ -120,7 +120,7 @@ public class RumbleManager : Singleton<RumbleManager>
             yield return null;
         }
 
-        currentGamepad.SetMotorSpeeds(0, 0);
+        if (currentGamepad != null) currentGamepad.SetMotorSpeeds(0, 0);
     }
 }
 
