@@ -75,6 +75,7 @@ public class FruitsCounter : MonoBehaviour
                 isActive = false;
                 onDeactivateEvent.Invoke();
             }
+            co = StartCoroutine (Timer ());
         }
     }
 

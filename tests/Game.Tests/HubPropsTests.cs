@@ -245,6 +245,17 @@ namespace Game.Tests
         public void F16_HubProps()
         {
             Level level = Level.Build();
+            // FruitsCounter: a fruit taken out before the delay, two still in: the basket activates all the same
+            int[] filled = new int[1];
+            Basket(filled);
+            var fruits = new[] { BasketFruit(ObjectKind.mushroom), BasketFruit(ObjectKind.mushroom), BasketFruit(ObjectKind.mushroom) };
+            Host.Run(.2f);
+            foreach (var f in fruits) f.transform.position = new Vector3(10, 0, 0);
+            Host.Run(.5f);
+            fruits[0].transform.position = new Vector3(10, 0, 5);
+            Host.Run(1.5f);
+            Assert.Equal(1, filled[0]);
+
             // GameboolsSaver
             GameboolsSaver saver = Make<GameboolsSaver>();
             Set(saver, "gameBoolToSave", GameBools01.BookSaciPictures);
@@ -315,10 +326,9 @@ namespace Game.Tests
             Assert.Empty(Host.errors);
         }
 
-        [Fact]
-        public void FruitBasketCountsAcceptedFruitsAndLocks()
+        // A basket at (10, 0, 0) that activates with two mushrooms; activated[0] counts its activations
+        static FruitsCounter Basket(int[] activated)
         {
-            Level level = Level.Build();
             GameObject basketGo = new GameObject("Basket");
             basketGo.SetActive(false);
             basketGo.transform.position = new Vector3(10, 0, 0);
@@ -327,30 +337,39 @@ namespace Game.Tests
             basket.acceptedObjects = ObjectKind.mushroom;
             Set(basket, "objectsToActivate", 2);
             Level.Wire(basket);
-            int activated = 0;
-            Get<UnityEvent>(basket, "onActivateEvent").AddListener(() => activated++);
+            Get<UnityEvent>(basket, "onActivateEvent").AddListener(() => activated[0]++);
             basketGo.SetActive(true);
-            GrabbableObject Fruit(ObjectKind kind)
-            {
-                GameObject go = new GameObject("Fruit");
-                go.SetActive(false);
-                go.tag = "Fruits";
-                go.AddComponent<SphereCollider>();
-                go.AddComponent<Rigidbody>().isKinematic = true;
-                go.AddComponent<SurfaceFriction>();
-                GrabbableObject fruit = go.AddComponent<GrabbableObject>();
-                fruit.kind = kind;
-                Level.Wire(fruit);
-                go.SetActive(true);
-                return fruit;
-            }
-            var fruits = new[] { Fruit(ObjectKind.mushroom), Fruit(ObjectKind.enemy), Fruit(ObjectKind.mushroom) };
+            return basket;
+        }
+
+        static GrabbableObject BasketFruit(ObjectKind kind)
+        {
+            GameObject go = new GameObject("Fruit");
+            go.SetActive(false);
+            go.tag = "Fruits";
+            go.AddComponent<SphereCollider>();
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            go.AddComponent<SurfaceFriction>();
+            GrabbableObject fruit = go.AddComponent<GrabbableObject>();
+            fruit.kind = kind;
+            Level.Wire(fruit);
+            go.SetActive(true);
+            return fruit;
+        }
+
+        [Fact]
+        public void FruitBasketCountsAcceptedFruitsAndLocks()
+        {
+            Level level = Level.Build();
+            int[] activated = new int[1];
+            FruitsCounter basket = Basket(activated);
+            var fruits = new[] { BasketFruit(ObjectKind.mushroom), BasketFruit(ObjectKind.enemy), BasketFruit(ObjectKind.mushroom) };
             Host.Run(.2f);
             foreach (var f in fruits) f.transform.position = new Vector3(10, 0, 0);
             Host.Run(.5f);
-            Assert.Equal(0, activated);          // the delay has not passed yet
+            Assert.Equal(0, activated[0]);          // the delay has not passed yet
             Host.Run(1f);
-            Assert.Equal(1, activated);
+            Assert.Equal(1, activated[0]);
             Assert.Equal(2, basket.GetObjectsCount());     // the enemy kind is not counted
             Assert.True(Get<bool>(basket, "finished"));
             Assert.Equal(.3f, fruits[0].GetComponent<SurfaceFriction>().friction);

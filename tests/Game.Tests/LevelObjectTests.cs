@@ -91,6 +91,13 @@ namespace Game.Tests
             Assert.False(jail.isOpen);
             Assert.True(bars.activeSelf);
             Assert.Equal(Vector3.zero, jail.artObj.transform.localPosition);
+
+            // opened again while opening, it goes on opening
+            jail.Open();
+            Host.Run(.5f);
+            jail.Open();
+            Host.Run(2f);
+            Assert.Equal(-1.5f, jail.artObj.transform.localPosition.y, 2);
             Assert.Empty(Host.errors);
         }
 

@@ -131,6 +131,13 @@ namespace Game.Tests
             Assert.Equal(1, revealed);
             Host.Run(1.2f);
             Assert.Equal(_GameState.play, level.game.state);
+
+            // with no camera shot to play, the player is not frozen
+            OnDefeatEnemiesRevealer bare = Piece<OnDefeatEnemiesRevealer>("BareRevealer", Vector3.zero, x => Set(x, "enemiesToDefeat", 1));
+            Host.Run(.1f);
+            bare.RemoveEnemy();
+            Host.Run(.5f);
+            Assert.Equal(_GameState.play, level.game.state);
             Assert.Empty(Host.errors);
         }
 

@@ -139,6 +139,16 @@ namespace Game.Tests
             Host.Run(2.2f);                                             // rebornTime
             Assert.Equal(start, mushroom.transform.position);
             Assert.True(mushroom.IsAvailable());
+
+            // a time bomb that blows up in the hands is no longer held
+            mushroom.gameObject.SetActive(false);
+            var bomb = Grabbable<GrabbableTimeBomb>(start, ObjectKind.mushroom);
+            Set(bomb, "isTimed", true);
+            Host.Run(.5f);
+            Carry(level.player);
+            Host.Run(3f);
+            Assert.True(Get<ParticleSystem>(bomb, "fxParticle").isPlaying);
+            Assert.False(Get<bool>(bomb, "grab"));
             Assert.Empty(Host.errors);
         }
 

@@ -177,6 +177,17 @@ namespace Game.Tests
             black.transform.position = new Vector3(-10, 3, 10);
             Host.Run(.2f);
             Assert.Equal(1, release[0]);
+            // reloaded with the fruit on it, the plate releases again the next time the fruit leaves
+            level.checkpoints.Save(level.Checkpoint(new Vector3(30, 0, 30)));
+            black.transform.position = new Vector3(-10, 0, 10);
+            Host.Run(.2f);
+            level.checkpoints.Load();
+            Host.Run(.2f);
+            black.transform.position = new Vector3(-10, 0, 10);
+            Host.Run(.2f);
+            black.transform.position = new Vector3(-10, 3, 10);
+            Host.Run(.2f);
+            Assert.Equal((3, 2), (press[0], release[0]));
 
             // cauldron: the right fruit cooks and solves it
             MagicCaldron cauldron = Cauldron(level, out Color white);
@@ -266,6 +277,13 @@ namespace Game.Tests
             Assert.Equal(1, lit[0]);
             Host.Run(1f);
             Assert.Equal(1, finish[0]);
+
+            // three links touching each other in a ring, then the start touching one of them: all three light
+            Chain[] ring = { Node(new Vector3(-10, 0, 0), Chain.ChainNode.node), Node(new Vector3(-9, 0, 0), Chain.ChainNode.node), Node(new Vector3(-9.5f, 0, .8f), Chain.ChainNode.node) };
+            Host.Run(.2f);
+            start.transform.position = new Vector3(-11, 0, 0);
+            Host.Run(.2f);
+            Assert.All(ring, n => Assert.True(Get<bool>(n, "isActive")));
             Assert.Empty(Host.errors);
         }
 

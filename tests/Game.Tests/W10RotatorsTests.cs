@@ -26,6 +26,33 @@ namespace Game.Tests
 
             Host.Run(1f);
             Assert.InRange(rotate.transform.eulerAngles.y, 130f, 140f);
+
+            // held back on the way back or on the way out, the cogs end at their first position and stay there
+            cogs.SetHoldBack(true);
+            Host.Run(1f);
+            Assert.Equal(0f, cog.localEulerAngles.z, 2);
+            cogs.SetHoldBack(false);
+            Host.Step(1 / 60f);
+            cogs.SetHoldBack(true);
+            Host.Run(2f);
+            Assert.Equal(0f, cog.localEulerAngles.z, 2);
+
+            // a rising platform reloaded mid-move beside its saved stop ends its move loop
+            Make<Transform>("Raccoo", tag: "Player");
+            Make<CameraShake>();
+            var rise = Make<PlatformRise>();
+            Set(rise, "platform", rise.transform);
+            rise.pointDown = Make<Transform>("Down");
+            rise.pointUp = Make<Transform>("Up", Vector3.up * 4);
+            Host.Step(1 / 60f);
+            rise.MoveUp();
+            Host.Run(1.1f);
+            rise.SaveStatus();
+            rise.MoveDown();
+            Host.Run(.3f);
+            Call(rise, "LoadStatus");                                   // the checkpoint's reload
+            Assert.Equal(4f, rise.transform.position.y);
+            Assert.Equal(0f, Get<FMOD.Studio.EventInstance>(rise, "e_platformMove").state.parameters["platformMove_loop"]);
         }
 
         [Fact]

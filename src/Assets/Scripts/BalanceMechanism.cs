@@ -124,5 +124,6 @@ public class BalanceMechanism : MonoBehaviour, IInteractable, IRestorable
 
         onRestoreEvent.Invoke();
         isOn = false;
+        objs = 0;
     }
 }

@@ -228,6 +228,7 @@ public class GrabbableTimeBomb : MonoBehaviour, IGrabbable, IPressable, IKillabl
     {
         StopAllCoroutines();
         transform.parent = parentFolder;
+        grab = false;
         GetComponent<Collider>().enabled = false;
         CastForIKillables();
         rb.detectCollisions = false;

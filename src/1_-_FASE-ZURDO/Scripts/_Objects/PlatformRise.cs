@@ -118,6 +118,7 @@ public class PlatformRise : MonoBehaviour
         }
 
         Singleton<CameraShake>.main.StopEndlessShake();
+        p_platformMove_loop.setValue(0);
 
 
         startAt = savedStatus;

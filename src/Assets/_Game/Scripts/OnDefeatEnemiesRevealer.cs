@@ -90,7 +90,7 @@ public class OnDefeatEnemiesRevealer : MonoBehaviour
         {
             relevead = true;
 
-            if (freezePlayer) GameMaster.main.StaticPlayer = true;
+            if (freezePlayer && cameraPoint != null) GameMaster.main.StaticPlayer = true;
 
             if (cameraPoint != null)
             {

@@ -70,7 +70,7 @@ public class RotatingCogs : MonoBehaviour
 			if(!rendRef.isVisible)
 				return;
 
-		if(holdBack && !clockwise)
+		if(holdBack && clockwise && f == 0)
 			return;
 
 		t = (timeLocked) 
@@ -88,6 +88,9 @@ public class RotatingCogs : MonoBehaviour
 				return;
 			}
 		}
+
+		if(holdBack && !clockwise && f < 1)
+			f = 0;
 
 		clockwise = f < 1;
 

@@ -81,6 +81,7 @@ public class GridJail : MonoBehaviour, IRestorable
 
     public void Open()
     {
+        if (isOpen) return;
         if (co != null) StopCoroutine(co);
         co = StartCoroutine(Move(true));
     }
@@ -88,6 +89,7 @@ public class GridJail : MonoBehaviour, IRestorable
     public void Close()
     {
         if (coTimer != null) StopCoroutine(coTimer);
+        if (!isOpen) return;
         if (co != null) StopCoroutine(co);
         co = StartCoroutine(Move(false));
     }
@@ -154,6 +156,8 @@ public class GridJail : MonoBehaviour, IRestorable
     {
         if (coTimer != null) StopCoroutine(coTimer);
         if (co != null) StopCoroutine(co);
+        fxMove.Stop();
+        p_moveLoop.setValue( 0f );
 
         Vector3 pos = savedIsOpen ? initPos + moveSize * Vector3.down : initPos;
         artObj.transform.localPosition = pos;

@@ -23,6 +23,7 @@ public class Chain : MonoBehaviour
     // PRIVATE------------------------
     private List<Chain> connectedNodes = new List<Chain>();
     private bool isActive = false;
+    private bool searching;
     private Coroutine co;
 
 
@@ -61,6 +62,7 @@ public class Chain : MonoBehaviour
 
     public void SetNodeActive(bool value, Chain owner){
         if (thisNode == ChainNode.start) return;
+        if (isActive == value) return;
         isActive = value;
 
         if (value) onActivateEvent.Invoke();
@@ -86,12 +88,18 @@ public class Chain : MonoBehaviour
     public ChainNode GetNodeType() { return thisNode; }
     public bool IsConnectedToStart(Chain owner) {
         if (thisNode == ChainNode.start) return true;
+        if (searching) return false;
 
-        for (int i = 0; i < connectedNodes.Count; i++) {
-            if (connectedNodes[i] == owner) continue;
+        searching = true;
+        try {
+            for (int i = 0; i < connectedNodes.Count; i++) {
+                if (connectedNodes[i] == owner) continue;
 
-            if (connectedNodes[i].GetNodeType() == ChainNode.start) return true;
-            if (connectedNodes[i].IsConnectedToStart(this)) return true;
+                if (connectedNodes[i].GetNodeType() == ChainNode.start) return true;
+                if (connectedNodes[i].IsConnectedToStart(this)) return true;
+            }
+        } finally {
+            searching = false;
         }
 
         return false;
