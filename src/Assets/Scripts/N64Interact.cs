@@ -70,6 +70,7 @@ public class N64Interact : ButtonInteractable
     protected override void OnDestroy()
     {
         base.OnDestroy();
+        e_tvBackground.stop(FMOD.Studio.STOP_MODE.IMMEDIATE);
         e_tvBackground.release();
     }
 

@@ -151,6 +151,8 @@ public class Collectable : MonoBehaviour, IRestorable
 
     public void Restore()
     {
+        CancelInvoke("HideObjects");
+        isCollected = false;
         SetupGameObjectsAndFX();
         anim.Rebind();
         GetComponent<Collider>().enabled = true;

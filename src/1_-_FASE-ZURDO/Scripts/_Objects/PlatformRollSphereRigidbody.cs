@@ -72,10 +72,12 @@ public class PlatformRollSphereRigidbody : MonoBehaviour, IReceiveJumpCallback, 
         direction = new Vector3(-direction.z, 0, direction.x);
 
         rotation = direction;
+#if UNITY_EDITOR
         if (Input.GetKeyDown(KeyCode.U))
         {
             StartTorque();
         }
+#endif
     }
 
     public void StartTorque()

@@ -17,6 +17,7 @@ public class BreakableGround : MonoBehaviour, IPressable, IRestorable
     [SerializeField] private ParticleSystem fxBreakParticles;
 
     private bool isBroken;
+    private int startHits;
 
     private void Start()
     {
@@ -27,6 +28,7 @@ public class BreakableGround : MonoBehaviour, IPressable, IRestorable
             return;
         }
 
+        startHits = hits;
         CheckpointManager.main.CheckForActives += CheckStatus;
     }
 
@@ -90,9 +92,11 @@ public class BreakableGround : MonoBehaviour, IPressable, IRestorable
     }
     public void Restore()
     {
+        StopAllCoroutines();
+        Singleton<CameraShake>.main.StopEndlessShake();
         artObject.localPosition = Vector3.zero;
         artObject.gameObject.SetActive(true);
         isBroken = false;
-        hits = 3;
+        hits = startHits;
     }
 }

@@ -28,7 +28,7 @@ public class SineMoveWithCurve : MonoBehaviour
              // Convert direction to local space
              if(localSpace)
              {
-                 direction = transform.rotation * direction;
+                 direction = transform.localRotation * direction;
              }
     }
 

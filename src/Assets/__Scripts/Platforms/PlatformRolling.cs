@@ -162,7 +162,7 @@ public class PlatformRolling : MonoBehaviour, IReceiveJumpCallback, ILeaveGround
 
     private void Move()
     {
-        float value = moveValue * Time.fixedDeltaTime;
+        float value = moveValue;
         if (move == MoveType.radius)
             value = moveValue * factor;
 

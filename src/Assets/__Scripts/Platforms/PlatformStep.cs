@@ -75,6 +75,7 @@ public class PlatformStep : MonoBehaviour
     {
         if (co != null)
             StopCoroutine(co);
+        p_platformMove_loop.setValue(0);
 
         platformObj.localPosition = offset * stepSize;
     }

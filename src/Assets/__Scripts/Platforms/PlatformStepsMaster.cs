@@ -53,7 +53,7 @@ public class PlatformStepsMaster : MonoBehaviour, IRestorable
 
         if (isGoingUp && index >= steps.Count - 1)
             isGoingUp = false;
-        if (!isGoingUp && index <= 0)
+        else if (!isGoingUp && index <= 0)
             isGoingUp = true;
 
         if (lastMoveUp == isGoingUp)
@@ -72,6 +72,8 @@ public class PlatformStepsMaster : MonoBehaviour, IRestorable
     public void Restore()
     {
         isActive = false;
+        isGoingUp = true;
+        index = 0;
 
         for (int i = 0; i < steps.Count; i++)
             steps[i].ResetPlatform();

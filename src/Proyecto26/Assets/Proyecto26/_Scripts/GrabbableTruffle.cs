@@ -268,7 +268,7 @@ public class GrabbableTruffle : MonoBehaviour, IGrabbable, IPressable, IKillable
         RuntimeManager.PlayOneShot(sfx_Kick);
 
         // Check for bounce immunity
-        if (col.contacts[0].thisCollider.CompareTag("Player") == true)
+        if (col.collider.CompareTag("Player") == true)
         {
             return;
         }

@@ -58,6 +58,7 @@ public class CheckpointObject : MonoBehaviour
 
 
     void OnTriggerEnter(Collider other){
+        if (!other.CompareTag("Player")) return;
         if (active) {
             if (!canSaveManually) return;
             if (canResave && (contextButton != null)){
@@ -67,14 +68,13 @@ public class CheckpointObject : MonoBehaviour
             return;
         }
         
-        if (!other.CompareTag("Player")) return;
         Activate();
 
     }
 
 
     void OnTriggerExit(Collider other) {
-        if (!canSaveManually) return;
+        if (!canSaveManually || !other.CompareTag("Player")) return;
 
         if (active) {
             if (canResave && (contextButton != null)) {
