@@ -162,8 +162,12 @@ namespace Game.Tests
             Assert.Equal("Boss01_Attack02", Name(boss));
             Host.Run(1.3f);
             boss.gameObject.SendMessage("ThrowMushroom");
-            Host.Step(Frame);
             GrabbableTimeBomb bomb = Thrown(boss);
+            // thrown from above Raccoo, it comes down on the point aimed at
+            Vector3 p = bomb.transform.position, v = bomb.GetComponent<Rigidbody>().velocity, aim = Get<Vector3>(boss, "targetPoint");
+            float g = -Physics.gravity.y, t = (v.y + Mathf.Sqrt(v.y * v.y + 2 * g * (p.y - aim.y))) / g;
+            Assert.InRange(Vector3.Distance(new Vector3(p.x + v.x * t, aim.y, p.z + v.z * t), aim), 0f, .1f);
+            Host.Step(Frame);
             Assert.True(bomb.GetComponent<Rigidbody>().velocity.y > 0f);
 
             // a bomb that blows up at its feet: pre-health first
@@ -286,7 +290,6 @@ namespace Game.Tests
             Set(boss, "initialHealth", initialHealth);
             Set(boss, "vulnerableTime", new Vector2(6, 4));
             Set(boss, "minionsCastInterval", new Vector2(6, 4));
-            Set(boss, "atk3Quantity", 92);   // one ball for each point of the sky attack's grid
             Set(boss, "damageLayer", (LayerMask)Level.PlayerMask);
             Set(boss, "col", body);
             Set(boss, "arenaCenter", Point("ArenaCenter", arena, Vector3.zero));
@@ -390,7 +393,7 @@ namespace Game.Tests
             Until(boss, "Boss03CenterArenaState", 1f);
             Until(boss, "Boss03SkyBallsState", 5f);
             Host.Run(2f);
-            Assert.Equal(92, Object.FindObjectsOfType<Boss03Bullet03>().Length);
+            Assert.Equal(8, Object.FindObjectsOfType<Boss03Bullet03>().Length);
             Until(boss, "Boss03FleeState", 6f);
 
             for (int life = 2; life > 0; life--)
@@ -410,6 +413,23 @@ namespace Game.Tests
             Assert.Equal(0x4000u, SavedFlags() & 0x4000u);
             Assert.True(Achieved(Achivevement_SKU.sku_51_boss03));
             Assert.False(Get<Collider>(boss, "arenaCollider").enabled);
+
+            // two trapped, the first gone: the next one trapped takes the free shield, not the other's
+            var shields = Get<System.Collections.Generic.List<Transform>>(boss, "shields");
+            Transform a = new GameObject("CloneA").transform, b = new GameObject("CloneB").transform;
+            SharedManager.players.Add(a);
+            SharedManager.players.Add(b);
+            Call(boss, "PlaceShield", a);
+            Call(boss, "PlaceShield", b);
+            SharedManager.players.Remove(a);
+            Call(boss, "CheckInvalidShields");
+            Call(boss, "PlaceShield", level.player.transform);
+            Assert.Equal(2, shields.FindAll(s => s.gameObject.activeSelf).Count);
+
+            // the start trigger, reset, is armed again
+            ColliderTrigger start = Get<Collider>(boss, "startBattleTrigger").GetComponent<ColliderTrigger>();
+            start.ResetTrigger();
+            Assert.True(start.GetComponent<Collider>().enabled);
             Assert.Empty(Host.errors);
         }
 

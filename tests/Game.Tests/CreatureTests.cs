@@ -95,6 +95,10 @@ namespace Game.Tests
             Assert.False(body.enabled);
             Host.Run(Get<float>(plant, "recoveryTime") + .1f);
             Assert.True(Get<bool>(plant, "isActive"));
+
+            // eleven bullets at once: the pool grows by one that flies like the others
+            for (int i = 0; i < 11; i++) plant.SendMessage("Shoot");
+            Assert.Equal(11, System.Array.FindAll(Object.FindObjectsOfType<StraightBullet>(), b => b.IsActive()).Length);
             Assert.Empty(Host.errors);
         }
 
@@ -184,6 +188,18 @@ namespace Game.Tests
             Assert.True(Get<GameObject>(m, "artSleep").activeSelf);
             Assert.Equal(new Vector3(0, 0, 2.8f), m.transform.position);
             Assert.Equal(Quaternion.Euler(0, 180, 0), m.transform.rotation);
+
+            // its target gone from the players, the chase runs out and it jumps all the same; never reborn
+            Monshroom lone = Shroom(new Vector3(-2, 0, 2));
+            Set(lone, "chaseMaxTime", .5f);
+            Set(lone, "canReborn", false);
+            Host.Run(1.5f);
+            SharedManager.players.Remove(level.player.transform);
+            Host.Run(2.5f);
+            Assert.False(lone.GetComponent<Rigidbody>().isKinematic);
+            lone.SendMessage("OnCollisionEnter", new Collision(level.grounds[0], Vector3.down * 4), SendMessageOptions.DontRequireReceiver);
+            Host.Run(7f);
+            Assert.False(lone.GetComponent<Collider>().enabled);
             Assert.Empty(Host.errors);
         }
 

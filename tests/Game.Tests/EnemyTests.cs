@@ -53,6 +53,12 @@ namespace Game.Tests
             Assert.False(e.Press(level.player));
             Assert.Same(e.defendState, e.currentState);
             Assert.Equal(1, e.Health);
+
+            // a plain machine lets a ground pound through once its animation lifts the invincibility
+            EnemyMachine plain = Foe<EnemyMachine>(new Vector3(8, 0, 12), 0);
+            Host.Run(.1f);
+            plain.SendMessage("SetInvincibility", false);
+            Assert.True(plain.Press(level.player));
             Assert.Empty(Host.errors);
         }
 

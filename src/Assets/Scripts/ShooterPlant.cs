@@ -72,7 +72,9 @@ public class ShooterPlant : MonoBehaviour, IKillable
 
             for (int i = 0; i < 10; i++)
             {
-                IBullet tempBullet = Instantiate(bulletPrefab, transform.position, Quaternion.identity, bulletsFolder).GetComponent<IBullet>();
+                GameObject tempObj = Instantiate(bulletPrefab, transform.position, Quaternion.identity, bulletsFolder);
+                tempObj.SetActive(true);
+                IBullet tempBullet = tempObj.GetComponent<IBullet>();
                 tempBullet.SetBullet(false, transform.position, Quaternion.identity);
                 bullets.Add(tempBullet);
             }
@@ -240,7 +242,9 @@ public class ShooterPlant : MonoBehaviour, IKillable
                 return bullets[i];
         }
 
-        IBullet newBullet = Instantiate(bulletPrefab, transform.position, Quaternion.identity, bulletsFolder).GetComponent<IBullet>();
+        GameObject newObj = Instantiate(bulletPrefab, transform.position, Quaternion.identity, bulletsFolder);
+        newObj.SetActive(true);
+        IBullet newBullet = newObj.GetComponent<IBullet>();
         newBullet.SetBullet(false, transform.position, Quaternion.identity);
         bullets.Add(newBullet);
 

@@ -39,7 +39,7 @@ public class StraightBullet : MonoBehaviour, IBullet, IPressable, IReceiveJumpCa
     }
     private void Update ()
     {
-        if (!isActive)
+        if (!isActive || !myCollider.enabled)
             return;
 
         if (Time.time > willDestroyOn)
@@ -52,7 +52,7 @@ public class StraightBullet : MonoBehaviour, IBullet, IPressable, IReceiveJumpCa
     }
     private void FixedUpdate()
     {
-        if (!isActive)
+        if (!isActive || !myCollider.enabled)
             return;
 
         rb.MovePosition(transform.position + transform.forward * (Time.deltaTime * speed));

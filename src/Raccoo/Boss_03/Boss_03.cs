@@ -806,9 +806,9 @@ public class Boss_03 : StateMachine<Boss_03>, IKillable, IPressable
             }
         }
         System.Random rnd = new System.Random();
-        for (int i = atk3AvailablePoints.Count - 1; i >= 0; i--)
+        for (int i = Mathf.Min(atk3Balls.Count, atk3AvailablePoints.Count) - 1; i >= 0; i--)
         {
-            int r = rnd.Next(atk3AvailablePoints.Count - 1);
+            int r = rnd.Next(atk3AvailablePoints.Count);
             Vector3 point = atk3AvailablePoints[r];
             atk3AvailablePoints.RemoveAt(r);
             atk3Balls[i].Place(point, i * Utils.Lerp(atk3Interval, GetDifficultyFactor()));
@@ -855,6 +855,8 @@ public class Boss_03 : StateMachine<Boss_03>, IKillable, IPressable
             if (!targets.Contains(trappedTargets[i]))
             {
                 shields[i].gameObject.SetActive(false);
+                shields.Add(shields[i]);
+                shields.RemoveAt(i);
                 var handUsed = arms.RemoveTarget(trappedTargets[i]);
                 trappedTargets.RemoveAt(i);
                 if (handUsed == (int)Hand.Right)

@@ -24,5 +24,6 @@ public class ColliderTrigger : MonoBehaviour
     public void ResetTrigger()
     {
         triggered = false;
+        GetComponent<Collider>().enabled = true;
     }
 }

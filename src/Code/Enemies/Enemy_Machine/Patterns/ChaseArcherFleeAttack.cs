@@ -131,11 +131,10 @@ public class ChaseArcherFleeAttack : ChasePattern
     IEnumerator AttackCycle()
     {
         yield return new WaitForSeconds(Utils.GetRandomInXYRange(firstAttackDelay));
-        var wait = new WaitForSeconds(Utils.GetRandomInXYRange(attackInterval));
         while (true)
         {
             TriggerAttack();
-            yield return wait;
+            yield return new WaitForSeconds(Utils.GetRandomInXYRange(attackInterval));
         }        
     }
 

@@ -67,7 +67,7 @@ public class PatrolPatternFollowPath : PatrolPattern
     {
         // Cuando está parado no deja el destino
         agent.isStopped = lastWait > Time.time;
-        if (agent.hasPath && agent.remainingDistance > minDistance)
+        if (agent.pathPending || (agent.hasPath && agent.remainingDistance > minDistance))
         { 
             return; 
         }

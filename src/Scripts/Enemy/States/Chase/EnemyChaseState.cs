@@ -14,6 +14,7 @@ public class EnemyChaseState : State<EnemyMachine>
         canBreakAfter = Time.time + 1;
         if (owner.chasePattern != null) owner.chasePattern.OnEnter(owner.lastState);
         animTriggered = false;
+        hasAlert = false;
         if (owner.lastTransition + .7f < Time.time)
         {
             owner.anim.SetTrigger("alertOn");

@@ -24,6 +24,11 @@ public class Boss03Bullet03 : MonoBehaviour
         eCharging = RuntimeManager.CreateInstance(sfxChaging);
     }
 
+    void OnDestroy()
+    {
+        eCharging.release();
+    }
+
     public void Place(Vector3 position, float delay)
     {
         transform.position = position;

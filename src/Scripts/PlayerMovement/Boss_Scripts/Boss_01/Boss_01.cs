@@ -513,7 +513,7 @@ public class Boss_01 : StateMachine<Boss_01>, IKillable, IPressable, IRestorable
         // Calculating initial velocity:
         Vector3 force;
 
-        float zt = (targetPoint - throwPoint.position).magnitude; // z Distance
+        float zt = direction.magnitude; // z Distance
         float ht = targetPoint.y - throwPoint.position.y;     // height Distance
         float vz = Mathf.Sqrt( (g * zt * zt) / (2 * (ht - zt * a) ) );
         float vy = a * vz;

@@ -41,8 +41,7 @@ public class IntroEnemy : MonoBehaviour
 
     private void OnDestroy()
     {
-
-
+        e_motif.release();
     }
     #endregion
 

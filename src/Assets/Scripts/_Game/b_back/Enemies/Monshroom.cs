@@ -191,6 +191,9 @@ public class Monshroom : MonoBehaviour, IKillable, IPressable, IReceiveJumpCallb
     {
         if (Time.time < lastAction)
         {
+            if (activeTarget == null)
+                return;
+
             var dir = activeTarget.position - transform.position;
             dir.Normalize();
             dir.y = 0;
@@ -306,12 +309,11 @@ public class Monshroom : MonoBehaviour, IKillable, IPressable, IReceiveJumpCallb
 
         CastForIKillables();
 
+        if (co != null)
+            StopCoroutine(co);
+
         if(canReborn)
-        {
-            if (co != null)
-                StopCoroutine(co);
             co = StartCoroutine(RebornTimer());
-        }
     }
 
     void CastForIKillables()

@@ -50,7 +50,7 @@ public class Boss01_Attack03 : State<Boss_01>
             Quaternion q1 = Quaternion.LookRotation(owner.GetPlayerFlatDirection());
 
             float t = 0;
-            float moveTime = Mathf.RoundToInt(Mathf.Lerp(owner.stompMoveTime.x, owner.stompMoveTime.y, perc));
+            float moveTime = Mathf.Lerp(owner.stompMoveTime.x, owner.stompMoveTime.y, perc);
 
             owner.anim.SetTrigger("stomp_up");
             RuntimeManager.PlayOneShot(owner.sfx_Yelling, owner.transform.position);
