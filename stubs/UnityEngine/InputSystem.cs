@@ -1,6 +1,6 @@
 // Stand-in for Unity's Input System package (UnityEngine.InputSystem and .Users): actions with their callbacks and
-// phases, the keyboard's text input, the mouse, gamepads with their motors, device pairing notices, PlayerInput. No devices are
-// read: the host's part drives the controls through the stand-in-only members marked below.
+// phases, the keyboard's text input, the mouse, gamepads with their motors, device pairing notices, PlayerInput. No
+// devices are read: the host's part drives the controls through the stand-in-only members marked below.
 using System;
 using System.Collections.Generic;
 
