@@ -311,7 +311,7 @@ public class CreditsScreen : MenuState
                     var data = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
                     if(data != null)
                     {
-                        data.skins |= 64;
+                        data.skins |= (uint)SkinID.skull;
                         SaveLoad.Save(data, Utils.ActiveSaveSlot());
                     }
                 }
@@ -325,7 +325,7 @@ public class CreditsScreen : MenuState
                     var data = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
                     if(data != null)
                     {
-                        data.skins |= 128;
+                        data.skins |= (uint)SkinID.pirate;
                         SaveLoad.Save(data, Utils.ActiveSaveSlot());
                     }
                 }
@@ -339,7 +339,7 @@ public class CreditsScreen : MenuState
                     var data = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
                     if(data != null)
                     {
-                        data.skins |= 8;
+                        data.skins |= (uint)SkinID.cangaco;
                         SaveLoad.Save(data, Utils.ActiveSaveSlot());
                     }
                 }
@@ -353,7 +353,7 @@ public class CreditsScreen : MenuState
                     var data = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
                     if(data != null)
                     {
-                        data.skins |= 0x1000;
+                        data.skins |= (uint)SkinID.zombie;
                         SaveLoad.Save(data, Utils.ActiveSaveSlot());
                     }
                 }
@@ -367,7 +367,7 @@ public class CreditsScreen : MenuState
                     var data = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
                     if(data != null)
                     {
-                        data.skins |= 0x4000;
+                        data.skins |= (uint)SkinID.miranda;
                         SaveLoad.Save(data, Utils.ActiveSaveSlot());
                     }
                 }
@@ -381,7 +381,7 @@ public class CreditsScreen : MenuState
                     var data = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
                     if(data != null)
                     {
-                        data.gamebools_01 |= 0x40000000;
+                        data.gamebools_01 |= (uint)GameBools01.BookSaciPictures;
                         SaveLoad.Save(data, Utils.ActiveSaveSlot());
                     }
                 }
@@ -395,7 +395,7 @@ public class CreditsScreen : MenuState
                     var data = SaveLoad.Load<GameData>(Utils.ActiveSaveSlot());
                     if(data != null)
                     {
-                        data.gamebools_01 &= ~0x40000000u;
+                        data.gamebools_01 &= ~(uint)GameBools01.BookSaciPictures;
                         SaveLoad.Save(data, Utils.ActiveSaveSlot());
                     }
                 }
