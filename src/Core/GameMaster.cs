@@ -415,11 +415,11 @@ public class GameMaster : Singleton<GameMaster>
 
     public void ShowTileTutorial()
     {
-        if ((localGameData.tutors & 16u) > 0)
+        if ((localGameData.tutors & (uint)Tutorials.tile) > 0)
             return;
 
         DialogueManager.main.StartDialogue(tileTutorialtext);
-        localGameData.tutors |= 16u;
+        localGameData.tutors |= (uint)Tutorials.tile;
         //auto save after reading
         SaveGameData();
     }
@@ -621,10 +621,10 @@ public class GameMaster : Singleton<GameMaster>
         uint tiles = chessTilesManager.FoundTiles;
         int tilesCount = 0;
 
-        tileTop.SetActive((tiles & 1 << 0) != 0);
-        tileLeft.SetActive((tiles & 1 << 1) != 0);
-        tileBottom.SetActive((tiles & 1 << 2) != 0);
-        tileRight.SetActive((tiles & 1 << 3) != 0);
+        tileTop.SetActive((tiles & (uint)TileLocalID.top) != 0);
+        tileLeft.SetActive((tiles & (uint)TileLocalID.left) != 0);
+        tileBottom.SetActive((tiles & (uint)TileLocalID.bottom) != 0);
+        tileRight.SetActive((tiles & (uint)TileLocalID.right) != 0);
 
         tilesCount = Utils.BitCount(tiles);
         tilesCounter.text = tilesCount + "/4";
