@@ -111,7 +111,7 @@ public class SteamAchievementsLoader : MonoBehaviour
             if(SteamUserStats.GetStat(a_object.stat.ToString(), out stat))
             {
                 Debug.Log("[SteamAchievementsLoader] " + a_object.stat + " Stat progress: "+stat);
-                progress = ((float)stat / (float)a_object.maxValue);
+                progress = ((float)stat / a_object.maxValue);
             }else{
                 Debug.Log("[SteamAchievementsLoader] Failed to get stat progress: " + a_object.stat);
             }

@@ -70,16 +70,16 @@ public class GameDataTester : MonoBehaviour
             levelData.Add (e.Value);
         }
 
-        bools01     = (GameBools01)(int)gameData.gamebools_01;
-        skins       = (SkinID)(int)gameData.skins;
-        activeSkin  = (SkinID)(int)gameData.activeSkin;
-        tutors      = (Tutorials)(int)gameData.tutors;
-        pages       = (DiaryPageID)(int)gameData.drPag;
-        sacis01     = (GnomeID)(int)gameData.gnomes;
-        sacis02     = (Gnome2ID)(int)gameData.gnomes2;
+        bools01     = (GameBools01)gameData.gamebools_01;
+        skins       = (SkinID)gameData.skins;
+        activeSkin  = (SkinID)gameData.activeSkin;
+        tutors      = (Tutorials)gameData.tutors;
+        pages       = (DiaryPageID)gameData.drPag;
+        sacis01     = (GnomeID)gameData.gnomes;
+        sacis02     = (Gnome2ID)gameData.gnomes2;
         sacisFound  = Utils.BitCount (gameData.gnomes) + Utils.BitCount (gameData.gnomes2);
-        breathOrbs  = (BreathOrbID)(int)gameData.brOrb;
-        shopItems   = (ShopExtraItem)(int)gameData.shopItem;
+        breathOrbs  = (BreathOrbID)gameData.brOrb;
+        shopItems   = (ShopExtraItem)gameData.shopItem;
 
         Debug.Log ("[GameDataTester] " + dataName + " loaded.");
     }
@@ -98,15 +98,15 @@ public class GameDataTester : MonoBehaviour
         {
             gameData.levels.Add (levelID[i], levelData[i]);
         }
-        gameData.gamebools_01 = (uint)(int)bools01;
-        gameData.skins = (uint)(int)skins;
-        gameData.activeSkin = (uint)(int)activeSkin;
-        gameData.tutors = (uint)(int)tutors;
-        gameData.drPag = (uint)(int)pages;
-        gameData.gnomes = (uint)(int)sacis01;
-        gameData.gnomes2 = (uint)(int)sacis02;
-        gameData.brOrb = (uint)(int)breathOrbs;
-        gameData.shopItem = (uint)(int)shopItems;
+        gameData.gamebools_01 = (uint)bools01;
+        gameData.skins = (uint)skins;
+        gameData.activeSkin = (uint)activeSkin;
+        gameData.tutors = (uint)tutors;
+        gameData.drPag = (uint)pages;
+        gameData.gnomes = (uint)sacis01;
+        gameData.gnomes2 = (uint)sacis02;
+        gameData.brOrb = (uint)breathOrbs;
+        gameData.shopItem = (uint)shopItems;
 
         SaveLoad.Save<GameData>(gameData, dataName.ToString());
 

@@ -651,7 +651,7 @@ public class GameMaster : Singleton<GameMaster>
         {
             majorCounter.color = statsColors.Evaluate(1f);
             majorCounter.text = "1/1";
-            majorPieceIcon.sprite = chessTilesManager.GetPieceIconSprite((ChessPiece)(int)(piece & 0XFF00FF00));
+            majorPieceIcon.sprite = chessTilesManager.GetPieceIconSprite((ChessPiece)(piece & 0XFF00FF00));
         }
     }
 

@@ -91,7 +91,7 @@ public class SkinChanger : MonoBehaviour
         for (int i = 0; i < activeHangers.Count; i++)
         {
             //Position active hangers
-            activeHangers[i].transform.localPosition = -Vector3.forward * hangerDistance * (float)i;
+            activeHangers[i].transform.localPosition = -Vector3.forward * hangerDistance * i;
 
             if (activeHangers[i].id == SkinManager.activeSkin.id)
             {
@@ -106,7 +106,7 @@ public class SkinChanger : MonoBehaviour
             }
         }
         //Set slider to last position
-        hangersSlider.transform.localPosition = Vector3.forward * hangerDistance * (float)index;
+        hangersSlider.transform.localPosition = Vector3.forward * hangerDistance * index;
 
         panel_choice.SetActive(true);
 
