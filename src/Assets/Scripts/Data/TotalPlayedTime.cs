@@ -21,10 +21,10 @@ public class TotalPlayedTime : MonoBehaviour
 
         if (gd == null)
         {
-            LevelSelectManager isGM = LevelSelectManager.main;
-            if (isGM != null)
+            LevelSelectManager levelSelect = LevelSelectManager.main;
+            if (levelSelect != null)
             {
-                gd = isGM.LocalGameData;
+                gd = levelSelect.LocalGameData;
             }
 
             if (gd == null)

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using USArt = System.Globalization.CultureInfo;
+using System.Globalization;
 
 public class SacisBookFrame : MonoBehaviour
 {
@@ -96,7 +96,7 @@ public class SacisBookFrame : MonoBehaviour
                 GameMaster.main.SaveGameData();
             }
 
-            timestamp.text = date.ToString("g", USArt.InvariantCulture);
+            timestamp.text = date.ToString("g", CultureInfo.InvariantCulture);
         }
     }
 }
