@@ -150,8 +150,8 @@ namespace UnityEngine
             Vector3 a = fromDirection.normalized, b = toDirection.normalized;
             if (a.sqrMagnitude == 0f || b.sqrMagnitude == 0f) return identity;
             float d = Vector3.Dot(a, b);
-            if (d >= 1f - 1E-06f) return identity;
-            if (d <= -1f + 1E-06f)
+            if (d >= 1f - kEpsilon) return identity;
+            if (d <= -1f + kEpsilon)
             {
                 // Half turn around any axis perpendicular to a.
                 Vector3 axis = Vector3.Cross(Vector3.right, a);
