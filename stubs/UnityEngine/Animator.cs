@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Animator and AnimatorStateInfo: keeps parameters and triggers (plays no clips); the host's part can set the current state.
+// Stand-in for UnityEngine.Animator and AnimatorStateInfo: keeps parameters and triggers (plays no clips, so no layer is in a tagged state).
 using System.Collections.Generic;
 
 namespace UnityEngine

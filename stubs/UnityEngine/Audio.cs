@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's AudioSource and AudioClip: they keep what is set and what was played; no sound is made.
+// Stand-in for UnityEngine's AudioSource and AudioClip: AudioSource keeps what was played; no sound is made.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's CanvasGroup: keeps alpha and the interaction switches of a UI group.
+// Stand-in for UnityEngine's CanvasGroup: keeps the alpha of a UI group.
 namespace UnityEngine
 {
     public class CanvasGroup : Behaviour

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's legacy Input and KeyCode: answers what the host's part pressed (Press/Release/PressButton/ReleaseButton/SetAxis).
+// Stand-in for UnityEngine's legacy Input and KeyCode: answers what the host's part pressed (Press/Release/PressButton/ReleaseButton); every axis reads 0.
 using System.Collections.Generic;
 
 namespace UnityEngine
