@@ -110,8 +110,8 @@ public class CircularBeam : MonoBehaviour, IKillable
     {
         bool containsPlayer = false;
         Vector3 vecDistance = Vector3.zero;
-        float outerRange = damageOnRadius - damageRange;
-        float innerRange = damageOnRadius + damageRange;
+        float innerRange = damageOnRadius - damageRange;
+        float outerRange = damageOnRadius + damageRange;
 
         foreach (Transform player in SharedManager.players)
         {
@@ -121,7 +121,7 @@ public class CircularBeam : MonoBehaviour, IKillable
             vecDistance = player.position - transform.position;
             if ((vecDistance.y > 0.3f) || (vecDistance.y < -damageHeight)) continue;
 
-            if (vecDistance.sqrMagnitude < innerRange * innerRange && vecDistance.sqrMagnitude > outerRange * outerRange)
+            if (vecDistance.sqrMagnitude < outerRange * outerRange && vecDistance.sqrMagnitude > innerRange * innerRange)
             {
                 player.GetComponent<IKillable>().ApplyDamage(1, Vector3.zero, ObjectKind.enemy);
                 if (containsPlayer)
@@ -148,7 +148,7 @@ public class CircularBeam : MonoBehaviour, IKillable
         if ( sfx_shoot.Equals( "" ) == false )
             FMODUnity.RuntimeManager.PlayOneShot(sfx_shoot, transform.position);
 
-        Vector3 lineRender = transform.forward;
+        Vector3 pointDir = transform.forward;
 
         float time = 0;
         float curRange = 0.5f;
@@ -157,8 +157,8 @@ public class CircularBeam : MonoBehaviour, IKillable
         {
             for (int i = 0; i < segments; i++)
             {
-                lineRender = Quaternion.AngleAxis(i * angleStep, Vector3.up) * transform.forward;
-                line.SetPosition(i, lineRender * curRange);
+                pointDir = Quaternion.AngleAxis(i * angleStep, Vector3.up) * transform.forward;
+                line.SetPosition(i, pointDir * curRange);
             }
             c.a = fadeCurve.Evaluate(time);
             line.startColor = line.endColor = c;

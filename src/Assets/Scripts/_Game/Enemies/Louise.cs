@@ -71,10 +71,10 @@ public class Louise : MonoBehaviour, IKillable, IRestorable, IPressable
         float dist = float.PositiveInfinity;
         for (int i = 0; i < path.Count; i++)
         {
-            float magG = (path[i].position - transform.position).sqrMagnitude;
-            if (magG < dist)
+            float sqrDist = (path[i].position - transform.position).sqrMagnitude;
+            if (sqrDist < dist)
             {
-                dist = magG;
+                dist = sqrDist;
                 index = i;
             }
         }

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
-using AC = UnityEngine.AnimationCurve;
 
 public class Monshroom : MonoBehaviour, IKillable, IPressable, IReceiveJumpCallback
 {
@@ -28,7 +27,7 @@ public class Monshroom : MonoBehaviour, IKillable, IPressable, IReceiveJumpCallb
     [SerializeField] private float awakeIntervel = 1.2f;
     [SerializeField] private float startRunIntervel = 1.2f;
     [SerializeField] private float chaseMaxTime = 20f;
-    [SerializeField] AC turnCurve = new AC(new Keyframe(-1, -1), new Keyframe(1, 1));
+    [SerializeField] AnimationCurve turnCurve = new AnimationCurve(new Keyframe(-1, -1), new Keyframe(1, 1));
     [SerializeField] bool canReborn = true;
     [SerializeField] float rebornDelay = 6f;
 
@@ -86,13 +85,13 @@ public class Monshroom : MonoBehaviour, IKillable, IPressable, IReceiveJumpCallb
     // Start is called before the first frame update
     void Start()
     {
-        float var = (Random.value - 0.5f) * 2;
+        float randomFactor = (Random.value - 0.5f) * 2;
 
 
         // Setting randomization
-        runningSpeed += (runningVariation * var);
-        turningSpeed += (turningVariation * var);
-        momentum += (momentumVariation * var);
+        runningSpeed += (runningVariation * randomFactor);
+        turningSpeed += (turningVariation * randomFactor);
+        momentum += (momentumVariation * randomFactor);
 
         artAwake.SetActive(false);
         artSleep.SetActive(true);
@@ -233,11 +232,11 @@ public class Monshroom : MonoBehaviour, IKillable, IPressable, IReceiveJumpCallb
         if (SharedManager.players.Count <= 0)
             return false;
 
-        int var = targetCheckIndex++;
-        if (var >= SharedManager.players.Count)
-            targetCheckIndex = var = 0;
+        int checkIndex = targetCheckIndex++;
+        if (checkIndex >= SharedManager.players.Count)
+            targetCheckIndex = checkIndex = 0;
 
-        Vector3 dir = (SharedManager.players[var].position - transform.position);
+        Vector3 dir = (SharedManager.players[checkIndex].position - transform.position);
 
         bool isSeen = (dir.sqrMagnitude < awakeDistance * awakeDistance) && (!Physics.Raycast(transform.position + Vector3.up * sightPointHeight, dir, dir.magnitude, sightObstacleLayer));
 
@@ -247,7 +246,7 @@ public class Monshroom : MonoBehaviour, IKillable, IPressable, IReceiveJumpCallb
         if (debug)
         {
             Debug.DrawRay(transform.position + Vector3.up * sightPointHeight, dir * awakeDistance,
-                isSeen ? Color.green : (activeTarget == SharedManager.players[var]) && (willForgetOn > Time.time) ? Color.yellow : Color.red);
+                isSeen ? Color.green : (activeTarget == SharedManager.players[checkIndex]) && (willForgetOn > Time.time) ? Color.yellow : Color.red);
         }
 
 
@@ -255,11 +254,11 @@ public class Monshroom : MonoBehaviour, IKillable, IPressable, IReceiveJumpCallb
         {
             if (activeTarget == null)
             {
-                activeTarget = SharedManager.players[var];
+                activeTarget = SharedManager.players[checkIndex];
                 willForgetOn = Time.time + forgetTime;
                 return true;
             }
-            else if (activeTarget == SharedManager.players[var])
+            else if (activeTarget == SharedManager.players[checkIndex])
             {
                 willForgetOn = Time.time + forgetTime;
                 return true;
@@ -269,11 +268,11 @@ public class Monshroom : MonoBehaviour, IKillable, IPressable, IReceiveJumpCallb
                 Vector3 otherDir = activeTarget.position - transform.position;
                 float otherMag = otherDir.sqrMagnitude;
 
-                dir = SharedManager.players[var].position - transform.position;
+                dir = SharedManager.players[checkIndex].position - transform.position;
 
                 if (dir.sqrMagnitude < otherMag)
                 {
-                    activeTarget = SharedManager.players[var];
+                    activeTarget = SharedManager.players[checkIndex];
                     willForgetOn = Time.time + forgetTime;
                     return true;
                 }

@@ -53,11 +53,11 @@ public class Boss03Bullet03 : MonoBehaviour
 
     void CastIKillables()
     {
-        int s = Physics.OverlapSphereNonAlloc(transform.position, radius, cols, damageLayer, QueryTriggerInteraction.Collide);
+        int size = Physics.OverlapSphereNonAlloc(transform.position, radius, cols, damageLayer, QueryTriggerInteraction.Collide);
 
-        for (int a = 0; a < s; a++)
+        for (int i = 0; i < size; i++)
         {
-            var ik = cols[a].GetComponent<IKillable>();
+            var ik = cols[i].GetComponent<IKillable>();
             if (ik != null)
                 ik.ApplyDamage(1, Vector3.zero, ObjectKind.mushroom);        
         }        
