@@ -922,8 +922,7 @@ public class Boss_03 : StateMachine<Boss_03>, IKillable, IPressable
 
     IEnumerator MushroomCheck()
     {
-        var time = new WaitForSeconds(1f);
-        yield return time;
+        yield return new WaitForSeconds(1f);
 
          if (currentState == trapState) {
             ChangeState(straightBallsState);

@@ -294,7 +294,7 @@ public class EnemyMachine : StateMachine<EnemyMachine>, IKillable, IPressable, I
     #endregion
 
     #region Customs
-    public void SetInvincibility (bool arg) => isVulnerable = !canBecomeInvincible || !arg;
+    public void SetInvincibility (bool value) => isVulnerable = !canBecomeInvincible || !value;
 
     public float GetTargetSqrDistance ()
     {

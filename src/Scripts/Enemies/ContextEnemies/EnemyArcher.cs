@@ -93,7 +93,7 @@ public class EnemyArcher : Enemy01
         if(arrow == null || activeTarget == null) return;
 
         Vector3 targetPosition = activeTarget.position + Vector3.up * 0.5f;
-        targetPosition += targetDirection.normalized * (Utils.GetRandomInXYRange(prediction) * chasePattern.GetSomeValue());
+        targetPosition += targetDirection.normalized * (Utils.GetRandomInXYRange(prediction) * chasePattern.GetDistanceFactor());
 
         Vector3 xzVector = targetPosition - shootPoint.position;
         float projectedAngle = Mathf.Tan((shootAngle * Mathf.Deg2Rad) + Mathf.Asin(xzVector.normalized.y));

@@ -123,7 +123,7 @@ public class ChaseArcherFleeAttack : ChasePattern
         }
     }
 
-    public override float GetSomeValue()
+    public override float GetDistanceFactor()
     {
         return fixedPosition ? 1 : distFactor;
     }

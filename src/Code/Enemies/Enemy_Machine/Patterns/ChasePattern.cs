@@ -9,7 +9,7 @@ public class ChasePattern : EnemyPattern
     public virtual void OnFixedUpdate()
     { }
 
-    public virtual float GetSomeValue()
+    public virtual float GetDistanceFactor()
     {
         return 0;
     }
