@@ -111,7 +111,7 @@ public class CoinSpawner : MonoBehaviour
         if (GetComponent<Collider>() != null)
             GetComponent<Collider>().enabled = false;
 
-        int currentHealerQuantity = healerQuantity == 0 ? (int)coinQuantity : healerQuantity;
+        int currentHealerQuantity = healerQuantity == 0 ? coinQuantity : healerQuantity;
 
         float chance = UnityEngine.Random.value;
         float playerHealth = GameMaster.main.Health;
@@ -142,7 +142,7 @@ public class CoinSpawner : MonoBehaviour
             return;
         }
 
-        for (int i = 0; i < (int)coinQuantity; i++)
+        for (int i = 0; i < coinQuantity; i++)
         {
             if (canSpawnHealer && chance < spawnHealerChance && currentHealerQuantity > 0)
             {

@@ -50,7 +50,7 @@ public class PlatformPathRoundCorners : MonoBehaviour
 
             for (int j = 0; j < curveSegments; j++)
             {
-                A = Bezier.GetPoint(B, P1.Position, C, (float)(1f / (float)curveSegments) * j);
+                A = Bezier.GetPoint(B, P1.Position, C, (1f / curveSegments) * j);
                 positions.Add(A);
             }
         }
@@ -161,7 +161,7 @@ public class PlatformPathRoundCorners : MonoBehaviour
             Gizmos.color = Color.cyan;
             for (int j = 1; j <= curveSegments; j++)
             {
-                Vector3 point2 = Bezier.GetPoint(B, P1.Position, C, j * (1f / (float)curveSegments));
+                Vector3 point2 = Bezier.GetPoint(B, P1.Position, C, j * (1f / curveSegments));
                 Gizmos.DrawLine(lastPoint, point2);
                 lastPoint = point2;
             }

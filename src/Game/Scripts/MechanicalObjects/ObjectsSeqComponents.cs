@@ -35,11 +35,11 @@ public class ObjectSeqComponent : MonoBehaviour, IKillable
 
         if (!other.CompareTag("Fruits")) return;
 
-        IGrabbable exp = other.GetComponent<IGrabbable>();
-        if (exp == null) return;
+        IGrabbable grabbable = other.GetComponent<IGrabbable>();
+        if (grabbable == null) return;
 
 
-        if ((acceptedObjects & exp.GetKind()) > 0)
+        if ((acceptedObjects & grabbable.GetKind()) > 0)
         {
             objectOver = other.gameObject;
 

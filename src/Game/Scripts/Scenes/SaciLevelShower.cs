@@ -27,13 +27,13 @@ public class SaciLevelShower : MonoBehaviour
     
     void PlaceInCircle()
     {
-        // Step 1: Get how many active sacis
+        // Get how many active sacis
         int count = 0;
 
         count += Utils.BitCount((uint)saciID & Singleton<LevelSelectManager>.main.LocalGameData.gnomes);
         count += Utils.BitCount((uint)saci2ID & Singleton<LevelSelectManager>.main.LocalGameData.gnomes2);
 
-        // Step 2: Calculate angle
+        // Calculate angle
         float angle360 = 360.0f / count;
 
         Vector3 dir = Vector3.zero;
