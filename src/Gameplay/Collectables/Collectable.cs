@@ -51,10 +51,10 @@ public class Collectable : MonoBehaviour, IRestorable
                 case m_kind.breathOrb: collectedBefore = (gameData.brOrb & myID) > 0; break;
                 case m_kind.diaryPage: collectedBefore = (gameData.drPag & myID) > 0; break;
                 case m_kind.skin: collectedBefore = (gameData.skins & myID) > 0; break;
-                case m_kind.table: collectedBefore = (gameData.gamebools_01 & 0b10) > 0; break;
+                case m_kind.table: collectedBefore = (gameData.gamebools_01 & (uint)GameBools01.table) > 0; break;
                 case m_kind.coinspile: collectedBefore = (gameData.piles & myID) > 0; break;
                 case m_kind.saci: collectedBefore = (gameData.gnomes & myID) > 0; break;
-                case m_kind.bracelet: collectedBefore = (gameData.gamebools_01 & 0b10000) > 0; break;
+                case m_kind.bracelet: collectedBefore = (gameData.gamebools_01 & (uint)GameBools01.bracelet) > 0; break;
             }
         }
         catch { Debug.Log("No loaded data to check"); }
@@ -122,10 +122,10 @@ public class Collectable : MonoBehaviour, IRestorable
             case m_kind.diaryPage: gameData.drPag |= myID; break;
             case m_kind.breathOrb: gameData.brOrb |= myID; break;
             case m_kind.skin: gameData.skins |= myID; break;
-            case m_kind.table: gameData.gamebools_01 |= 0b10; break;
+            case m_kind.table: gameData.gamebools_01 |= (uint)GameBools01.table; break;
             case m_kind.coinspile: gameData.piles |= myID; break;
             case m_kind.saci: gameData.gnomes |= myID; break;
-            case m_kind.bracelet: gameData.gamebools_01 |= 16; break;
+            case m_kind.bracelet: gameData.gamebools_01 |= (uint)GameBools01.bracelet; break;
         }
         Singleton<GameMaster>.main.SaveGameData();
         if (playerShowsMiniature) Singleton<GameMaster>.main.player.PreparePrizeMove(miniatureIndex, transform.position);

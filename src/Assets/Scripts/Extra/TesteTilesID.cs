@@ -45,10 +45,10 @@ public class TesteTilesID : MonoBehaviour
         string s = Convert.ToString(adj, 2);
         int bin = int.Parse(s);
         result = bin.ToString("0000");
-        top = (adj & 0b_0001) > 0;
-        left = (adj & 0b_0010) > 0;
-        bottom = (adj & 0b_0100) > 0;
-        right = (adj & 0b_1000) > 0;
+        top = (adj & (int)TileLocalID.top) > 0;
+        left = (adj & (int)TileLocalID.left) > 0;
+        bottom = (adj & (int)TileLocalID.bottom) > 0;
+        right = (adj & (int)TileLocalID.right) > 0;
     }
 
     void SumPieces()

@@ -37,7 +37,7 @@ public class ChessTable : ButtonInteractable
         }
 
   
-        if ((gameData.gamebools_01 & 0x0002) == 0) {
+        if ((gameData.gamebools_01 & (uint)GameBools01.table) == 0) {
             HideTable();            
             return;
         }
