@@ -148,8 +148,7 @@ public class PlayerLevelSelect : StateMachine<PlayerLevelSelect> {
     void GroundChecker() {
 
         RaycastHit hit;
-        var sc = Physics.SphereCast(transform.position+Vector3.up*0.25f, distToGround, Vector3.down, out hit, distToGround, groundLayer, QueryTriggerInteraction.Ignore);
-        isGrounded = sc;
+        isGrounded = Physics.SphereCast(transform.position+Vector3.up*0.25f, distToGround, Vector3.down, out hit, distToGround, groundLayer, QueryTriggerInteraction.Ignore);
 
     }
 

@@ -55,7 +55,7 @@ public class RaccooCloneDeadState : State<RaccooCloneMaster> {
         owner.baseMesh.SetActive(false);
         owner.fxDissolve.Play();
         owner.fxWaterPuddle.Stop();
-        owner.PlayBreak();;
+        owner.PlayBreak();
 
         yield return null;
         owner.cc.enabled = false;

@@ -34,7 +34,7 @@ public class GrabbableCrystal : GrabbableObject
 
         if (isActivated == false)
         {
-            if ((GameMaster.main.LocalGameData.gamebools_01 & 16u) != 0u)
+            if ((GameMaster.main.LocalGameData.gamebools_01 & (uint)GameBools01.bracelet) != 0u)
             {
                 SetActivated(true);
             }
@@ -53,7 +53,7 @@ public class GrabbableCrystal : GrabbableObject
             this.transform.rotation = anchor.rotation;
         }
 
-        grab = true; ;
+        grab = true;
 
         contextButton.Deactivate();
 
