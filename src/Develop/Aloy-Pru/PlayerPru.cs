@@ -381,15 +381,15 @@ public class PlayerPru : StateMachine<PlayerPru>, IKillable, IRestorable
     Vector3 fwd;
     Vector3 move;
 
-    var Value = InputControl.current.Main.Move.ReadValue<Vector2>();
+    var stick = InputControl.current.Main.Move.ReadValue<Vector2>();
 
-    float stickSqrMagnitude = Value.x * Value.x + Value.y * Value.y;
+    float stickSqrMagnitude = stick.x * stick.x + stick.y * stick.y;
     anim.SetFloat("speed", walkingSpeedCurve.Evaluate(stickSqrMagnitude));
 
     fwd = mainCameraTransform.forward;
     fwd.y = 0;
     fwd.Normalize();
-    move = Quaternion.LookRotation(fwd, Vector3.up) * new Vector3(Value.x, 0, Value.y);
+    move = Quaternion.LookRotation(fwd, Vector3.up) * new Vector3(stick.x, 0, stick.y);
 
     return Vector3.ClampMagnitude(move, 1.0f);
   }

@@ -115,10 +115,10 @@ public class CameraView : Singleton<CameraView>, IRestorable
 
         transform.position = Vector3.Lerp(transform.position, pos, smoothing * Time.deltaTime);
 
-        Vector3 eulerAngle = cameraHolder.transform.localPosition;
-        eulerAngle.z = Mathf.Lerp(eulerAngle.z,-camDistanceOffset - Mathf.Lerp(camDistance, camMaxDistance, (boundsXSize - zoomDistanceRegion.x) / (zoomDistanceRegion.y - zoomDistanceRegion.x)), Time.deltaTime);
+        Vector3 holderPos = cameraHolder.transform.localPosition;
+        holderPos.z = Mathf.Lerp(holderPos.z,-camDistanceOffset - Mathf.Lerp(camDistance, camMaxDistance, (boundsXSize - zoomDistanceRegion.x) / (zoomDistanceRegion.y - zoomDistanceRegion.x)), Time.deltaTime);
 
-        cameraHolder.transform.localPosition = eulerAngle;
+        cameraHolder.transform.localPosition = holderPos;
     }
     private void FixedUpdate()
     {

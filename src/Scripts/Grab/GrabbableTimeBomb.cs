@@ -296,10 +296,10 @@ public class GrabbableTimeBomb : MonoBehaviour, IGrabbable, IPressable, IKillabl
 
     private IEnumerator Timer()
     {
-        var elapsedTimer = timer;
-        while (elapsedTimer > 0)
+        var timeLeft = timer;
+        while (timeLeft > 0)
         {
-            elapsedTimer -= Time.deltaTime;
+            timeLeft -= Time.deltaTime;
             yield return null;
         }
         Explode(Vector3.up);

@@ -770,14 +770,14 @@ public class PlayerMaster : StateMachine<PlayerMaster>, IKillable
 		if( lc.Length < 1 )
 			return false;
 
-		IPressable pBAD = null;
+		IPressable pressable = null;
 		bool returnValue = false;
 
 		foreach(Collider col in lc)
 		{
-			pBAD = col.GetComponent<IPressable>();
-			if( pBAD != null )
-				returnValue |= pBAD.Press(this);
+			pressable = col.GetComponent<IPressable>();
+			if( pressable != null )
+				returnValue |= pressable.Press(this);
 		}
 
 		return returnValue;

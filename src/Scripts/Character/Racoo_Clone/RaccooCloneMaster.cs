@@ -363,17 +363,17 @@ public class RaccooCloneMaster : StateMachine<RaccooCloneMaster>, IKillable {
     }
 
     private void GroundChecker(){
-        bool prev = sc.isGrounded;
+        bool grounded = sc.isGrounded;
         surfaceNormal = sc.surfaceNormal;
 
-        if(!prev && (currentState == idleState || currentState == runningState) && !isBusy){
+        if(!grounded && (currentState == idleState || currentState == runningState) && !isBusy){
             ChangeState(fallingState);
         }
-        else if(!prev && (currentState == grabIdleState || currentState == grabRunningState)){
+        else if(!grounded && (currentState == grabIdleState || currentState == grabRunningState)){
             ChangeState(grabFallingState);
         }
 
-        isGrounded = prev;
+        isGrounded = grounded;
     }
 
     private void OnLandCallback(RaycastHit _hit){
