@@ -5,9 +5,7 @@ namespace UnityEngine
 {
     public struct AnimatorStateInfo
     {
-        internal string tag;
-
-        public bool IsTag(string tag) { return this.tag != null && this.tag == tag; }
+        public bool IsTag(string tag) { return false; }
     }
 
     public class Animator : Behaviour
@@ -15,7 +13,6 @@ namespace UnityEngine
         [System.NonSerialized] readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         [System.NonSerialized] readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         [System.NonSerialized] readonly Dictionary<string, int> integers = new Dictionary<string, int>();
-        [System.NonSerialized] readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
 
         // Every SetTrigger call in order, for the host's part to read (the triggers themselves stay set until ResetTrigger or Rebind).
         [System.NonSerialized] public readonly List<string> triggerLog = new List<string>();
@@ -52,7 +49,7 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return states.TryGetValue(layerIndex, out AnimatorStateInfo info) ? info : default;
+            return default;
         }
     }
 }

@@ -25,7 +25,6 @@ namespace UnityEngine
 
         static readonly Dictionary<KeyCode, State> keys = new Dictionary<KeyCode, State>();
         static readonly Dictionary<string, State> buttons = new Dictionary<string, State>();
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         static int resetFrame = -1;
 
         // ---- the host's part ----
@@ -44,23 +43,14 @@ namespace UnityEngine
 
         public static bool GetButtonDown(string buttonName) { return WentDown(Find(buttons, buttonName)); }
 
-        public static float GetAxis(string axisName)
-        {
-            if (resetFrame == Time.frameCount) return 0f;
-            return axes.TryGetValue(axisName, out float v) ? v : 0f;
-        }
+        public static float GetAxis(string axisName) { return 0f; }
 
-        public static void ResetInputAxes()
-        {
-            axes.Clear();
-            resetFrame = Time.frameCount;
-        }
+        public static void ResetInputAxes() { resetFrame = Time.frameCount; }
 
         internal static void Reset()
         {
             keys.Clear();
             buttons.Clear();
-            axes.Clear();
             resetFrame = -1;
         }
 
